@@ -1,0 +1,752 @@
+using Sollavik.Controls;
+using Sollavik.Models;
+using Sollavik.Services;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+
+namespace Sollavik
+{
+    public partial class MainWindow : Window
+    {
+        private UIElement BuildTokenHelp(TextBox target)
+        {
+            Border section = new Border
+            {
+                Background = (Brush)FindResource(OwnerResources.aw()),
+                BorderBrush = (Brush)FindResource(OwnerResources.ai()),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(4),
+                Padding = new Thickness(6),
+                Margin = new Thickness(0, 4, 0, 0)
+            };
+
+            var stack = new StackPanel();
+            stack.Children.Add(new TextBlock
+            {
+                Text = OwnerResources.aX(),
+                FontSize = 9,
+                TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(0, 0, 0, 5)
+            });
+
+            AddTokenHeading(stack, OwnerResources.ax());
+            StartTokenRow(stack);
+            AddToken(stack, target, OwnerResources.aY(), OwnerResources.ay(), OwnerResources.aZ());
+            AddToken(stack, target, OwnerResources.az(), OwnerResources.BA(), OwnerResources.Ba());
+            AddToken(stack, target, OwnerResources.BB(), OwnerResources.Bb(), OwnerResources.BC());
+            AddToken(stack, target, OwnerResources.Bc(), OwnerResources.BD(), OwnerResources.Bd());
+            AddToken(stack, target, OwnerResources.BE(), OwnerResources.Be(), OwnerResources.BF());
+            AddToken(stack, target, OwnerResources.Bf(), OwnerResources.BG(), OwnerResources.Bg());
+
+            AddTokenHeading(stack, OwnerResources.BH());
+            StartTokenRow(stack);
+            // Only the first ten bindable fields and six extra columns are listed to keep the help
+            // panel short; extra columns are gathered from all loaded rows without duplicates.
+            foreach (var (name, description) in LabelRow.BindableFields.Take(10))
+            {
+                AddToken(stack, target, OwnerResources.Bh() + name + OwnerResources.BI(), OwnerResources.Bh() + name + OwnerResources.BI(), description);
+            }
+            foreach (string column in _rows.SelectMany(row => ExtraColumnNames(row)).Distinct().Take(6))
+            {
+                AddToken(stack, target, OwnerResources.Bh() + column + OwnerResources.BI(), OwnerResources.Bh() + column + OwnerResources.BI(), OwnerResources.Bi());
+            }
+
+            // At most eight fields are offered as references; the heading is left out when no
+            // field qualifies.
+            List<FieldSettings> fields = _currentTemplate.Fields.Where(field => IsTokenField(field)).Take(8).ToList();
+            if (fields.Count > 0)
+            {
+                AddTokenHeading(stack, OwnerResources.BJ());
+                StartTokenRow(stack);
+                foreach (FieldSettings field in fields)
+                {
+                    AddToken(stack, target, OwnerResources.Bj() + field.Label + OwnerResources.BI(), OwnerResources.Bj() + field.Label + OwnerResources.BI(), OwnerResources.BK() + field.Label + OwnerResources.Bk());
+                }
+            }
+
+            AddTokenHeading(stack, OwnerResources.BL());
+            StartTokenRow(stack);
+            foreach (var (name, usage, description) in TextFunctions.Catalog)
+            {
+                AddToken(stack, target, name, name + OwnerResources.Bl(), usage + OwnerResources.BM() + description);
+            }
+
+            stack.Children.Add(new TextBlock
+            {
+                Text = OwnerResources.Bm(),
+                FontSize = 9,
+                TextWrapping = TextWrapping.Wrap,
+                Foreground = (Brush)FindResource(OwnerResources.av()),
+                Margin = new Thickness(0, 6, 0, 0)
+            });
+
+            section.Child = stack;
+            return section;
+        }
+
+        private UIElement BuildConditionalStyles(FieldSettings field)
+        {
+            StackPanel panel = new StackPanel { Margin = new Thickness(0, 4, 0, 0) };
+            DockPanel header = new DockPanel();
+            Button addButton = new Button
+            {
+                Content = OwnerResources.BN(),
+                Width = 18,
+                Height = 18,
+                Padding = new Thickness(0),
+                FontSize = 11,
+                ToolTip = OwnerResources.Bn()
+            };
+            DockPanel.SetDock(addButton, Dock.Right);
+            header.Children.Add(addButton);
+            header.Children.Add(new TextBlock
+            {
+                Text = OwnerResources.BO(),
+                FontSize = 10,
+                FontWeight = FontWeights.SemiBold,
+                Foreground = (Brush)FindResource(OwnerResources.av()),
+                VerticalAlignment = VerticalAlignment.Center
+            });
+            panel.Children.Add(header);
+
+            var list = new StackPanel();
+            panel.Children.Add(list);
+            // The list is passed to the handler so adding a style refreshes only this field's
+            // list.
+            addButton.Click += (s, e) => AddConditionalStyle(field, list);
+            RefreshConditionalStyles(field, list);
+            return panel;
+        }
+
+        private UIElement BuildConditionalStyleEditor(FieldSettings field, ConditionalStyle condition, Action remove)
+        {
+            Border board = new Border
+            {
+                BorderBrush = (Brush)FindResource(OwnerResources.ai()),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(3),
+                Padding = new Thickness(4),
+                Margin = new Thickness(0, 3, 0, 0)
+            };
+
+            var stack = new StackPanel();
+            DockPanel header = new DockPanel();
+            Button removeButton = new Button
+            {
+                Content = OwnerResources.af(),
+                Width = 18,
+                Height = 18,
+                Padding = new Thickness(0),
+                FontSize = 9,
+                Foreground = Brushes.DarkRed,
+                ToolTip = OwnerResources.Bo()
+            };
+            removeButton.Click += (s, e) => remove();
+            DockPanel.SetDock(removeButton, Dock.Right);
+            header.Children.Add(removeButton);
+            header.Children.Add(new TextBlock { Text = OwnerResources.BP(), FontSize = 9, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) });
+            stack.Children.Add(header);
+
+            TextBox whenTextBox = new TextBox
+            {
+                Text = condition.When ?? OwnerResources.f(),
+                FontSize = 10,
+                Height = 22,
+                Margin = new Thickness(0, 2, 0, 0),
+                ToolTip = OwnerResources.Bp()
+            };
+            TextBlock whenStatus = new TextBlock { FontSize = 9, Margin = new Thickness(0, 1, 0, 0) };
+            // The condition text is checked on every keystroke so the status line below reflects
+            // it immediately.
+            whenTextBox.TextChanged += (s, e) => UpdateConditionWhen(condition, whenTextBox, whenStatus);
+            stack.Children.Add(whenTextBox);
+            stack.Children.Add(whenStatus);
+
+            stack.Children.Add(new TextBlock { Text = OwnerResources.BQ(), FontSize = 9, Margin = new Thickness(0, 4, 0, 1), Foreground = (Brush)FindResource(OwnerResources.av()) });
+            WrapPanel toggles = new WrapPanel();
+            // Flags are addressed by index 0 to 4; each toggle reads and writes its own index on
+            // the same condition.
+            AddConditionToggle(toggles, OwnerResources.Bq(), () => GetConditionFlag(condition, 0), on => SetConditionFlag(field, condition, 0, on), OwnerResources.BR());
+            AddConditionToggle(toggles, OwnerResources.Br(), () => GetConditionFlag(condition, 1), on => SetConditionFlag(field, condition, 1, on), OwnerResources.BS());
+            AddConditionToggle(toggles, OwnerResources.Bs(), () => GetConditionFlag(condition, 2), on => SetConditionFlag(field, condition, 2, on), OwnerResources.BT());
+            AddConditionToggle(toggles, OwnerResources.Bt(), () => GetConditionFlag(condition, 3), on => SetConditionFlag(field, condition, 3, on), OwnerResources.BU());
+            AddConditionToggle(toggles, OwnerResources.Bu(), () => GetConditionFlag(condition, 4), on => SetConditionFlag(field, condition, 4, on), OwnerResources.BV());
+            stack.Children.Add(toggles);
+
+            DockPanel colorPanel = new DockPanel { Margin = new Thickness(0, 2, 0, 0) };
+            colorPanel.Children.Add(new TextBlock { Text = OwnerResources.Bv(), FontSize = 9, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) });
+            ComboBox colorCombo = CreateColorCombo(condition.Color, true, color => ApplyConditionColor(field, condition, color));
+            colorCombo.HorizontalAlignment = HorizontalAlignment.Left;
+            colorPanel.Children.Add(colorCombo);
+            stack.Children.Add(colorPanel);
+
+            DockPanel sizePanel = new DockPanel { Margin = new Thickness(0, 2, 0, 0) };
+            sizePanel.Children.Add(new TextBlock { Text = OwnerResources.BW(), FontSize = 9, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) });
+            TextBox sizeBox = new TextBox
+            {
+                Text = condition.FontSize?.ToString(OwnerResources.Bw()) ?? OwnerResources.f(),
+                Width = 40,
+                Height = 20,
+                FontSize = 9,
+                VerticalContentAlignment = VerticalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Left,
+                ToolTip = OwnerResources.BX()
+            };
+            sizeBox.TextChanged += (s, e) => UpdateConditionFontSize(field, condition, sizeBox);
+            sizePanel.Children.Add(sizeBox);
+            stack.Children.Add(sizePanel);
+
+            // The status and toggles are filled once at build time so they match the stored
+            // condition before any edit.
+            RefreshConditionEditor(condition, whenStatus, toggles);
+
+            board.Child = stack;
+            return board;
+        }
+
+        private void HookPreviewEvents()
+        {
+            _labelCanvas.AddFieldRequested += OnAddFieldRequested;
+            _labelCanvas.EditFieldRequested += OnEditFieldRequested;
+            _labelCanvas.SelectionChanged += OnPreviewSelectionChanged;
+            RowsGrid.PreviewMouseRightButtonDown += OnRowsGridRightClick;
+        }
+
+        private void OnAddFieldRequested(object sender, AddFieldRequest request)
+        {
+            FieldSettings field = CreateField(request.Kind);
+            field.XMm = request.XMm;
+            field.YMm = request.YMm;
+            AddField(field);
+            _labelCanvas.SelectOnly(field);
+        }
+
+        private void OnEditFieldRequested(object sender, FieldSettings field)
+        {
+            MainTabs.SelectedIndex = 1;
+            Dispatcher.BeginInvoke(new Action(() => FocusFieldInspector(field)), DispatcherPriority.Loaded);
+        }
+
+        private void UpdateSectionHighlight()
+        {
+            IReadOnlyList<FieldSettings> selection = _labelCanvas.Selection;
+            FieldSettings active = _labelCanvas.Active;
+            foreach (KeyValuePair<FieldSettings, FrameworkElement> entry in _sectionRows)
+            {
+                if (entry.Value is Border border)
+                {
+                    // The active field gets the strongest highlight and a thick left marker; other
+                    // selected fields only get the secondary background.
+                    bool isActive = entry.Key == active;
+                    bool isSelected = selection.Contains(entry.Key);
+                    border.Background = isActive ? _selectedRowBrush : isSelected ? _secondaryRowBrush : Brushes.Transparent;
+                    border.BorderBrush = isActive ? _markerSelectedBrush : _markerBrush;
+                    border.BorderThickness = isActive ? new Thickness(3, 0, 0, 1) : new Thickness(0, 0, 0, 1);
+                }
+            }
+        }
+
+        private static MenuItem CreateMenuItem(string header, Action action, bool enabled = true, string gesture = null)
+        {
+            // An item with no action is always disabled, whatever enabled says.
+            var item = new MenuItem { Header = header, IsEnabled = enabled && action != null };
+            if (gesture != null)
+            {
+                item.InputGestureText = gesture;
+            }
+            if (action != null)
+            {
+                item.Click += (s, e) => action();
+            }
+            return item;
+        }
+
+        private static MenuItem CreateSubmenu(string header, params object[] children)
+        {
+            var item = new MenuItem { Header = header };
+            foreach (object child in children)
+            {
+                item.Items.Add(child);
+            }
+            return item;
+        }
+
+        private ContextMenu BuildFieldContextMenu(FieldSettings field)
+        {
+            ContextMenu menu = new ContextMenu();
+            menu.Items.Add(new MenuItem
+            {
+                Header = OwnerResources.Bx() + field.Label,
+                IsEnabled = false,
+                FontWeight = FontWeights.SemiBold
+            });
+            menu.Items.Add(new Separator());
+
+            // IndexOf returns -1 when the field is not in the template; both move items are then
+            // disabled.
+            int index = _currentTemplate.Fields.IndexOf(field);
+            menu.Items.Add(CreateMenuItem(OwnerResources.BY(), () => MoveField(field, -1), index > 0, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.By(), () => MoveField(field, 1), index >= 0 && index < _currentTemplate.Fields.Count - 1, null));
+            menu.Items.Add(new Separator());
+            menu.Items.Add(CreateSubmenu(OwnerResources.BZ(),
+                CreateAlignItem(field, OwnerResources.Bz(), AlignKind.Left),
+                CreateAlignItem(field, OwnerResources.bA(), AlignKind.CenterH),
+                CreateAlignItem(field, OwnerResources.ba(), AlignKind.Right),
+                new Separator(),
+                CreateAlignItem(field, OwnerResources.bB(), AlignKind.Top),
+                CreateAlignItem(field, OwnerResources.bb(), AlignKind.CenterV),
+                CreateAlignItem(field, OwnerResources.bC(), AlignKind.Bottom)));
+            menu.Items.Add(new Separator());
+            menu.Items.Add(CreateMenuItem(field.Visible ? OwnerResources.bD() : OwnerResources.bc(), () => ToggleFieldVisibility(field), true, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bd(), () => DuplicateField(field), true, null));
+            menu.Items.Add(new Separator());
+            menu.Items.Add(CreateMenuItem(OwnerResources.bE(), () => EditField(field), true, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.be(), () => RemoveField(field), true, null));
+            return menu;
+        }
+
+        private void DuplicateField(FieldSettings field)
+        {
+            // WithFontScale(1f) is used to get a copy at the same font size; the copy then gets a
+            // new id so the two fields stay distinct.
+            FieldSettings copy = field.WithFontScale(1f);
+            // The id suffix is the first six characters of a new GUID, for example a GUID starting
+            // "3f2a9c1e" gives "3f2a9c".
+            copy.Id = OwnerResources.bF() + Guid.NewGuid().ToString(OwnerResources.bf()).Substring(0, 6);
+            // The copy is offset by 2 mm right and down so it does not sit exactly on top of the
+            // original.
+            copy.XMm += 2;
+            copy.YMm += 2;
+            copy.Label = field.Label + OwnerResources.bG();
+            AddField(copy);
+        }
+
+        private void OnRowsGridRightClick(object sender, MouseButtonEventArgs e)
+        {
+            // Right-clicking a row that is not selected makes it the only selection, so the menu
+            // acts on the clicked row; right-clicking a row already in a multi-selection keeps
+            // that selection.
+            DataGridRow clickedRow = ItemsControl.ContainerFromElement(RowsGrid, (DependencyObject)e.OriginalSource) as DataGridRow;
+            if (clickedRow != null && !clickedRow.IsSelected)
+            {
+                RowsGrid.SelectedItem = clickedRow.Item;
+            }
+
+            ContextMenu menu = BuildRowContextMenu(RowsGrid.SelectedItem as LabelRow);
+            menu.PlacementTarget = RowsGrid;
+            menu.Placement = PlacementMode.MousePoint;
+            menu.IsOpen = true;
+
+            // Marking the event handled stops the grid's own right-click handling, so only the
+            // menu built here opens.
+            e.Handled = true;
+        }
+
+        private ContextMenu BuildRowContextMenu(LabelRow row)
+        {
+            ContextMenu menu = new ContextMenu();
+            bool hasRow = row != null;
+            if (hasRow)
+            {
+                menu.Items.Add(new MenuItem { Header = row.DisplayName, IsEnabled = false, FontWeight = FontWeights.SemiBold });
+            }
+            else
+            {
+                menu.Items.Add(new MenuItem { Header = OwnerResources.bg(), IsEnabled = false });
+            }
+            menu.Items.Add(new Separator());
+            menu.Items.Add(CreateMenuItem(OwnerResources.bH(), () => PrintRow(row), hasRow && PrintSelectedButton.IsEnabled, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bh(), () => PrintAll(), PrintAllButton.IsEnabled, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bI(), () => ShowPrintPreview(), true, null));
+            menu.Items.Add(new Separator());
+            menu.Items.Add(CreateMenuItem(OwnerResources.bi(), ShowRowDetails, hasRow, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bJ(), () => AddFilteredToBatch(), _filtered.Count > 0, null));
+            menu.Items.Add(CreateMenuItem(string.Format(OwnerResources.bj(), _printer.Total), () => PrintBatch(), _printer.Total > 0 && !_isPrinting, null));
+            menu.Items.Add(new Separator());
+            menu.Items.Add(CreateSubmenu(OwnerResources.bK(),
+                CreateMenuItem(OwnerResources.bk(), () => AdjustCopies(row, 1), hasRow, null),
+                CreateMenuItem(OwnerResources.bL(), () => AdjustCopies(row, -1), hasRow, null),
+                new Separator(),
+                CreateMenuItem(OwnerResources.bl(), () => SetCopies(row, 1), hasRow, null),
+                CreateMenuItem(OwnerResources.bM(), () => SetCopies(row, 0), hasRow, null)));
+            menu.Items.Add(CreateSubmenu(OwnerResources.bm(),
+                CreateMenuItem(OwnerResources.bN(), () => SetAllCopiesToOne(), true, null),
+                CreateMenuItem(OwnerResources.bn(), () => ClearAllCopies(), true, null)));
+            return menu;
+        }
+
+        private void AdjustCopies(LabelRow row, int delta)
+        {
+            SetCopies(row, row.Copies + delta);
+        }
+
+        private void SetCopies(LabelRow row, int copies)
+        {
+            // Copies are clamped at zero, so decreasing from zero keeps zero.
+            row.Copies = Math.Max(0, copies);
+            // The rows do not notify the grid of copy changes, so the grid is refreshed by hand
+            // before the print summary is recomputed.
+            RowsGrid.Items.Refresh();
+            UpdatePrintSummary();
+        }
+
+        private SelectionSettings RowSelection
+        {
+            // The selection settings are created on first use and stored in the template, so
+            // callers never see null.
+            get
+            {
+                TemplateSettings template = _currentTemplate;
+                return template.Selection ?? (template.Selection = new SelectionSettings());
+            }
+        }
+
+        private void ReloadView()
+        {
+            RefreshColumns();
+            ApplyFilter();
+        }
+
+        private void UpdateTemplateSource()
+        {
+            SourceRef current = _currentTemplate.Source;
+            // The price column only matters for the two warehouse kinds; other kinds store an
+            // empty string so comparing it does not mark the template dirty.
+            string priceColumn = _sourceKind == OwnerResources.bO() || _sourceKind == OwnerResources.bo() ? GetSettings().WarehousePriceColumn : OwnerResources.f();
+            // The bP kind stores its database path instead of the file path, using an empty string
+            // when no path was set.
+            string path = _sourceKind != OwnerResources.bP() ? _sourceFilePath : (_smetalotoPath ?? OwnerResources.f());
+            // The template is marked dirty only when kind, path or price column really changed, so
+            // reloading the same source leaves it clean.
+            if (current != null && current.Kind == _sourceKind && current.Path == path && current.PriceColumn == priceColumn)
+            {
+                return;
+            }
+            _currentTemplate.Source = new SourceRef { Kind = _sourceKind, Path = path, PriceColumn = priceColumn };
+            MarkTemplateDirty();
+        }
+
+        private void LoadWarehouse(MicroinvestConnection connection)
+        {
+            WarehouseSource source = new WarehouseSource { PriceColumn = GetSettings().WarehousePriceColumn };
+            WarehouseQuery query = RowSelection.Warehouse;
+            // With no warehouse query, or a disabled one, the plain load is used instead of the
+            // operations load.
+            bool useOperations = query != null && query.Enabled;
+            Mouse.OverrideCursor = Cursors.Wait;
+            try
+            {
+                Logger.Log(useOperations ? OwnerResources.bQ() : OwnerResources.bp());
+                _rows = useOperations ? source.LoadOperations(query, connection, null) : source.Load(connection, null);
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
+            _sourceFilePath = OwnerResources.f();
+            // A null connection means the local warehouse kind, any connection means the connected
+            // kind; ReloadSource relies on this to reload the same way.
+            _sourceKind = connection == null ? OwnerResources.bO() : OwnerResources.bo();
+            SourceLabel.Text = connection == null ? OwnerResources.bR() : OwnerResources.bq() + connection.Describe();
+            UpdateTemplateSource();
+            ReloadView();
+            Logger.Log(OwnerResources.br(), _rows.Count, SourceLabel.Text);
+            SetStatus(useOperations
+                ? (_rows.Count == 0
+                    ? OwnerResources.bT() + DescribeWarehouseQuery() + OwnerResources.bt()
+                    : string.Format(OwnerResources.bs(), _rows.Count, DescribeWarehouseQuery()))
+                : string.Format(OwnerResources.bS(), _rows.Count, SourceLabel.Text));
+        }
+
+        private void LoadSmetaloto(string dbPath)
+        {
+            SmetalotoSource source = new SmetalotoSource { DbPath = dbPath };
+            Mouse.OverrideCursor = Cursors.Wait;
+            try
+            {
+                Logger.Log(OwnerResources.bU());
+                _rows = source.Load();
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
+            _sourceFilePath = OwnerResources.f();
+            // Blank paths are stored as null so a reload passes null rather than whitespace to the
+            // source.
+            _smetalotoPath = string.IsNullOrWhiteSpace(dbPath) ? null : dbPath;
+            _sourceKind = OwnerResources.bP();
+            SourceLabel.Text = source.Describe();
+            UpdateTemplateSource();
+            ReloadView();
+            Logger.Log(OwnerResources.br(), _rows.Count, SourceLabel.Text);
+            SetStatus(string.Format(OwnerResources.bS(), _rows.Count, SourceLabel.Text)
+                + (source.WeightTemplates.Count > 0 ? string.Format(OwnerResources.bu(), source.WeightTemplates.Count) : OwnerResources.f()));
+        }
+
+        private void ApplyStartupItems()
+        {
+            if (StartupArgs.Items.Count == 0)
+            {
+                return;
+            }
+            // Startup items are matched case-insensitively and duplicates collapse, so an item
+            // given twice counts once in the set but twice in StartupArgs.Items; missing is then
+            // computed from the raw count.
+            var wanted = new HashSet<string>(StartupArgs.Items, StringComparer.OrdinalIgnoreCase);
+            int matched = 0;
+            LabelRow firstMatch = null;
+            foreach (LabelRow row in _rows)
+            {
+                string value = RowFilter.Value(row, OwnerResources.bV());
+                // Rows with an empty value never match, even if an empty item was passed on the
+                // command line.
+                bool isWanted = value.Length > 0 && wanted.Contains(value);
+                // Every loaded row is rewritten: wanted rows get at least one copy even if the
+                // copies argument is zero or negative, and all other rows are reset to zero.
+                row.Copies = isWanted ? Math.Max(1, StartupArgs.Copies) : 0;
+                if (isWanted)
+                {
+                    matched++;
+                    if (firstMatch == null)
+                    {
+                        firstMatch = row;
+                    }
+                }
+            }
+            // The search box is cleared before filtering so matched rows are not hidden by a
+            // previous search text.
+            SearchBox.Clear();
+            ApplyFilter();
+            if (firstMatch != null)
+            {
+                RowsGrid.SelectedItem = firstMatch;
+                RowsGrid.ScrollIntoView(firstMatch);
+            }
+            // This can go negative when the same row value appears on several rows, in which case
+            // no missing count is shown.
+            int missing = StartupArgs.Items.Count - matched;
+            SetStatus(string.Format(OwnerResources.bv(), matched, Math.Max(1, StartupArgs.Copies))
+                + (missing > 0 ? string.Format(OwnerResources.bw(), missing) : OwnerResources.bW()));
+        }
+
+        private void ReloadSource()
+        {
+            try
+            {
+                string kind = _sourceKind;
+                if (kind == OwnerResources.bO())
+                {
+                    LoadWarehouse(null);
+                }
+                else if (kind == OwnerResources.bo())
+                {
+                    LoadWarehouse(GetMicroinvestConnection());
+                }
+                else if (kind == OwnerResources.bP())
+                {
+                    LoadSmetaloto(_smetalotoPath);
+                }
+                else if (_sourceFilePath.Length > 0 && File.Exists(_sourceFilePath))
+                {
+                    LoadExcel(_sourceFilePath);
+                }
+                else
+                {
+                    ReloadView();
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(OwnerResources.bX(), ex);
+                MessageBox.Show(OwnerResources.bx() + ex.Message, OwnerResources.bY(), MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        private bool TryRestoreSource()
+        {
+            // The startup load runs only once; the flag is cleared before loading so a failure
+            // does not retry it on the next restore.
+            if (_pendingStartupLoad)
+            {
+                _pendingStartupLoad = false;
+                try
+                {
+                    LoadSmetaloto(StartupArgs.DbPath);
+                    ApplyStartupItems();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(OwnerResources.by(), ex.Message);
+                    SetStatus(OwnerResources.bZ() + ex.Message);
+                    return false;
+                }
+            }
+
+            SourceRef source = _currentTemplate.Source;
+            if (source == null || string.IsNullOrEmpty(source.Kind))
+            {
+                return false;
+            }
+            if (source.Kind == OwnerResources.bO() || source.Kind == OwnerResources.bo())
+            {
+                // A saved template's price column overrides the global setting and is written
+                // back, so a later warehouse load uses the column the template was saved with. An
+                // empty saved column leaves the setting alone.
+                if (source.PriceColumn.Length > 0 && source.PriceColumn != GetSettings().WarehousePriceColumn)
+                {
+                    GetSettings().WarehousePriceColumn = source.PriceColumn;
+                    _settingsService.Save();
+                    RefreshPriceColumnPicker();
+                }
+            }
+
+            // The kind combo has no separate entry for this kind, so it selects the same entry as
+            // the bO kind; the type combo below tells the two apart.
+            string kindTag = source.Kind == OwnerResources.bP() ? OwnerResources.bO() : source.Kind;
+            foreach (ComboBoxItem item in SourceKindCombo.Items.OfType<ComboBoxItem>())
+            {
+                if ((string)item.Tag == kindTag)
+                {
+                    SourceKindCombo.SelectedItem = item;
+                    break;
+                }
+            }
+            foreach (ComboBoxItem item in SourceTypeCombo.Items.OfType<ComboBoxItem>())
+            {
+                if ((string)item.Tag == (source.Kind == OwnerResources.bP() ? OwnerResources.bP() : OwnerResources.bO()))
+                {
+                    SourceTypeCombo.SelectedItem = item;
+                    break;
+                }
+            }
+
+            try
+            {
+                string kind = source.Kind;
+                if (kind == OwnerResources.bP())
+                {
+                    LoadSmetaloto(source.Path.Length > 0 ? source.Path : null);
+                    return true;
+                }
+                if (kind == OwnerResources.bz())
+                {
+                    if (source.Path.Length > 0 && File.Exists(source.Path))
+                    {
+                        LoadExcel(source.Path);
+                        return true;
+                    }
+                    // The kind is kept even when the file is missing, so a later reload still
+                    // knows which kind of source the template expects.
+                    _sourceKind = OwnerResources.bz();
+                    SetStatus(source.Path.Length == 0 ? OwnerResources.Ca() : OwnerResources.CA() + source.Path);
+                    return false;
+                }
+                if (kind == OwnerResources.bO())
+                {
+                    LoadWarehouse(null);
+                    return true;
+                }
+                if (kind == OwnerResources.bo())
+                {
+                    // A connected warehouse source is not loaded automatically on restore; only
+                    // the kind is remembered and the status tells the user.
+                    _sourceKind = OwnerResources.bo();
+                    SetStatus(OwnerResources.CB());
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(OwnerResources.Cb(), ex.Message);
+                // On failure the saved kind is kept so that ReloadSource can retry the same
+                // source.
+                _sourceKind = source.Kind;
+                SetStatus(OwnerResources.CC() + ex.Message);
+            }
+            return false;
+        }
+
+        private void ApplyFilter()
+        {
+            string query = SearchBox.Text.Trim();
+            IEnumerable<LabelRow> rows = _rows;
+            if (query.Length > 0)
+            {
+                string[] words = GetSettings().SearchAllWords
+                    ? query.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)
+                    : new[] { query };
+                // The words are matched lazily here; the query runs only when RowFilter.Apply
+                // enumerates the sequence, so words must not be changed after this line.
+                rows = rows.Where(row => RowMatchesWords(row, words));
+            }
+            _filtered = RowFilter.Apply(rows, RowSelection.Clauses, -1);
+            if (!string.IsNullOrWhiteSpace(RowSelection.SortBy))
+            {
+                _filtered = RowFilter.Sort(_filtered, RowSelection.SortBy, RowSelection.SortDesc);
+            }
+            // Setting ItemsSource to null first forces the grid to rebind even when the filtered
+            // list is the same instance as before.
+            RowsGrid.ItemsSource = null;
+            RowsGrid.ItemsSource = _filtered;
+            if (_filtered.Count > 0)
+            {
+                RowsGrid.SelectedIndex = 0;
+            }
+            UpdatePrintSummary();
+            if (_rows.Count > 0)
+            {
+                SetStatus(_filtered.Count == _rows.Count
+                    ? string.Format(OwnerResources.CD(), _rows.Count)
+                    : string.Format(OwnerResources.Cc(), _filtered.Count, _rows.Count));
+            }
+        }
+
+        private static bool ContainsIgnoreCase(string text, string value)
+        {
+            // Null or empty text never matches, even for an empty search value.
+            return text != null && text.Length > 0 && text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        private void OnRowSelectionChanged(bool columnsChanged)
+        {
+            // Any change to the row selection marks the template dirty, since the selection is
+            // stored in the template.
+            MarkTemplateDirty();
+            if (columnsChanged)
+            {
+                RefreshColumns();
+            }
+            else
+            {
+                RefreshFilterPanel();
+            }
+            ApplyFilter();
+        }
+
+        private void OnReloadClick(object sender, RoutedEventArgs e)
+        {
+            Mouse.OverrideCursor = Cursors.Wait;
+            try
+            {
+                ReloadSource();
+                // This status replaces the one set by the loaders, including any error status set
+                // by ReloadSource.
+                SetStatus(string.Format(OwnerResources.Cd(), _rows.Count));
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,616 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using Microsoft.Win32;
+using Sollavik.Controls;
+using Sollavik.Dialogs;
+using Sollavik.Licensing;
+using Sollavik.Models;
+using Sollavik.Services;
+
+namespace Sollavik
+{
+    public partial class MainWindow : System.Windows.Window
+    {
+        private Popup batchPopup;
+        private bool updateChecking;
+        private List<WarehouseSource.OperationTypeInfo> warehouseOptions;
+        private Popup secondaryPopup;
+        private TextBlock hintText;
+        private const int ShortListLimit = 30;
+        private const int LongListLimit = 200;
+        private string lastTemplateName;
+        private bool suppressChanges;
+        private bool templateDirty;
+        private bool loadingTemplate;
+        private const string UnsavedTemplateName = "(незаписан етикет)";
+        private Sollavik.Services.UpdateCheck updateCheck;
+        private bool updateAvailable;
+        private bool updateNotified;
+        private Sollavik.Models.LicenseInfo licenseInfo;
+        private Sollavik.Licensing.LicenseStatus licenseState;
+        private bool licensedToPrint;
+        private bool clearAfterPrint;
+        private bool closing;
+
+        /// <summary>
+        /// Reloads the stored batch, then rebuilds the saved-set list and the summary so both
+        /// reflect what was just loaded.
+        /// </summary>
+        private void LoadBatch()
+        {
+            sd.Load();
+            RefreshSetsUi();
+            UpdateSummary();
+        }
+
+        /// <summary>
+        /// Runs during setup and after every batch change, so it must tolerate controls that do not
+        /// exist yet.
+        /// </summary>
+        private void UpdateSummary()
+        {
+            // txtSummary is null until the XAML is loaded, and this can be called before that
+            // happens.
+            if (txtSummary == null)
+                return;
+            // Count is the number of distinct rows and Total is the sum of their copies. For
+            // example, 3 rows with 2, 5 and 1 copies give distinct = 3 and total = 8.
+            int distinct = sd.Count;
+            int total = sd.Total;
+            string sheetPart = Strings.ParseCopiesNone;
+            var sheet = tn?.Sheet;
+            // The sheet estimate only appears when sheet layout is enabled and there is something
+            // to place. Otherwise sheetPart stays as the empty-note string.
+            if (total > 0 && sheet != null && sheet.Enabled)
+            {
+                // The sheet count comes from the label size in millimetres and the total copy
+                // count, not the distinct row count.
+                int sheetCount = SheetLayout.SheetCount(sheet, tn.WidthMm, tn.HeightMm, total);
+                if (sheetCount > 0)
+                    sheetPart = Strings.ParseCopiesPrefix + sheetCount + (sheetCount == 1 ? Strings.ParseCopiesOneSuffix : Strings.ParseCopiesManySuffix);
+            }
+            txtSummary.Text = total == 0 ? Strings.BatchEmptyCount : string.Format(Strings.BatchSummaryFormat, total, distinct, sheetPart);
+            txtSummary.FontWeight = total == 0 ? System.Windows.FontWeights.Normal : System.Windows.FontWeights.Bold;
+            btnAdd.IsEnabled = total > 0 && !licensedToPrint;
+            btnRemove.IsEnabled = distinct > 0;
+            btnEdit.IsEnabled = distinct > 0;
+            UpdateTemplateNameBox();
+        }
+
+        /// <summary>
+        /// Rebuilds the saved-set combo from storage and keeps the previous selection if that name
+        /// still exists.
+        /// </summary>
+        private void RefreshSetsUi()
+        {
+            if (cmbSets == null)
+                return;
+            // Captured before Items.Clear(), because clearing drops the selection.
+            string keep = cmbSets.SelectedItem as string;
+            cmbSets.Items.Clear();
+            foreach (string n in se.Names())
+                cmbSets.Items.Add(n);
+            if (keep != null && cmbSets.Items.Contains(keep))
+                cmbSets.SelectedItem = keep;
+            else if (cmbSets.Items.Count > 0)
+                cmbSets.SelectedIndex = 0;
+            bool any = cmbSets.Items.Count > 0;
+            btnSetOpen.IsEnabled = any;
+            btnSetDelete.IsEnabled = any;
+            cmbSets.IsEnabled = any;
+            // With no saved sets, a placeholder text is added only after the combo has been
+            // disabled. OpenSet and DeleteSet check IsEnabled first, so the placeholder is never
+            // used as a set name.
+            if (!any)
+                cmbSets.Items.Add(Strings.SetEmpty);
+            if (!any)
+                cmbSets.SelectedIndex = 0;
+        }
+
+        private void SaveSet(object sender, RoutedEventArgs e)
+        {
+            if (sd.Count == 0)
+            {
+                SetStatus(Strings.SetBatchEmpty);
+                return;
+            }
+            // A disabled combo holds the placeholder, so in that case the prompt starts from the
+            // empty-note string instead.
+            string keepExisting = (cmbSets.IsEnabled ? cmbSets.SelectedItem as string : null) ?? Strings.ParseCopiesNone;
+            string name = PromptDialog.Ask(this, Strings.SetSaveTitle,
+                string.Format(Strings.SetSavePrompt, sd.Total, sd.Count),
+                keepExisting);
+            if (string.IsNullOrWhiteSpace(name))
+                return;
+            // Sanitizing can strip every character, so the name is checked again after this.
+            name = PrintSets.Sanitize(name);
+            if (name.Length == 0)
+            {
+                SetStatus(Strings.SetBadName);
+                return;
+            }
+            // An existing set with the same name is overwritten only after an explicit Yes.
+            if (se.Exists(name))
+            {
+                if (MessageBox.Show(Strings.SetQuotePrefix + name + Strings.SetReplaceB, Strings.SetSaveTitle,
+                        MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                    return;
+            }
+            try
+            {
+                se.Save(name, sd.Items);
+                // The combo is rebuilt before the new name is selected, so a newly created name is
+                // present in Items.
+                RefreshSetsUi();
+                cmbSets.SelectedItem = name;
+                SetStatus(string.Format(Strings.SetSaved, name, sd.Total, sd.Count));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Strings.SetSaveError + ex.Message, Strings.SetSaveTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// Loads a named set. With an empty batch it replaces the batch directly; otherwise the
+        /// user chooses, and Cancel leaves the batch untouched.
+        /// </summary>
+        private void OpenSet(object sender, RoutedEventArgs e)
+        {
+            if (!cmbSets.IsEnabled || !(cmbSets.SelectedItem is string name))
+                return;
+            var rows = se.Load(name);
+            // A missing set and an empty set are reported the same way.
+            if (rows == null || rows.Count == 0)
+            {
+                SetStatus(Strings.SetQuotePrefix + name + Strings.SetNotExist);
+                return;
+            }
+            // The return value counts the rows matched against the current table. Unmatched rows
+            // are still loaded, and the status notes them as rows - refreshed.
+            int refreshed = PrintSets.Refresh(rows, tl);
+            bool replace = false;
+            if (sd.Count > 0)
+            {
+                MessageBoxResult ans = MessageBox.Show(
+                    string.Format(Strings.OpenSetConfirm, sd.Total) + Environment.NewLine + Environment.NewLine
+                    + Strings.OpenSetLoad + name + Strings.OpenSetQ + Environment.NewLine + Strings.OpenSetYesNoHint,
+                    Strings.SetSaveTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+                if (ans == MessageBoxResult.Cancel)
+                    return;
+                replace = ans == MessageBoxResult.Yes;
+            }
+            if (replace)
+                sd.Add(rows);
+            else
+                sd.Replace(rows);
+            ClosePopup();
+            UpdateSummary();
+            // For example, 10 loaded rows with 7 refreshed report 3 rows without a template.
+            int nofile = rows.Count - refreshed;
+            SetStatus(string.Format(Strings.OpenSetLoaded, name, sd.Total, sd.Count)
+                + (nofile > 0 ? string.Format(Strings.OpenSetNoTemplateNote, nofile) : Strings.ParseCopiesNone)
+                + Strings.OpenSetHint);
+        }
+
+        private void DeleteSet(object sender, RoutedEventArgs e)
+        {
+            if (!cmbSets.IsEnabled || !(cmbSets.SelectedItem is string name))
+                return;
+            if (MessageBox.Show(Strings.SetDeleteConfirm + name + Strings.SetQuestionMark,
+                    Strings.SetSaveTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                return;
+            // Deletes without checking whether this set is the one the current batch came from.
+            se.Delete(name);
+            RefreshSetsUi();
+            SetStatus(Strings.SetQuotePrefix + name + Strings.SetDeletedSuffix);
+        }
+
+        private void AddAll(object sender, RoutedEventArgs e)
+        {
+            AddToBatch(tm, Strings.AllLabels);
+        }
+
+        private void AddSelected(object sender, RoutedEventArgs e)
+        {
+            AddSelectionToBatch();
+        }
+
+        /// <summary>
+        /// Adds the selected rows. Rows whose copy count comes from a per-row expression are
+        /// temporarily given Copies = 1 so they are not skipped.
+        /// </summary>
+        private void AddSelectionToBatch()
+        {
+            List<LabelRow> picked = SelectedRows();
+            if (picked.Count == 0)
+            {
+                SetStatus(Strings.PickLabelRowFirst);
+                return;
+            }
+            // Materialised with ToList so the same rows are reset in finally, even if the Add call
+            // changes something.
+            List<LabelRow> multiCopyPicked = picked.Where(r => r.HasPerRowTabExpr).ToList();
+            foreach (LabelRow r in multiCopyPicked)
+                r.Copies = 1;
+            try
+            {
+                AddToBatch(picked, picked.Count == 1 ? picked[0].DisplayName : picked.Count + Strings.LabelsCount);
+            }
+            finally
+            {
+                // This runs even when AddToBatch throws, so these rows always end with Copies = 0
+                // rather than their earlier value.
+                foreach (LabelRow r in multiCopyPicked)
+                    r.Copies = 0;
+            }
+        }
+
+        /// <summary>
+        /// Returns the selected rows in table order, not click order. The HashSet keeps the lookup
+        /// per row constant-time.
+        /// </summary>
+        private List<LabelRow> SelectedRows()
+        {
+            HashSet<LabelRow> chosen = new HashSet<LabelRow>(tableList.SelectedItems.OfType<LabelRow>());
+            return tm.Where(chosen.Contains).ToList();
+        }
+
+        private void AddToBatch(IEnumerable<LabelRow> rows, string what)
+        {
+            // Add returns how many rows were newly added, and 0 means every row was already in the
+            // batch. In that case the summary is left as it is.
+            int added = sd.Add(rows);
+            if (added == 0)
+            {
+                SetStatus(Strings.NothingNewAdded);
+                return;
+            }
+            UpdateSummary();
+            SetStatus(string.Format(Strings.AddedToListFmt, added, what, sd.Total, sd.Count));
+        }
+
+        private void ClearBatch(object sender, RoutedEventArgs e)
+        {
+            if (sd.Count == 0)
+                return;
+            if (MessageBox.Show(string.Format(Strings.ClearBatchConfirm, sd.Total), Strings.ClearBatchTitle,
+                    MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
+                return;
+            sd.Clear();
+            ClosePopup();
+            UpdateSummary();
+            SetStatus(Strings.BatchCleared);
+        }
+
+        /// <summary>
+        /// Expands the batch into one item per printed copy. For example, rows with 2 and 3 copies
+        /// give items.Count = 5.
+        /// </summary>
+        private void GeneratePdf(object sender, RoutedEventArgs e)
+        {
+            var items = PrintQueue.Expand(sd.Items, -1);
+            if (items.Count == 0)
+            {
+                SetStatus(Strings.BatchEmpty);
+                return;
+            }
+            string sheetNote;
+            SheetSettings sheet = tn.Sheet;
+            if (sheet != null && sheet.Enabled)
+            {
+                // Sheets are estimated from the expanded copy count, so they match the number of
+                // labels actually printed.
+                int sheets = SheetLayout.SheetCount(sheet, tn.WidthMm, tn.HeightMm, items.Count);
+                sheetNote = string.Format(Strings.ToSheetsPrefix, sheets) + (sheets == 1 ? Strings.ToSheetsOneSuffix : Strings.ToSheetsManySuffix);
+            }
+            else
+            {
+                sheetNote = Strings.ParseCopiesNone;
+            }
+            if (MessageBox.Show(string.Format(Strings.GenerateConfirmFormat, items.Count, sd.Count, sheetNote),
+                    Strings.GenerateConfirmTitle, MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
+                return;
+            ClosePopup();
+            Export(items, string.Format(Strings.GeneratedLabelsFormat, items.Count, sd.Count));
+            // When the option is on, the user can still keep the batch. The summary is refreshed
+            // either way.
+            if (clearAfterPrint)
+            {
+                var ask = MessageBox.Show(Strings.ClearBatchAfterPrintAsk,
+                        Strings.ClearBatchTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                if (ask == MessageBoxResult.Yes)
+                    sd.Clear();
+                UpdateSummary();
+            }
+        }
+
+        /// <summary>
+        /// Validates the batch before the file dialog opens, so the user never picks a path for a
+        /// batch that cannot be exported.
+        /// </summary>
+        private void GeneratePdfToFile()
+        {
+            if (sd.Count == 0)
+            {
+                SetStatus(Strings.BatchEmpty);
+                return;
+            }
+            string invalid = ValidateBatch();
+            if (invalid != null)
+            {
+                MessageBox.Show(invalid, Strings.InvalidCodesTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = Strings.GenerateFilter, DefaultExt = Strings.GenerateDefaultExt, FileName = Strings.GenerateDefaultFile };
+            if (dialog.ShowDialog() != true)
+                return;
+            try
+            {
+                bool convert = ShouldConvertForPdf();
+                Logger.Log(Strings.LogExportingPdf, sd.Count, dialog.FileName);
+                th.ExportToPdf(sd.Items, tn, dialog.FileName, convert);
+                // The print counter is increased by the number of distinct rows, and only after
+                // the export call returns without an exception.
+                tf.IncrementPrintCount((uint)sd.Items.Count);
+                RefreshDailyQuotaLabel();
+                SetStatus(Strings.SavedLabelsPdf + Path.GetFileName(dialog.FileName));
+            }
+            catch (Exception ex)
+            {
+                SetStatus(Strings.ErrorPrefix + ex.Message);
+                MessageBox.Show(ex.Message, Strings.SavePdfDialogTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// Setting the field to null makes repeated calls do nothing and lets ToggleBatchPopup
+        /// start fresh.
+        /// </summary>
+        private void ClosePopup()
+        {
+            if (batchPopup != null)
+            {
+                batchPopup.IsOpen = false;
+                batchPopup = null;
+            }
+        }
+
+        private void ShowBatchPopup(object sender, MouseButtonEventArgs e)
+        {
+            if (sd.Count == 0)
+            {
+                SetStatus(Strings.BatchPopupEmpty);
+                return;
+            }
+            ToggleBatchPopup();
+        }
+
+        /// <summary>
+        /// Always rebuilds the popup from scratch. Each remove button calls this again, so the list
+        /// shows the batch after the removal.
+        /// </summary>
+        private void ToggleBatchPopup()
+        {
+            ClosePopup();
+            StackPanel content = new StackPanel { Width = 300 };
+            content.Children.Add(new TextBlock
+            {
+                Text = string.Format(Strings.BatchPopupHeaderFormat, sd.Total, sd.Count),
+                FontWeight = System.Windows.FontWeights.SemiBold, FontSize = 12, Margin = new System.Windows.Thickness(0, 0, 0, 6),
+            });
+            StackPanel rows = new StackPanel();
+            // The loop walks a snapshot (ToList), because the remove handlers change sd.
+            foreach (LabelRow r in sd.Items.ToList())
+            {
+                DockPanel dp = new DockPanel { Margin = new System.Windows.Thickness(0, 1, 0, 1) };
+                Button remove = new Button
+                {
+                    Content = Strings.BatchPopupRemoveContent, FontSize = 11, FontWeight = System.Windows.FontWeights.Bold,
+                    Foreground = System.Windows.Media.Brushes.Firebrick, Padding = new System.Windows.Thickness(5, 0, 5, 0),
+                    BorderThickness = new System.Windows.Thickness(0), Background = System.Windows.Media.Brushes.Transparent,
+                    Cursor = System.Windows.Input.Cursors.Hand, ToolTip = Strings.BatchPopupRemoveTooltip,
+                };
+                LabelRow captured = r;
+                remove.Click += delegate
+                {
+                    sd.Remove(captured);
+                    // Removing the last row closes the popup instead of reopening an empty one.
+                    if (sd.Count == 0)
+                    {
+                        ClosePopup();
+                        UpdateWarehouseControlsVisibility();
+                        SetStatus(Strings.BatchCleared);
+                        return;
+                    }
+                    ToggleBatchPopup();
+                };
+                DockPanel.SetDock(remove, Dock.Right);
+                dp.Children.Add(remove);
+                TextBlock countLabel = new TextBlock
+                {
+                    Text = Strings.CountPrefix + r.Copies, FontSize = 11, FontWeight = System.Windows.FontWeights.Bold,
+                    Margin = new System.Windows.Thickness(6, 0, 4, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                };
+                DockPanel.SetDock(countLabel, Dock.Right);
+                dp.Children.Add(countLabel);
+                dp.Children.Add(new TextBlock
+                {
+                    Text = r.DisplayName, FontSize = 11, TextTrimming = System.Windows.TextTrimming.CharacterEllipsis,
+                    VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                });
+                rows.Children.Add(dp);
+            }
+            content.Children.Add(new ScrollViewer { Content = rows, MaxHeight = 280, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto });
+            StackPanel actions = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new System.Windows.Thickness(0, 8, 0, 0) };
+            Button editSetBtn = new Button { Content = Strings.EditSetAsTemplate, Height = 26, FontSize = 11, Padding = new System.Windows.Thickness(8, 0, 8, 0) };
+            editSetBtn.Click += EditSetAsTemplate;
+            Button clearBtn = new Button { Content = Strings.ClearBatchButton, Height = 26, FontSize = 11, Padding = new System.Windows.Thickness(8, 0, 8, 0), Margin = new System.Windows.Thickness(6, 0, 0, 0) };
+            clearBtn.Click += ClearBatchFromPopup;
+            actions.Children.Add(editSetBtn);
+            actions.Children.Add(clearBtn);
+            content.Children.Add(actions);
+            Border card = new Border
+            {
+                Background = (System.Windows.Media.Brush)FindResource("SurfaceBrush"),
+                BorderBrush = (System.Windows.Media.Brush)FindResource("BorderBr"),
+                BorderThickness = new System.Windows.Thickness(1), CornerRadius = new System.Windows.CornerRadius(6), Padding = new System.Windows.Thickness(10, 8, 10, 8), Child = content,
+                Effect = new System.Windows.Media.Effects.DropShadowEffect { BlurRadius = 10, ShadowDepth = 2, Opacity = 0.25 },
+            };
+            // StaysOpen = false closes the popup when the user clicks outside it. The Closed
+            // handler then runs.
+            batchPopup = new Popup
+            {
+                PlacementTarget = txtSummary, Placement = PlacementMode.Top, StaysOpen = false, AllowsTransparency = true,
+                Child = card, VerticalOffset = -2,
+            };
+            batchPopup.Closed += OnBatchPopupClosed;
+            batchPopup.IsOpen = true;
+        }
+
+        private void ShowBatchMenu(object sender, RoutedEventArgs e)
+        {
+            ContextMenu menu = new ContextMenu { Items =
+            {
+                MkItem(Strings.SaveAsTemplate, SaveBatchAsTemplate),
+                MkItem(Strings.LoadFromFile, LoadTemplateFromFile),
+                new Separator(),
+            } };
+            menu.Items.Add(MkItem(Strings.CheckPresetUpdates, delegate { CheckPresetUpdates(false); }, tk.Governs && !updateChecking));
+            menu.PlacementTarget = (UIElement)sender;
+            menu.Placement = PlacementMode.Bottom;
+            menu.IsOpen = true;
+        }
+
+        /// <summary>
+        /// The suggested name drops the cloud prefix, so an exported copy is not named like a cloud
+        /// template.
+        /// </summary>
+        private void SaveBatchAsTemplate()
+        {
+            string suggest = CloudTemplates.IsCloud(tn.Name) ? tn.Name.Substring(Strings.CloudPrefix.Length)
+                : (string.IsNullOrWhiteSpace(tn.Name) ? Strings.DefaultSettings : tn.Name);
+            string name = PromptDialog.Ask(this, Strings.SaveTemplateTitle, Strings.SaveTemplatePrompt, suggest);
+            if (string.IsNullOrWhiteSpace(name))
+                return;
+            SaveFileDialog dialog = new SaveFileDialog { Filter = Strings.TemplateFileFilter, DefaultExt = Strings.TemplateFileDefaultExt, FileName = PrintSets.Sanitize(name) + Strings.TemplateFileDefaultExt };
+            if (dialog.ShowDialog() != true)
+                return;
+            try
+            {
+                // The exported revision is at least 1, even when the current template has revision
+                // 0 or less.
+                TemplatePackage.Export(tn, name.Trim(), Math.Max(1, tn.PresetRevision), dialog.FileName);
+                SetStatus(Strings.TemplateSaved + Path.GetFileName(dialog.FileName));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Strings.TemplateSaveError + ex.Message, Strings.LoadTemplateTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// The user confirms replacing the current template before the file dialog opens.
+        /// Cancelling the dialog after that leaves the template unchanged.
+        /// </summary>
+        private void LoadTemplateFromFile()
+        {
+            if (!ConfirmTemplateReplacement(Strings.LoadTemplateReplace))
+                return;
+            OpenFileDialog dialog = new OpenFileDialog { Filter = Strings.LoadTemplateFilter };
+            if (dialog.ShowDialog() != true)
+                return;
+            try
+            {
+                TemplatePackage.Meta meta;
+                TemplateSettings loaded = TemplatePackage.Import(dialog.FileName, TemplateService.ImagesDir, Strings.ImportDefaultName, out meta);
+                string name = string.IsNullOrWhiteSpace(meta.Name) ? Path.GetFileNameWithoutExtension(dialog.FileName) : meta.Name;
+                // An imported name equal to a built-in or cloud name gets a suffix, so it cannot
+                // shadow those presets when it is saved.
+                if (TemplatePresets.IsBuiltIn(name) || CloudTemplates.IsCloud(name))
+                    name += Strings.TplNameImportedSuffix;
+                // Saved before it is applied, so the applied template already exists in storage.
+                ti.Save(loaded, name);
+                ApplyTemplate(loaded, name);
+                SetStatus(string.Format(Strings.TemplateLoadedFmt, name, meta.Version));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Strings.TemplateLoadError + ex.Message, Strings.LoadTemplateTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// Starts a background update check. updateChecking blocks a second check while one is
+        /// running.
+        /// </summary>
+        private void CheckPresetUpdates(bool automatic)
+        {
+            var ctx = new PresetUpdateContext { owner = this, automatic = automatic };
+            if (updateChecking)
+                return;
+            if (!tk.Governs)
+            {
+                // Only an automatic check reports the skip. A manual request ends silently, and
+                // the menu item is disabled in that state.
+                if (ctx.automatic)
+                    SetStatus(Strings.PresetUpdatesSkippedOffline);
+                return;
+            }
+            // Set on the UI thread before Task.Run, so a second click cannot start a parallel
+            // check. Execute runs off the UI thread.
+            updateChecking = true;
+            if (ctx.automatic)
+                SetStatus(Strings.CheckingTemplateUpdates);
+            Task.Run(new Action(ctx.Execute));
+        }
+
+        private string SavedCloudTemplateHint()
+        {
+            // The hint appears only for a cloud template whose stored revision is newer than the
+            // one currently in use.
+            if (!CloudTemplates.IsCloud(tn.Name) || sg.Revision(tn.Name) <= tn.PresetRevision)
+                return Strings.ParseCopiesNone;
+            return Strings.SavedCloudUpdateHintA + tn.Name + Strings.SavedCloudUpdateHintB;
+        }
+
+        /// <summary>
+        /// Builds the expression editor for one field: a clear button, a text box, a hint line and
+        /// a tag picker that starts hidden.
+        /// </summary>
+        private UIElement ExpressionRow(FieldSettings field)
+        {
+            PersonalizationRow row = new PersonalizationRow { field = field, owner = this };
+            StackPanel panel = new StackPanel { Margin = new System.Windows.Thickness(0, 4, 0, 0) };
+            DockPanel head = new DockPanel();
+            Button clear = new Button { Content = Strings.ExprClear, Width = 18, Height = 18, Padding = new System.Windows.Thickness(0), FontSize = 10, ToolTip = Strings.ExprClearEmptyTip };
+            DockPanel.SetDock(clear, Dock.Right);
+            head.Children.Add(clear);
+            head.Children.Add(new TextBlock { Text = Strings.ExprLabel, FontSize = 10, FontWeight = System.Windows.FontWeights.SemiBold, Foreground = (System.Windows.Media.Brush)FindResource("AccentGreen"), VerticalAlignment = System.Windows.VerticalAlignment.Center });
+            panel.Children.Add(head);
+            // A null Expression is shown as the empty-note string.
+            row.box = new System.Windows.Controls.TextBox { Text = row.field.Expression ?? Strings.ParseCopiesNone, FontSize = 10, MinHeight = 22, MaxHeight = 60, TextWrapping = System.Windows.TextWrapping.Wrap, AcceptsReturn = false, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto, Margin = new System.Windows.Thickness(0, 2, 0, 0), ToolTip = Strings.ExprTip };
+            panel.Children.Add(row.box);
+            row.hint = new TextBlock { FontSize = 9, TextWrapping = System.Windows.TextWrapping.Wrap, Margin = new System.Windows.Thickness(0, 2, 0, 0) };
+            panel.Children.Add(row.hint);
+            // TextChanged is attached after Text is set, so filling in the initial value does not
+            // trigger Changed. UpdateHint then sets the hint once by hand.
+            row.box.TextChanged += row.Changed;
+            row.UpdateHint();
+            UIElement picker = BuildRowTagPicker(row.box);
+            picker.Visibility = System.Windows.Visibility.Collapsed;
+            row.picker = picker;
+            clear.Click += row.Clear;
+            panel.Children.Add(picker);
+            return panel;
+        }
+    }
+}
