@@ -285,6 +285,6 @@ namespace Sollavik.Models
         /// slot it came from.
         /// </summary>
         public double XMm, YMm; public int Row, Col;
-        public SheetCell(double x, double y, int r, int c) { XMm = x; YMm = y; Row = r; Col = c; }
+        public SheetCell(double xMm, double yMm, int row, int col) { XMm = xMm; YMm = yMm; Row = row; Col = col; }
     }
 }

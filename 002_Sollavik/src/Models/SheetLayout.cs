@@ -78,7 +78,7 @@ public static class SheetLayout
         double pitchY = labelHMm + s.GapYMm;
 
         // Enumerate all cells in fill order.
-        if (s.FillOrder == FillOrder.RowMajor)
+        if (s.FillOrder == SheetFillOrder.RowMajor)
         {
             for (int r = 0; r < rows; r++)
             for (int c = 0; c < cols; c++)

@@ -191,8 +191,12 @@ namespace Sollavik.Services
                 return ExcelFacade.ReadFirstSheet(path);
             if (ext == ".xls")
                 return ExcelFacade.ReadXls(path);
-            if (ext == ".csv")
+            if (ext == ".csv" || ext == ".txt")
                 return ExcelFacade.ReadCsv(path);
+            if (ext == ".xml")
+                return XmlSheetReader.Read(path);
+            if (ext == ".json")
+                return JsonSheetReader.Read(path);
 
             return ReadSheetsClosedXml(path);
         }
@@ -200,7 +204,7 @@ namespace Sollavik.Services
         /// <summary>
         /// Все листы книги через ClosedXML.
         /// </summary>
-        private static IEnumerable<ISheetLike> ReadSheetsClosedXml(string path)
+        internal static IEnumerable<ISheetLike> ReadSheetsClosedXml(string path)
         {
             // Because of yield, the workbook is disposed only when enumeration finishes or the
             // consumer stops early. Nothing here catches an exception thrown while opening it,

@@ -23,7 +23,7 @@ public sealed class SmetalotoSource
     {
         try
         {
-            SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_winsqlite3());
+            SQLitePCL.Batteries_V2.Init();
         }
         catch (Exception ex)
         {
@@ -75,7 +75,7 @@ public sealed class SmetalotoSource
 
     public string Describe()
     {
-        return "База: " + Path.GetFileName(string.IsNullOrEmpty(DbPath) ? DefaultDbPath() : DbPath) + ")";
+        return "База: " + Path.GetFileName(string.IsNullOrEmpty(DbPath) ? DefaultDbPath() : DbPath);
     }
 
     /// <summary>
@@ -101,7 +101,12 @@ public sealed class SmetalotoSource
             var keptByGoodKey = new Dictionary<long, LabelRow>();
             using (var cmd = con.CreateCommand())
             {
-                cmd.CommandText = "SELECT GoodKey, kod1, Marchandise, TsenaAngaro, bulstat, Nomgroup, nomer, is_delet FROM VarMarchandise";
+                // The optional columns come from mgrupi, joined by the goods' group.
+                string optional = "";
+                foreach (string column in new[] { "Imegroup", "chasti", "enimage", "numvarsticker" })
+                    if (groupCols.Contains(column)) optional += ", m." + column;
+                cmd.CommandText = "SELECT v.GoodKey, v.kod1, v.Marchandise, v.TsenaAngaro, v.bulstat, v.Nomgroup, v.nomer, v.is_delet" + optional
+                    + " FROM VarMarchandise v" + (optional.Length > 0 ? " LEFT JOIN mgrupi m ON m.Nomgroup = v.Nomgroup" : "");
                 using (var r = cmd.ExecuteReader())
                 {
                     int ordKey = r.GetOrdinal("GoodKey");
@@ -263,8 +268,8 @@ public sealed class SmetalotoSource
                     while (r.Read())
                     {
                         long key = r.GetInt64(0);
-                        string igroup = r.IsDBNull(1) ? string.Empty : r.GetString(1).Trim();
-                        long ownGroupId = r.IsDBNull(2) ? 0 : r.GetInt64(2);
+                        string igroup = r.IsDBNull(2) ? string.Empty : r.GetString(2).Trim();
+                        long ownGroupId = r.IsDBNull(3) ? 0 : r.GetInt64(3);
                         if (igroup.Length == 0)
                             continue;
                         if (!best.TryGetValue(key, out var cur) || (cur.OwnGroupId != 0 && ownGroupId == 0))

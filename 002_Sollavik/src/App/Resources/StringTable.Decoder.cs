@@ -8,12 +8,18 @@ namespace App.Resources
 
         internal static string DecryptString(int index, int start, int length)
         {
-            return Cache[index] = string.Empty;
+            return string.Empty;
+        }
+
+        /// <summary>A hidden string of a holder class (oa.rp, International, OwnerResources).</summary>
+        internal static string Hidden()
+        {
+            return DecryptString(0, 0, 0);
         }
 
         public static string F()
         {
-            return DecryptString(0, 0, 0);
+            return Hidden();
         }
     }
 }
