@@ -699,7 +699,7 @@ namespace Sollavik
 
             // Extra columns come only from the rows loaded now; with no rows loaded the list holds
             // just the built-in fields. Distinct keeps a column found in many rows to one entry.
-            foreach (string name in _rows.SelectMany(r => r.Extra.Keys).Distinct()
+            foreach (string name in _rows.SelectMany(r => r.Extras.Keys).Distinct()
                          .OrderBy(n => n, StringComparer.CurrentCulture))
                 applicable.Add(new BindingItem { Name = name, Display = name });
 

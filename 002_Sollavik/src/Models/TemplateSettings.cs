@@ -70,7 +70,7 @@ namespace Sollavik.Models
 
         public bool AutoBatch { get; set; } = true;
         /// <summary>Шаблон номера партии.</summary>
-        public string BatchFormat { get; set; } = "yyMMdd";
+        public string BatchFormat { get; set; } = "{0:yyMMdd}";
 
         public string CompanyAddress { get; set; } = "";
         public string DefaultManufacturer { get; set; } = "";
@@ -191,7 +191,7 @@ namespace Sollavik.Models
                 // вертикальная строка у левого края
                 new FieldSettings { Id = "SideText", Label = "Боковой текст", Visible = true,
                     XMm = 1.4, YMm = 1.5, WidthMm = 3.8, HeightMm = 32, Rotation = 270, FontSize = 7,
-                    Expression = "Текст" },
+                    Expression = "{Текст}" },
                 new FieldSettings { Id = "Logo", Label = "Логотип", Visible = true,
                     FieldType = FieldType.Image, ImagePath = logoPath, ImageFill = false,
                     XMm = 6.3, YMm = 1.7, WidthMm = 42.2, HeightMm = 11.2 },
@@ -201,7 +201,7 @@ namespace Sollavik.Models
                     Binding = FieldNames.ProductName },
                 new FieldSettings { Id = "Weight", Label = "Вес", Visible = true,
                     XMm = 5.8, YMm = 22.8, WidthMm = 42, HeightMm = 10.4, FontSize = 19, Bold = true,
-                    RightAlign = true, AutoShrink = true, Expression = "Вес", Suffix = " кг", SuffixScale = 0.45f }
+                    RightAlign = true, AutoShrink = true, Expression = "{Вес}", Suffix = " кг", SuffixScale = 0.45f }
             };
         }
 
@@ -283,7 +283,7 @@ namespace Sollavik.Models
                     Binding = FieldNames.ProductName },
                 new FieldSettings { Id = WellazaFieldNames.Weight, Label = "Вес", Visible = true,
                     XMm = 2.5, YMm = 29.2, WidthMm = 60, HeightMm = 8.5, FontSize = kg, Bold = true,
-                    Center = true, AutoShrink = true, Expression = "Вес*1000", Suffix = " грамм", SuffixScale = 0.55f }
+                    Center = true, AutoShrink = true, Expression = "{Вес}*1000", Suffix = " грамм", SuffixScale = 0.55f }
             };
         }
 
@@ -327,7 +327,7 @@ namespace Sollavik.Models
                     XMm = 25, YMm = 15.5, WidthMm = 31, HeightMm = 17 },
                 new FieldSettings { Id = GalrozaFieldNames.PostponeDate, Label = "Вес", Visible = true,
                     XMm = 3, YMm = 33.5, WidthMm = 53, HeightMm = 8, FontSize = 17, Bold = true,
-                    AutoShrink = true, Expression = "Срок годности", Suffix = "", SuffixScale = 0.4f }
+                    AutoShrink = true, Expression = "{Срок годности}", Suffix = "", SuffixScale = 0.4f }
             };
         }
 
