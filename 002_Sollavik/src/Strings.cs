@@ -21,5 +21,9 @@ namespace Sollavik
         public static string ElicomPresetName() => "Elicom: prefiks 3, kod 4, waga 5";
         public static string ElicomPresetPrefix() => "220";
         public static string ElicomAlternatePrefix() => "221";
+
+        // ----- [E] Szablony z chmury -----
+        /// <summary>Przedrostek nazw szablonów z chmury (CloudTemplates.IsCloud).</summary>
+        public static string CloudPrefix => "☁ ";
     }
 }

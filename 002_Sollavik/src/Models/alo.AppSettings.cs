@@ -16,6 +16,9 @@ namespace Sollavik.Models
         public ProductionDateMode ProductionDateMode { get; set; } = ProductionDateMode.Today;
         public string FixedProductionDate { get; set; } = "";
         public string UpdateHighWater { get; set; }
+        // Адреса манифеста обновлений и облачного сервиса шаблонов; пусто — не заданы.
+        public string UpdateManifestUrl { get; set; } = "";
+        public string CloudTemplatesUrl { get; set; } = "";
 
         public void ApplyTo(TemplateSettings t)
         {

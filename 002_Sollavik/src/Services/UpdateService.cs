@@ -3,7 +3,7 @@ using System.Reflection;
 namespace Sollavik.Services
 {
     /// <summary>Версия программы и проверка обновлений.</summary>
-    public static class UpdateService
+    public static partial class UpdateService
     {
         public static string CurrentVersion => Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? "";
     }
