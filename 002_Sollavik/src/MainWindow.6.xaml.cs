@@ -9,7 +9,7 @@ using Microsoft.Win32;
 using Sollavik.Controls;
 using Sollavik.Models;
 using Sollavik.Services;
-using Sollavik.Services.WarehouseSource;
+using static Sollavik.Services.WarehouseSource;
 
 namespace Sollavik
 {
