@@ -54,14 +54,14 @@ namespace Sollavik
             {
                 AddToken(stack, target, OwnerResources.Bh() + name + OwnerResources.BI(), OwnerResources.Bh() + name + OwnerResources.BI(), description);
             }
-            foreach (string column in _rows.SelectMany(row => ExtraColumnNames(row)).Distinct().Take(6))
+            foreach (string column in _rows.SelectMany(row => row.Extras.Keys).Distinct().Take(6))
             {
                 AddToken(stack, target, OwnerResources.Bh() + column + OwnerResources.BI(), OwnerResources.Bh() + column + OwnerResources.BI(), OwnerResources.Bi());
             }
 
             // At most eight fields are offered as references; the heading is left out when no
             // field qualifies.
-            List<FieldSettings> fields = _currentTemplate.Fields.Where(field => IsTokenField(field)).Take(8).ToList();
+            List<FieldSettings> fields = _template.Fields.Where(field => IsTokenField(field)).Take(8).ToList();
             if (fields.Count > 0)
             {
                 AddTokenHeading(stack, OwnerResources.BJ());
@@ -74,7 +74,7 @@ namespace Sollavik
 
             AddTokenHeading(stack, OwnerResources.BL());
             StartTokenRow(stack);
-            foreach (var (name, usage, description) in TextFunctions.Catalog)
+            foreach (var (name, usage, description) in FunctionEvaluator.FunctionCatalog)
             {
                 AddToken(stack, target, name, name + OwnerResources.Bl(), usage + OwnerResources.BM() + description);
             }
@@ -183,7 +183,7 @@ namespace Sollavik
 
             DockPanel colorPanel = new DockPanel { Margin = new Thickness(0, 2, 0, 0) };
             colorPanel.Children.Add(new TextBlock { Text = OwnerResources.Bv(), FontSize = 9, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) });
-            ComboBox colorCombo = CreateColorCombo(condition.Color, true, color => ApplyConditionColor(field, condition, color));
+            ComboBox colorCombo = ColorPicker(condition.Color, true, color => ApplyConditionColor(field, condition, color));
             colorCombo.HorizontalAlignment = HorizontalAlignment.Left;
             colorPanel.Children.Add(colorCombo);
             stack.Children.Add(colorPanel);
@@ -214,10 +214,10 @@ namespace Sollavik
 
         private void HookPreviewEvents()
         {
-            _labelCanvas.AddFieldRequested += OnAddFieldRequested;
-            _labelCanvas.EditFieldRequested += OnEditFieldRequested;
-            _labelCanvas.SelectionChanged += OnPreviewSelectionChanged;
-            RowsGrid.PreviewMouseRightButtonDown += OnRowsGridRightClick;
+            templatePreview.AddFieldRequested += OnAddFieldRequested;
+            templatePreview.EditFieldRequested += OnEditFieldRequested;
+            templatePreview.SelectionChanged += OnPreviewSelectionChanged;
+            tableList.PreviewMouseRightButtonDown += OnRowsGridRightClick;
         }
 
         private void OnAddFieldRequested(object sender, AddFieldRequest request)
@@ -226,20 +226,20 @@ namespace Sollavik
             field.XMm = request.XMm;
             field.YMm = request.YMm;
             AddField(field);
-            _labelCanvas.SelectOnly(field);
+            templatePreview.SelectOnly(field);
         }
 
         private void OnEditFieldRequested(object sender, FieldSettings field)
         {
-            MainTabs.SelectedIndex = 1;
+            mainTabControl.SelectedIndex = 1;
             Dispatcher.BeginInvoke(new Action(() => FocusFieldInspector(field)), DispatcherPriority.Loaded);
         }
 
         private void UpdateSectionHighlight()
         {
-            IReadOnlyList<FieldSettings> selection = _labelCanvas.Selection;
-            FieldSettings active = _labelCanvas.Active;
-            foreach (KeyValuePair<FieldSettings, FrameworkElement> entry in _sectionRows)
+            IReadOnlyList<FieldSettings> selection = templatePreview.Selection;
+            FieldSettings active = templatePreview.Active;
+            foreach (KeyValuePair<FieldSettings, FrameworkElement> entry in _targetCells)
             {
                 if (entry.Value is Border border)
                 {
@@ -247,8 +247,8 @@ namespace Sollavik
                     // selected fields only get the secondary background.
                     bool isActive = entry.Key == active;
                     bool isSelected = selection.Contains(entry.Key);
-                    border.Background = isActive ? _selectedRowBrush : isSelected ? _secondaryRowBrush : Brushes.Transparent;
-                    border.BorderBrush = isActive ? _markerSelectedBrush : _markerBrush;
+                    border.Background = isActive ? CardActive : isSelected ? CardNormal : Brushes.Transparent;
+                    border.BorderBrush = isActive ? CardBorderActive : CardBorder;
                     border.BorderThickness = isActive ? new Thickness(3, 0, 0, 1) : new Thickness(0, 0, 0, 1);
                 }
             }
@@ -292,9 +292,9 @@ namespace Sollavik
 
             // IndexOf returns -1 when the field is not in the template; both move items are then
             // disabled.
-            int index = _currentTemplate.Fields.IndexOf(field);
+            int index = _template.Fields.IndexOf(field);
             menu.Items.Add(CreateMenuItem(OwnerResources.BY(), () => MoveField(field, -1), index > 0, null));
-            menu.Items.Add(CreateMenuItem(OwnerResources.By(), () => MoveField(field, 1), index >= 0 && index < _currentTemplate.Fields.Count - 1, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.By(), () => MoveField(field, 1), index >= 0 && index < _template.Fields.Count - 1, null));
             menu.Items.Add(new Separator());
             menu.Items.Add(CreateSubmenu(OwnerResources.BZ(),
                 CreateAlignItem(field, OwnerResources.Bz(), AlignKind.Left),
@@ -308,7 +308,7 @@ namespace Sollavik
             menu.Items.Add(CreateMenuItem(field.Visible ? OwnerResources.bD() : OwnerResources.bc(), () => ToggleFieldVisibility(field), true, null));
             menu.Items.Add(CreateMenuItem(OwnerResources.bd(), () => DuplicateField(field), true, null));
             menu.Items.Add(new Separator());
-            menu.Items.Add(CreateMenuItem(OwnerResources.bE(), () => EditField(field), true, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bE(), () => OnEditFieldRequested(this, field), true, null));
             menu.Items.Add(CreateMenuItem(OwnerResources.be(), () => RemoveField(field), true, null));
             return menu;
         }
@@ -334,14 +334,14 @@ namespace Sollavik
             // Right-clicking a row that is not selected makes it the only selection, so the menu
             // acts on the clicked row; right-clicking a row already in a multi-selection keeps
             // that selection.
-            DataGridRow clickedRow = ItemsControl.ContainerFromElement(RowsGrid, (DependencyObject)e.OriginalSource) as DataGridRow;
+            DataGridRow clickedRow = ItemsControl.ContainerFromElement(tableList, (DependencyObject)e.OriginalSource) as DataGridRow;
             if (clickedRow != null && !clickedRow.IsSelected)
             {
-                RowsGrid.SelectedItem = clickedRow.Item;
+                tableList.SelectedItem = clickedRow.Item;
             }
 
-            ContextMenu menu = BuildRowContextMenu(RowsGrid.SelectedItem as LabelRow);
-            menu.PlacementTarget = RowsGrid;
+            ContextMenu menu = BuildRowContextMenu(tableList.SelectedItem as LabelRow);
+            menu.PlacementTarget = tableList;
             menu.Placement = PlacementMode.MousePoint;
             menu.IsOpen = true;
 
@@ -363,13 +363,13 @@ namespace Sollavik
                 menu.Items.Add(new MenuItem { Header = OwnerResources.bg(), IsEnabled = false });
             }
             menu.Items.Add(new Separator());
-            menu.Items.Add(CreateMenuItem(OwnerResources.bH(), () => PrintRow(row), hasRow && PrintSelectedButton.IsEnabled, null));
-            menu.Items.Add(CreateMenuItem(OwnerResources.bh(), () => PrintAll(), PrintAllButton.IsEnabled, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bH(), () => DebugLayer_Click(null, null), hasRow && PrintSelectedButton.IsEnabled, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bh(), () => Print_Click(null, null), PrintAllButton.IsEnabled, null));
             menu.Items.Add(CreateMenuItem(OwnerResources.bI(), () => ShowPrintPreview(), true, null));
             menu.Items.Add(new Separator());
             menu.Items.Add(CreateMenuItem(OwnerResources.bi(), ShowRowDetails, hasRow, null));
-            menu.Items.Add(CreateMenuItem(OwnerResources.bJ(), () => AddFilteredToBatch(), _filtered.Count > 0, null));
-            menu.Items.Add(CreateMenuItem(string.Format(OwnerResources.bj(), _printer.Total), () => PrintBatch(), _printer.Total > 0 && !_isPrinting, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bJ(), () => AddToBatch(_filtered, Strings.AllLabels), _filtered.Count > 0, null));
+            menu.Items.Add(CreateMenuItem(string.Format(OwnerResources.bj(), _batch.Total), () => GeneratePdf(null, null), _batch.Total > 0 && !_isPrinting, null));
             menu.Items.Add(new Separator());
             menu.Items.Add(CreateSubmenu(OwnerResources.bK(),
                 CreateMenuItem(OwnerResources.bk(), () => AdjustCopies(row, 1), hasRow, null),
@@ -378,8 +378,8 @@ namespace Sollavik
                 CreateMenuItem(OwnerResources.bl(), () => SetCopies(row, 1), hasRow, null),
                 CreateMenuItem(OwnerResources.bM(), () => SetCopies(row, 0), hasRow, null)));
             menu.Items.Add(CreateSubmenu(OwnerResources.bm(),
-                CreateMenuItem(OwnerResources.bN(), () => SetAllCopiesToOne(), true, null),
-                CreateMenuItem(OwnerResources.bn(), () => ClearAllCopies(), true, null)));
+                CreateMenuItem(OwnerResources.bN(), () => SetAllCopies(1), true, null),
+                CreateMenuItem(OwnerResources.bn(), () => SetAllCopies(0), true, null)));
             return menu;
         }
 
@@ -394,8 +394,8 @@ namespace Sollavik
             row.Copies = Math.Max(0, copies);
             // The rows do not notify the grid of copy changes, so the grid is refreshed by hand
             // before the print summary is recomputed.
-            RowsGrid.Items.Refresh();
-            UpdatePrintSummary();
+            tableList.Items.Refresh();
+            UpdateTotal();
         }
 
         private SelectionSettings RowSelection
@@ -404,7 +404,7 @@ namespace Sollavik
             // callers never see null.
             get
             {
-                TemplateSettings template = _currentTemplate;
+                TemplateSettings template = _template;
                 return template.Selection ?? (template.Selection = new SelectionSettings());
             }
         }
@@ -417,10 +417,10 @@ namespace Sollavik
 
         private void UpdateTemplateSource()
         {
-            SourceRef current = _currentTemplate.Source;
+            SourceRef current = _template.Source;
             // The price column only matters for the two warehouse kinds; other kinds store an
             // empty string so comparing it does not mark the template dirty.
-            string priceColumn = _sourceKind == OwnerResources.bO() || _sourceKind == OwnerResources.bo() ? GetSettings().WarehousePriceColumn : OwnerResources.f();
+            string priceColumn = _sourceKind == OwnerResources.bO() || _sourceKind == OwnerResources.bo() ? Settings.WarehousePriceColumn : OwnerResources.f();
             // The bP kind stores its database path instead of the file path, using an empty string
             // when no path was set.
             string path = _sourceKind != OwnerResources.bP() ? _sourceFilePath : (_smetalotoPath ?? OwnerResources.f());
@@ -430,13 +430,13 @@ namespace Sollavik
             {
                 return;
             }
-            _currentTemplate.Source = new SourceRef { Kind = _sourceKind, Path = path, PriceColumn = priceColumn };
+            _template.Source = new SourceRef { Kind = _sourceKind, Path = path, PriceColumn = priceColumn };
             MarkTemplateDirty();
         }
 
         private void LoadWarehouse(MicroinvestConnection connection)
         {
-            WarehouseSource source = new WarehouseSource { PriceColumn = GetSettings().WarehousePriceColumn };
+            WarehouseSource source = new WarehouseSource { PriceColumn = Settings.WarehousePriceColumn };
             WarehouseQuery query = RowSelection.Warehouse;
             // With no warehouse query, or a disabled one, the plain load is used instead of the
             // operations load.
@@ -524,12 +524,12 @@ namespace Sollavik
             }
             // The search box is cleared before filtering so matched rows are not hidden by a
             // previous search text.
-            SearchBox.Clear();
+            tableFilterBox.Clear();
             ApplyFilter();
             if (firstMatch != null)
             {
-                RowsGrid.SelectedItem = firstMatch;
-                RowsGrid.ScrollIntoView(firstMatch);
+                tableList.SelectedItem = firstMatch;
+                tableList.ScrollIntoView(firstMatch);
             }
             // This can go negative when the same row value appears on several rows, in which case
             // no missing count is shown.
@@ -549,7 +549,7 @@ namespace Sollavik
                 }
                 else if (kind == OwnerResources.bo())
                 {
-                    LoadWarehouse(GetMicroinvestConnection());
+                    LoadWarehouse(WarehouseConnection());
                 }
                 else if (kind == OwnerResources.bP())
                 {
@@ -557,7 +557,7 @@ namespace Sollavik
                 }
                 else if (_sourceFilePath.Length > 0 && File.Exists(_sourceFilePath))
                 {
-                    LoadExcel(_sourceFilePath);
+                    OpenDataFile(_sourceFilePath);
                 }
                 else
                 {
@@ -592,7 +592,7 @@ namespace Sollavik
                 }
             }
 
-            SourceRef source = _currentTemplate.Source;
+            SourceRef source = _template.Source;
             if (source == null || string.IsNullOrEmpty(source.Kind))
             {
                 return false;
@@ -602,11 +602,11 @@ namespace Sollavik
                 // A saved template's price column overrides the global setting and is written
                 // back, so a later warehouse load uses the column the template was saved with. An
                 // empty saved column leaves the setting alone.
-                if (source.PriceColumn.Length > 0 && source.PriceColumn != GetSettings().WarehousePriceColumn)
+                if (source.PriceColumn.Length > 0 && source.PriceColumn != Settings.WarehousePriceColumn)
                 {
-                    GetSettings().WarehousePriceColumn = source.PriceColumn;
+                    Settings.WarehousePriceColumn = source.PriceColumn;
                     _settingsService.Save();
-                    RefreshPriceColumnPicker();
+                    LoadPriceGroups();
                 }
             }
 
@@ -642,7 +642,7 @@ namespace Sollavik
                 {
                     if (source.Path.Length > 0 && File.Exists(source.Path))
                     {
-                        LoadExcel(source.Path);
+                        OpenDataFile(source.Path);
                         return true;
                     }
                     // The kind is kept even when the file is missing, so a later reload still
@@ -678,11 +678,11 @@ namespace Sollavik
 
         private void ApplyFilter()
         {
-            string query = SearchBox.Text.Trim();
+            string query = tableFilterBox.Text.Trim();
             IEnumerable<LabelRow> rows = _rows;
             if (query.Length > 0)
             {
-                string[] words = GetSettings().SearchAllWords
+                string[] words = Settings.SearchAllWords
                     ? query.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)
                     : new[] { query };
                 // The words are matched lazily here; the query runs only when RowFilter.Apply
@@ -696,13 +696,13 @@ namespace Sollavik
             }
             // Setting ItemsSource to null first forces the grid to rebind even when the filtered
             // list is the same instance as before.
-            RowsGrid.ItemsSource = null;
-            RowsGrid.ItemsSource = _filtered;
+            tableList.ItemsSource = null;
+            tableList.ItemsSource = _filtered;
             if (_filtered.Count > 0)
             {
-                RowsGrid.SelectedIndex = 0;
+                tableList.SelectedIndex = 0;
             }
-            UpdatePrintSummary();
+            UpdateTotal();
             if (_rows.Count > 0)
             {
                 SetStatus(_filtered.Count == _rows.Count
@@ -747,6 +747,258 @@ namespace Sollavik
             {
                 Mouse.OverrideCursor = null;
             }
+        }
+
+        // The rows the grid shows: the loaded rows after the search words, the filter clauses and
+        // the sort (ApplyFilter).
+        private List<LabelRow> _filtered = new List<LabelRow>();
+        // Where the loaded rows came from: the kind tag, the data file (empty for the other kinds)
+        // and the Smetaloto database (null means its default path).
+        private string _sourceKind = OwnerResources.f();
+        private string _sourceFilePath = OwnerResources.f();
+        private string _smetalotoPath;
+        // --dbpath or --items on the command line: TryRestoreSource loads that database once and
+        // marks the items.
+        private bool _pendingStartupLoad = StartupArgs.DbPath != null || StartupArgs.Items.Count > 0;
+
+        private static bool IsTokenField(FieldSettings field)
+        {
+            // Only fields that hold text can be referenced from another field's expression.
+            return field.FieldType == FieldType.Text || field.FieldType == FieldType.StaticText;
+        }
+
+        private static void AddTokenHeading(Panel panel, string text)
+        {
+            panel.Children.Add(new TextBlock { Text = text, FontSize = 9, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 4, 0, 1) });
+        }
+
+        private static void StartTokenRow(Panel panel)
+        {
+            panel.Children.Add(new WrapPanel());
+        }
+
+        private static void AddToken(Panel panel, TextBox target, string text, string insert, string tip)
+        {
+            // Tokens go into the row started last; a click inserts the token at the caret.
+            WrapPanel row = panel.Children.OfType<WrapPanel>().Last();
+            Button token = new Button { Content = text, FontSize = 9, Padding = new Thickness(3, 0, 3, 0), Margin = new Thickness(0, 0, 2, 2), ToolTip = tip };
+            token.Click += (s, e) =>
+            {
+                int caret = target.CaretIndex;
+                target.Text = target.Text.Insert(caret, insert);
+                target.CaretIndex = caret + insert.Length;
+                target.Focus();
+            };
+            row.Children.Add(token);
+        }
+
+        private void AddConditionalStyle(FieldSettings field, StackPanel list)
+        {
+            (field.Conditions ??= new List<ConditionalStyle>()).Add(new ConditionalStyle());
+            RefreshConditionalStyles(field, list);
+            PushToPreview();
+        }
+
+        private void RefreshConditionalStyles(FieldSettings field, StackPanel list)
+        {
+            list.Children.Clear();
+            // A template read from JSON can carry no list at all.
+            foreach (ConditionalStyle condition in (field.Conditions ?? new List<ConditionalStyle>()).ToList())
+            {
+                ConditionalStyle captured = condition;
+                list.Children.Add(BuildConditionalStyleEditor(field, captured, () =>
+                {
+                    field.Conditions.Remove(captured);
+                    RefreshConditionalStyles(field, list);
+                    PushToPreview();
+                }));
+            }
+        }
+
+        private static void RefreshConditionEditor(ConditionalStyle condition, TextBlock status, WrapPanel toggles)
+        {
+            // The status line shows what the condition cannot parse, otherwise what the rule does.
+            string error = ExpressionEngine.Validate(condition.When);
+            status.Text = error ?? condition.Describe();
+            status.Foreground = error != null ? Brushes.DarkRed : Brushes.Gray;
+            foreach (CheckBox toggle in toggles.Children.OfType<CheckBox>())
+            {
+                if (toggle.Tag is Func<bool?> read)
+                {
+                    toggle.IsChecked = read();
+                }
+            }
+        }
+
+        private void UpdateConditionWhen(ConditionalStyle condition, TextBox box, TextBlock status)
+        {
+            condition.When = box.Text.Trim().Length == 0 ? null : box.Text;
+            string error = ExpressionEngine.Validate(condition.When);
+            status.Text = error ?? condition.Describe();
+            status.Foreground = error != null ? Brushes.DarkRed : Brushes.Gray;
+            PushToPreview();
+        }
+
+        private void UpdateConditionFontSize(FieldSettings field, ConditionalStyle condition, TextBox box)
+        {
+            // An empty box clears the override; text that is not a positive number is ignored.
+            if (box.Text.Trim().Length == 0)
+            {
+                condition.FontSize = null;
+            }
+            else if (float.TryParse(box.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float size) && size > 0)
+            {
+                condition.FontSize = size;
+            }
+            else
+            {
+                return;
+            }
+            PushToPreview();
+        }
+
+        private static void AddConditionToggle(Panel panel, string text, Func<bool?> read, Action<bool?> write, string tip)
+        {
+            // Three states: on, off, or not touched by the rule (null).
+            CheckBox toggle = new CheckBox { Content = text, IsThreeState = true, IsChecked = read(), FontSize = 9, Margin = new Thickness(0, 0, 6, 0), ToolTip = tip, Tag = read };
+            toggle.Click += (s, e) => write(toggle.IsChecked);
+            panel.Children.Add(toggle);
+        }
+
+        private static bool? GetConditionFlag(ConditionalStyle condition, int flag)
+        {
+            switch (flag)
+            {
+                case 0: return condition.Bold;
+                case 1: return condition.Italic;
+                case 2: return condition.Underline;
+                case 3: return condition.Hide;
+                default: return condition.Uppercase;
+            }
+        }
+
+        private void SetConditionFlag(FieldSettings field, ConditionalStyle condition, int flag, bool? on)
+        {
+            switch (flag)
+            {
+                case 0: condition.Bold = on; break;
+                case 1: condition.Italic = on; break;
+                case 2: condition.Underline = on; break;
+                case 3: condition.Hide = on; break;
+                default: condition.Uppercase = on; break;
+            }
+            PushToPreview();
+        }
+
+        private void ApplyConditionColor(FieldSettings field, ConditionalStyle condition, string color)
+        {
+            condition.Color = color;
+            PushToPreview();
+        }
+
+        private MenuItem CreateAlignItem(FieldSettings field, string header, AlignKind kind)
+        {
+            // Aligns the field to the label's edges or centre lines, in millimetres.
+            return CreateMenuItem(header, () =>
+            {
+                switch (kind)
+                {
+                    case AlignKind.Left: field.XMm = 0; break;
+                    case AlignKind.CenterH: field.XMm = (_template.WidthMm - field.WidthMm) / 2; break;
+                    case AlignKind.Right: field.XMm = _template.WidthMm - field.WidthMm; break;
+                    case AlignKind.Top: field.YMm = 0; break;
+                    case AlignKind.CenterV: field.YMm = (_template.HeightMm - field.HeightMm) / 2; break;
+                    case AlignKind.Bottom: field.YMm = _template.HeightMm - field.HeightMm; break;
+                }
+                BuildFieldList();
+                PushToPreview();
+            });
+        }
+
+        private void ToggleFieldVisibility(FieldSettings field)
+        {
+            field.Visible = !field.Visible;
+            BuildFieldList();
+            PushToPreview();
+        }
+
+        private FieldSettings CreateField(FieldType kind)
+        {
+            // The same fields the add-field menu creates.
+            switch (kind)
+            {
+                case FieldType.StaticText: return NewField(Strings.Menu_Add_Static);
+                case FieldType.Line: return NewField(Strings.Menu_Add_Line);
+                case FieldType.Image: return NewField(Strings.Menu_Add_Image);
+                case FieldType.Barcode: return NewField(Strings.Menu_Add_Barcode);
+                default: return NewField(Strings.Menu_Add_Text);
+            }
+        }
+
+        private void FocusFieldInspector(FieldSettings field)
+        {
+            if (_targetCells.TryGetValue(field, out FrameworkElement card))
+            {
+                card.BringIntoView();
+                card.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+            }
+        }
+
+        private void OnPreviewSelectionChanged(object sender, EventArgs e)
+        {
+            UpdateSectionHighlight();
+        }
+
+        private static bool RowMatchesWords(LabelRow row, string[] words)
+        {
+            // Every word must occur in some column of the row.
+            string[] texts = new[] { row.Name, row.Weight, row.Price, row.Unit, row.Composition, row.Batch }.Concat(row.Extras.Values).ToArray();
+            return words.All(word => texts.Any(text => ContainsIgnoreCase(text, word)));
+        }
+
+        private void RefreshColumns()
+        {
+            // The fixed columns come from the XAML; each extra column of the loaded rows gets a
+            // read-only column, and the ones added for an earlier load are dropped first.
+            foreach (DataGridBoundColumn old in tableList.Columns.OfType<DataGridBoundColumn>()
+                .Where(c => (c.Binding as System.Windows.Data.Binding)?.Path.Path.StartsWith("Extras[") == true).ToList())
+            {
+                tableList.Columns.Remove(old);
+            }
+            foreach (string column in _rows.SelectMany(row => row.Extras.Keys).Distinct(StringComparer.OrdinalIgnoreCase)
+                .Where(c => c.IndexOfAny(new[] { '[', ']', ',' }) < 0))
+            {
+                tableList.Columns.Add(new DataGridTextColumn { Header = column, IsReadOnly = true, Binding = new System.Windows.Data.Binding("Extras[" + column + "]") });
+            }
+        }
+
+        private void RefreshFilterPanel()
+        {
+            filterSummaryText.Text = string.Join("; ", RowSelection.Clauses.Select(c => c.Describe()));
+        }
+
+        private string DescribeWarehouseQuery()
+        {
+            WarehouseQuery query = RowSelection.Warehouse;
+            return query == null ? OwnerResources.f() : query.DescribePeriod();
+        }
+
+        private void ShowPrintPreview()
+        {
+            // The sheet tab shows how the labels fall on the page.
+            UpdateSheetInfo();
+            mainTabControl.SelectedItem = tabSetup;
+        }
+
+        private void ShowRowDetails()
+        {
+            if (!(tableList.SelectedItem is LabelRow row))
+            {
+                return;
+            }
+            var lines = LabelRow.BindableFields.Select(f => f.Title + ": " + row.GetFieldText(f.Id, _template))
+                .Concat(row.Extras.Select(kv => kv.Key + ": " + kv.Value));
+            MessageBox.Show(string.Join(Environment.NewLine, lines), row.DisplayName, MessageBoxButton.OK, MessageBoxImage.Information);
         }
     }
 }

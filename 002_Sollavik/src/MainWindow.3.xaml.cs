@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Sollavik.Controls;
@@ -57,22 +58,24 @@ namespace Sollavik
             Settings.ApplyTo(_template);
 
             LoadPrinters();
-            Logger.Log("görüntü değişkenlerin sayısı", uk.Items.Count);
+            Logger.Log("görüntü değişkenlerin sayısı", printerCombo.Items.Count);
 
             UpdateLicenseBanner();
-            Logger.Log("Yazdırma satırı", to?.State);
+            Logger.Log("Yazdırma satırı", licenseInfo?.State);
 
-            LoadTemplateIntoEditor();
-            RefreshFieldList();
-            RefreshSheetControls();
+            LoadSettingsIntoForm();
+            BuildFieldList();
+            UpdateSheetInfo();
             LoadPriceGroups();
             RefreshTemplateList();
-            sz = false;
+            LoadBatch();
+            templateDirty = false;
             InitShortcuts();
             InitDragDrop();
-            vd.FieldChanged += Preview_FieldChanged;
+            templatePreview.FieldChanged += OnEditorChanged;
             InitRecentFiles();
-            vd.FlowExpanded += Preview_FlowExpanded;
+            templatePreview.FlowExpanded += Preview_FlowExpanded;
+            HookPreviewEvents();
             Loaded += MainWindow_Loaded;
             // The note is shown on Loaded because the status bar is not ready during construction.
             if (templateNote != null)
@@ -119,10 +122,10 @@ namespace Sollavik
                 Logger.Log("Başlangıç şablonu bulunamadı: {0}", name);
             }
 
-            // Reloading the last Excel file or the sample data runs with sy set. MarkTemplateDirty
-            // returns early while sy is set, so loading data does not flag the template as
-            // changed.
-            sy = true;
+            // Reloading the last Excel file or the sample data runs with loadingTemplate set.
+            // MarkTemplateDirty returns early while loadingTemplate is set, so loading data does not
+            // flag the template as changed.
+            loadingTemplate = true;
             try
             {
                 if (!TryReloadLastExcel())
@@ -132,10 +135,10 @@ namespace Sollavik
             }
             finally
             {
-                // sy is reset in finally, so a failed reload cannot leave it set.
-                sy = false;
+                // loadingTemplate is reset in finally, so a failed reload cannot leave it set.
+                loadingTemplate = false;
             }
-            sz = false;
+            templateDirty = false;
             UpdateTemplateButtons();
             StartUpdateCheck();
             CheckStartupPrompts(false);
@@ -144,20 +147,20 @@ namespace Sollavik
         private void StartBackgroundLoad()
         {
             // The warm-up runs on a thread-pool thread, so it must not touch UI controls.
-            Task.Run(() => WarmUpServices());
+            Task.Run(() => RenewLicenseIfDue());
         }
 
         private void UpdateSheetInfo()
         {
-            if (_template == null || xi == null)
+            if (_template == null || printPreview == null)
             {
                 return;
             }
 
             SheetSettings sheet = GetSheetSettings(_template);
-            if (ur != null)
+            if (sheetBadge != null)
             {
-                ur.Visibility = _template.Sheet != null && _template.Sheet.Enabled ? Visibility.Visible : Visibility.Collapsed;
+                sheetBadge.Visibility = _template.Sheet != null && _template.Sheet.Enabled ? Visibility.Visible : Visibility.Collapsed;
             }
 
             var grid = SheetLayout.Grid(sheet, _template.WidthMm, _template.HeightMm);
@@ -177,8 +180,8 @@ namespace Sollavik
             // not called in that case.
             if (perSheet == 0)
             {
-                xh.Text = "Etiket " + FormatMm(_template.WidthMm) + " × " + FormatMm(_template.HeightMm) + " mm sayfaya sığmıyor.";
-                xh.Foreground = Brushes.DarkRed;
+                sheetInfoText.Text = "Etiket " + FormatMm(_template.WidthMm) + " × " + FormatMm(_template.HeightMm) + " mm sayfaya sığmıyor.";
+                sheetInfoText.Foreground = Brushes.DarkRed;
             }
             else
             {
@@ -187,12 +190,12 @@ namespace Sollavik
                 // Batch sheets are counted on their own with the same layout. An empty batch is
                 // shown as 0 without calling SheetCount.
                 int batchSheets = batched > 0 ? SheetLayout.SheetCount(sheet, _template.WidthMm, _template.HeightMm, batched) : 0;
-                xh.Text = string.Format("{0} × {1} = {2} etiket/sayfa", columns, rows, perSheet)
+                sheetInfoText.Text = string.Format("{0} × {1} = {2} etiket/sayfa", columns, rows, perSheet)
                     + " · " + FormatMm(_template.WidthMm) + " × " + FormatMm(_template.HeightMm) + " mm · "
                     + sheet.PaperName + (sheet.Landscape ? " yatay" : " dikey")
                     + (labels > 0 ? string.Format(" · {0} etiket → {1}", labels, sheets) + (sheets == 1 ? " sayfa" : " sayfa") : "")
                     + (batched > 0 ? string.Format(" · toplu: {0} etiket → {1}", batched, batchSheets) + (batchSheets == 1 ? " sayfa" : " sayfa") : "");
-                xh.Foreground = (Brush)FindResource("TextMutedBrush");
+                sheetInfoText.Foreground = (Brush)FindResource("TextMutedBrush");
             }
 
             DrawSheetPreview(sheet, columns, rows);
@@ -200,7 +203,7 @@ namespace Sollavik
 
         private void DrawSheetPreview(SheetSettings sheet, int columns, int rows)
         {
-            xi.Children.Clear();
+            printPreview.Children.Clear();
             double sheetWidth = sheet.SheetWidthMm;
             double sheetHeight = sheet.SheetHeightMm;
             // A zero or negative paper size would give an infinite or negative scale, so only the
@@ -213,12 +216,12 @@ namespace Sollavik
             // Uniform scale fits the whole sheet in the canvas without distortion. For a 200 × 280
             // canvas and a 210 × 297 mm sheet, min(0.952, 0.943) gives 0.943, so the page is
             // centred horizontally.
-            double scale = Math.Min(xi.Width / sheetWidth, xi.Height / sheetHeight);
+            double scale = Math.Min(printPreview.Width / sheetWidth, printPreview.Height / sheetHeight);
             double paperWidth = sheetWidth * scale;
             double paperHeight = sheetHeight * scale;
-            double left = (xi.Width - paperWidth) / 2;
-            double top = (xi.Height - paperHeight) / 2;
-            xi.Children.Add(MakeRectangle(left, top, paperWidth, paperHeight, Brushes.White, new SolidColorBrush(Color.FromRgb(170, 170, 170)), 1));
+            double left = (printPreview.Width - paperWidth) / 2;
+            double top = (printPreview.Height - paperHeight) / 2;
+            printPreview.Children.Add(MakeRectangle(left, top, paperWidth, paperHeight, Brushes.White, new SolidColorBrush(Color.FromRgb(170, 170, 170)), 1));
 
             // The blank paper is still drawn when the label does not fit, so the user sees the
             // empty page.
@@ -240,7 +243,7 @@ namespace Sollavik
             for (int i = 0; i < cells.Count; i++)
             {
                 SheetCell cell = cells[i];
-                xi.Children.Add(MakeRectangle(left + cell.XMm * scale, top + cell.YMm * scale,
+                printPreview.Children.Add(MakeRectangle(left + cell.XMm * scale, top + cell.YMm * scale,
                     _template.WidthMm * scale, _template.HeightMm * scale,
                     i < skipped ? skippedFill : cellFill, cellStroke, 0.5));
             }
@@ -262,7 +265,7 @@ namespace Sollavik
                     // Each divider sits halfway across the gap after column c. With 70 mm labels
                     // and a 2 mm gap, the first line is at originX + 70 + 0 + 1 mm.
                     double x = originX + c * labelWidth + (c - 1) * sheet.GapXMm + sheet.GapXMm / 2;
-                    xi.Children.Add(MakeLine(left + x * scale, top + originY * scale, left + x * scale, top + endY * scale, lineBrush, sheet.SeparatorDashed));
+                    printPreview.Children.Add(MakeLine(left + x * scale, top + originY * scale, left + x * scale, top + endY * scale, lineBrush, sheet.SeparatorDashed));
                 }
 
                 for (int r = 1; r < rows; r++)
@@ -270,7 +273,7 @@ namespace Sollavik
                     // This uses the same halfway-into-the-gap rule as the column lines, applied
                     // along Y.
                     double y = originY + r * labelHeight + (r - 1) * sheet.GapYMm + sheet.GapYMm / 2;
-                    xi.Children.Add(MakeLine(left + originX * scale, top + y * scale, left + endX * scale, top + y * scale, lineBrush, sheet.SeparatorDashed));
+                    printPreview.Children.Add(MakeLine(left + originX * scale, top + y * scale, left + endX * scale, top + y * scale, lineBrush, sheet.SeparatorDashed));
                 }
             }
         }
@@ -302,17 +305,17 @@ namespace Sollavik
 
         private void RefreshTemplateList()
         {
-            sy = true;
+            loadingTemplate = true;
             try
             {
-                uc.Items.Clear();
+                templateCombo.Items.Clear();
                 foreach (TemplatePresets.Preset preset in TemplatePresets.All)
                 {
-                    uc.Items.Add(preset.Name);
+                    templateCombo.Items.Add(preset.Name);
                 }
                 foreach (string name in _cloudTemplates.Names())
                 {
-                    uc.Items.Add(name);
+                    templateCombo.Items.Add(name);
                 }
                 // Saved files that share a name with a preset or cloud template are hidden, so
                 // each name appears once and refers to the read-only source.
@@ -321,7 +324,7 @@ namespace Sollavik
                     string name = entry.Item1;
                     if (!TemplatePresets.IsBuiltIn(name) && !CloudTemplates.IsCloud(name))
                     {
-                        uc.Items.Add(name);
+                        templateCombo.Items.Add(name);
                     }
                 }
 
@@ -329,88 +332,88 @@ namespace Sollavik
                 // so the combo box is never blank. Selecting the placeholder is ignored by the
                 // selection handler.
                 string current = _template.Name;
-                if (string.IsNullOrWhiteSpace(current) || !uc.Items.Contains(current))
+                if (string.IsNullOrWhiteSpace(current) || !templateCombo.Items.Contains(current))
                 {
-                    if (!uc.Items.Contains("(kaydedilmemiş)"))
+                    if (!templateCombo.Items.Contains("(kaydedilmemiş)"))
                     {
-                        uc.Items.Add("(kaydedilmemiş)");
+                        templateCombo.Items.Add("(kaydedilmemiş)");
                     }
-                    uc.SelectedItem = "(kaydedilmemiş)";
+                    templateCombo.SelectedItem = "(kaydedilmemiş)";
                 }
                 else
                 {
-                    uc.SelectedItem = current;
+                    templateCombo.SelectedItem = current;
                 }
             }
             finally
             {
-                sy = false;
+                loadingTemplate = false;
             }
             UpdateTemplateButtons();
         }
 
         private void UpdateTemplateButtons()
         {
-            if (uc == null)
+            if (templateCombo == null)
             {
                 return;
             }
 
             string name = _template.Name;
             bool isDefault = !string.IsNullOrWhiteSpace(name) && string.Equals(Settings.DefaultTemplate, name, StringComparison.Ordinal);
-            ud.Content = isDefault ? "★ Varsayılan" : "☆ Varsayılan yap";
-            ud.ToolTip = isDefault ? "\"" + name + "\" açılışta yüklenir. Kaldırmak için tıklayın." : "Bu şablonu açılışta yükle";
-            ud.IsEnabled = !string.IsNullOrWhiteSpace(name);
+            defaultTemplateButton.Content = isDefault ? "★ Varsayılan" : "☆ Varsayılan yap";
+            defaultTemplateButton.ToolTip = isDefault ? "\"" + name + "\" açılışta yüklenir. Kaldırmak için tıklayın." : "Bu şablonu açılışta yükle";
+            defaultTemplateButton.IsEnabled = !string.IsNullOrWhiteSpace(name);
 
             bool builtIn = TemplatePresets.IsBuiltIn(name);
             // The cloud reset is offered only if the cloud list still has the template, not just a
             // cloud-looking name.
             bool cloud = CloudTemplates.IsCloud(name) && _cloudTemplates.Find(name) != null;
-            ue.IsEnabled = !string.IsNullOrWhiteSpace(name) && (builtIn || cloud || _templates.Exists(name));
-            ue.ToolTip = builtIn
+            resetTemplateButton.IsEnabled = !string.IsNullOrWhiteSpace(name) && (builtIn || cloud || _templates.Exists(name));
+            resetTemplateButton.ToolTip = builtIn
                 ? "Sıfırla: \"" + name + "\" şablonunu yerleşik hâline döndür"
                 : cloud
                     ? "Sıfırla: \"" + name + "\" şablonunu bulut sürümüne döndür"
                     : "Sıfırla: \"" + name + "\" şablonunu son kaydedilen hâline döndür";
             // Only user-saved templates can be deleted. Presets and cloud names are excluded even
             // if a file with that name exists.
-            ug.IsEnabled = !string.IsNullOrWhiteSpace(name) && !TemplatePresets.IsBuiltIn(name) && !CloudTemplates.IsCloud(name) && _templates.Exists(name);
+            deleteTemplateButton.IsEnabled = !string.IsNullOrWhiteSpace(name) && !TemplatePresets.IsBuiltIn(name) && !CloudTemplates.IsCloud(name) && _templates.Exists(name);
 
-            ui.Text = sz ? "● değiştirildi" : "";
-            uj.Text = _template == null
+            templateDirtyText.Text = templateDirty ? "● değiştirildi" : "";
+            templateSizeText.Text = _template == null
                 ? ""
                 : string.Format("{0} × {1} mm", _template.WidthMm, _template.HeightMm) + (_template.Sheet != null && _template.Sheet.Enabled ? " · sayfa" : "");
-            uc.ToolTip = TemplatePresets.HintFor(name) ?? "Etiket şablonu seçin";
+            templateCombo.ToolTip = TemplatePresets.HintFor(name) ?? "Etiket şablonu seçin";
         }
 
         private void MarkTemplateDirty()
         {
-            if (sy)
+            if (loadingTemplate)
             {
                 return;
             }
-            if (!sz)
+            if (!templateDirty)
             {
-                sz = true;
+                templateDirty = true;
                 UpdateTemplateButtons();
             }
         }
 
         private void CmbTemplates_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sy)
+            if (loadingTemplate)
             {
                 return;
             }
 
-            string name = uc.SelectedItem as string;
+            string name = templateCombo.SelectedItem as string;
             if (string.IsNullOrEmpty(name) || name == "(kaydedilmemiş)")
             {
                 return;
             }
             // Reselecting the active template does nothing unless it has edits, in which case it
             // acts as a reload.
-            if (string.Equals(name, _template.Name, StringComparison.Ordinal) && !sz)
+            if (string.Equals(name, _template.Name, StringComparison.Ordinal) && !templateDirty)
             {
                 return;
             }
@@ -438,7 +441,7 @@ namespace Sollavik
 
         private bool ConfirmDiscardChanges(string question)
         {
-            if (!sz)
+            if (!templateDirty)
             {
                 return true;
             }
@@ -457,26 +460,27 @@ namespace Sollavik
             // User settings are layered on top of every template as it is loaded, just as at
             // startup.
             Settings.ApplyTo(_template);
-            sy = true;
+            loadingTemplate = true;
             try
             {
-                LoadTemplateIntoEditor();
-                RefreshFieldList();
-                RefreshSheetControls();
+                LoadSettingsIntoForm();
+                BuildFieldList();
+                UpdateSheetInfo();
                 if (!TryReloadLastExcel())
                 {
                     ShowSampleData();
                 }
-                vd.SetData(vc.SelectedItem as LabelRow, _template);
-                // The editor reload and save happen with sy set. sz is cleared only after sy is
-                // reset, so a freshly applied template always starts unchanged.
+                templatePreview.SetData(tableList.SelectedItem as LabelRow, _template);
+                // The editor reload and save happen with loadingTemplate set. templateDirty is
+                // cleared only after loadingTemplate is reset, so a freshly applied template always
+                // starts unchanged.
                 SaveCurrentTemplate();
             }
             finally
             {
-                sy = false;
+                loadingTemplate = false;
             }
-            sz = false;
+            templateDirty = false;
             RefreshTemplateList();
         }
 
@@ -489,7 +493,7 @@ namespace Sollavik
             }
 
             bool builtIn = TemplatePresets.IsBuiltIn(name);
-            if (sz)
+            if (templateDirty)
             {
                 if (MessageBox.Show("\"" + name + "\" şablonundaki değişiklikler atılıp " + (builtIn ? "yerleşik ayarlar" : "kayıtlı ayarlar") + " yeniden yüklensin mi?",
                         "Şablonu sıfırla", MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
@@ -557,7 +561,7 @@ namespace Sollavik
             _template.Name = name;
             _templates.Save(_template, name);
             SaveCurrentTemplate();
-            sz = false;
+            templateDirty = false;
             RefreshTemplateList();
             SetStatus("Kaydedildi: \"" + name + "\"");
         }
@@ -615,7 +619,7 @@ namespace Sollavik
             // After deletion, the editor content remains but has no name. It is marked changed and
             // saved as current, and the list shows the placeholder.
             _template.Name = null;
-            sz = true;
+            templateDirty = true;
             SaveCurrentTemplate();
             RefreshTemplateList();
             SetStatus("Şablon \"" + name + "\" silindi.");
@@ -657,7 +661,7 @@ namespace Sollavik
 
         private void OnUpdateChecked(UpdateCheck check)
         {
-            tb = check;
+            updateCheck = check;
             if (check.Error != null)
             {
                 Logger.Log("Güncelleme denetimi başarısız: {0}", check.Error);
@@ -683,52 +687,52 @@ namespace Sollavik
             }
 
             Logger.Log("Güncelleme var: {0} (mevcut {1}){2}", check.Version, UpdateService.CurrentVersion, check.Mandatory ? " [zorunlu]" : "");
-            tz.Text = (check.Mandatory ? "Zorunlu güncelleme: sürüm " : "Yeni sürüm mevcut: ") + check.Version
+            updateBannerText.Text = (check.Mandatory ? "Zorunlu güncelleme: sürüm " : "Yeni sürüm mevcut: ") + check.Version
                 + (string.IsNullOrWhiteSpace(check.Notes) ? "" : " — " + check.Notes.Trim());
-            // A mandatory update hides the control at tx, so its banner cannot be closed.
-            tx.Visibility = check.Mandatory ? Visibility.Collapsed : Visibility.Visible;
-            tw.Visibility = Visibility.Visible;
+            // A mandatory update hides updateDismissButton, so its banner cannot be closed.
+            updateDismissButton.Visibility = check.Mandatory ? Visibility.Collapsed : Visibility.Visible;
+            updateBanner.Visibility = Visibility.Visible;
         }
 
         private void BtnDismissUpdate_Click(object sender, RoutedEventArgs e)
         {
-            tw.Visibility = Visibility.Collapsed;
+            updateBanner.Visibility = Visibility.Collapsed;
         }
 
         private void LoadPriceGroups()
         {
-            // Filling the list runs with td set. The selection handler returns while td is set, so
-            // rebuilding does not save a setting.
-            td = true;
+            // Filling the list runs with suppressChanges set. The selection handler returns while
+            // suppressChanges is set, so rebuilding does not save a setting.
+            suppressChanges = true;
             try
             {
-                vl.Items.Clear();
+                priceGroupCombo.Items.Clear();
                 foreach (var group in WarehouseSource.PriceGroups)
                 {
                     string column = group.Item1;
                     string label = group.Item2;
-                    vl.Items.Add(new ComboBoxItem { Content = label, Tag = column });
+                    priceGroupCombo.Items.Add(new ComboBoxItem { Content = label, Tag = column });
                 }
 
                 // An empty setting falls back to the "price" column. An unknown stored column
                 // falls back to the first group, without saving.
                 string selected = string.IsNullOrWhiteSpace(Settings.WarehousePriceColumn) ? "price" : Settings.WarehousePriceColumn;
-                vl.SelectedItem = vl.Items.OfType<ComboBoxItem>().FirstOrDefault(i => (i.Tag as string) == selected) ?? vl.Items[0];
+                priceGroupCombo.SelectedItem = priceGroupCombo.Items.OfType<ComboBoxItem>().FirstOrDefault(i => (i.Tag as string) == selected) ?? priceGroupCombo.Items[0];
             }
             finally
             {
-                td = false;
+                suppressChanges = false;
             }
         }
 
         private void CmbPriceGroup_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (td)
+            if (suppressChanges)
             {
                 return;
             }
 
-            var item = vl.SelectedItem as ComboBoxItem;
+            var item = priceGroupCombo.SelectedItem as ComboBoxItem;
             string column = item?.Tag as string;
             if (column == null)
             {
@@ -748,28 +752,28 @@ namespace Sollavik
 
         private void LoadPrinters()
         {
-            uk.Items.Clear();
+            printerCombo.Items.Clear();
             foreach (string printer in PrintService.GetPrinters())
             {
-                uk.Items.Add(printer);
+                printerCombo.Items.Add(printer);
             }
 
             // A stored printer that is no longer installed is not removed from settings. The first
             // printer is shown until the user picks another.
-            if (!string.IsNullOrEmpty(Settings.DefaultPrinter) && uk.Items.Contains(Settings.DefaultPrinter))
+            if (!string.IsNullOrEmpty(Settings.DefaultPrinter) && printerCombo.Items.Contains(Settings.DefaultPrinter))
             {
-                uk.SelectedItem = Settings.DefaultPrinter;
+                printerCombo.SelectedItem = Settings.DefaultPrinter;
                 return;
             }
-            if (uk.Items.Count > 0)
+            if (printerCombo.Items.Count > 0)
             {
-                uk.SelectedIndex = 0;
+                printerCombo.SelectedIndex = 0;
             }
         }
 
         private void CmbPrinters_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            string printer = uk.SelectedItem as string;
+            string printer = printerCombo.SelectedItem as string;
             // Selecting the printer already stored does not save again, including when
             // LoadPrinters reselects it.
             if (printer != null && printer != Settings.DefaultPrinter)
@@ -792,30 +796,57 @@ namespace Sollavik
             // the current template, then both previews are redrawn.
             LoadPrinters();
             Settings.ApplyTo(_template);
-            vd.Render();
-            UpdateRowPreview(vc.SelectedItem as LabelRow);
+            templatePreview.Render();
+            UpdateRowPreview(tableList.SelectedItem as LabelRow);
         }
 
         private void UpdateLicenseBanner()
         {
-            to = _licenseService.GetStatus();
-            tp = _onlineLicense.Refresh();
-            ApplyLicenseLimits();
+            // A status that cannot be read stays null, and every check treats null as
+            // unlicensed: printing and PDF export refuse.
+            try
+            {
+                licenseInfo = _licenseService.GetStatus();
+            }
+            catch (Exception ex)
+            {
+                licenseInfo = null;
+                Logger.Log("Lisans durumu okunamadı: {0}", ex.Message);
+            }
+            try
+            {
+                licenseState = _onlineLicense.Refresh();
+            }
+            catch (Exception ex)
+            {
+                licenseState = null;
+                Logger.Log("Çevrimiçi lisans durumu okunamadı: {0}", ex.Message);
+            }
+            ApplyLicense();
+
+            // The licence file decides when there is one, otherwise the local status.
+            if (_onlineLicense.HasLicenseFile ? licenseState == null : licenseInfo == null)
+            {
+                licenseBannerText.Text = "Lisans durumu okunamadı; yazdırma ve PDF dışa aktarma kapalı.";
+                licenseBanner.Background = new SolidColorBrush(Color.FromRgb(248, 215, 218));
+                licenseBanner.Visibility = Visibility.Visible;
+                return;
+            }
 
             // When a licence file is present, the online status alone decides the banner, and
             // build-expiry phases are not shown.
             if (_onlineLicense.HasLicenseFile)
             {
-                Logger.Log("Lisans: {0} — {1} (müşteri: {2}, no: {3})", tp.Level, tp.Message, tp.ClientName ?? "-", tp.LicenseNo ?? "-");
-                tv.Text = tp.Message + (string.IsNullOrEmpty(tp.Detail) ? "" : " · " + tp.Detail);
-                tu.Background = new SolidColorBrush(BannerColor(tp.Level));
-                tu.Visibility = tp.ShowBanner ? Visibility.Visible : Visibility.Collapsed;
+                Logger.Log("Lisans: {0} — {1} (müşteri: {2}, no: {3})", licenseState.Level, licenseState.Message, licenseState.ClientName ?? "-", licenseState.LicenseNo ?? "-");
+                licenseBannerText.Text = licenseState.Message + (string.IsNullOrEmpty(licenseState.Detail) ? "" : " · " + licenseState.Detail);
+                licenseBanner.Background = new SolidColorBrush(BannerColor(licenseState.Level));
+                licenseBanner.Visibility = licenseState.ShowBanner ? Visibility.Visible : Visibility.Collapsed;
                 return;
             }
 
             string message = null;
             Color? color = null;
-            switch (to.Build)
+            switch (licenseInfo.Build)
             {
                 case BuildPhase.Warning:
                     message = "Bu deneme sürümü " + BuildLifetime.ExpiryText + " tarihinde sona eriyor.";
@@ -838,7 +869,7 @@ namespace Sollavik
             // A rolled-back clock prefixes the phase message. If there is no phase message, the
             // text ends in a space and the prefix is not shown by itself, because message is still
             // non-null.
-            if (to.ClockRolledBack)
+            if (licenseInfo.ClockRolledBack)
             {
                 message = "Sistem saati geri alınmış görünüyor. " + message;
             }
@@ -847,23 +878,23 @@ namespace Sollavik
             // together with the message in the switch above.
             if (message != null)
             {
-                tv.Text = message;
-                tu.Background = new SolidColorBrush(color.Value);
-                tu.Visibility = Visibility.Visible;
+                licenseBannerText.Text = message;
+                licenseBanner.Background = new SolidColorBrush(color.Value);
+                licenseBanner.Visibility = Visibility.Visible;
                 return;
             }
 
-            tv.Text = to.StatusText;
+            licenseBannerText.Text = licenseInfo.StatusText;
             // Only an active licence hides the banner. Trial gets the warning colour and every
             // other state gets the error colour.
-            if (to.State == LicenseState.Active)
+            if (licenseInfo.State == LicenseState.Active)
             {
-                tu.Visibility = Visibility.Collapsed;
+                licenseBanner.Visibility = Visibility.Collapsed;
                 return;
             }
 
-            tu.Visibility = Visibility.Visible;
-            tu.Background = to.State == LicenseState.Trial
+            licenseBanner.Visibility = Visibility.Visible;
+            licenseBanner.Background = licenseInfo.State == LicenseState.Trial
                 ? new SolidColorBrush(Color.FromRgb(255, 243, 205))
                 : new SolidColorBrush(Color.FromRgb(248, 215, 218));
         }
@@ -920,7 +951,168 @@ namespace Sollavik
             // load fails.
             Settings.LastExcelPath = dialog.FileName;
             _settingsService.Save();
-            LoadExcel(dialog.FileName);
+            OpenDataFile(dialog.FileName);
+        }
+
+        private bool TryReloadLastExcel()
+        {
+            // The command-line database and the template's saved source come first, then the data
+            // file opened last.
+            if (TryRestoreSource())
+            {
+                return true;
+            }
+            string path = Settings.LastExcelPath;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                return false;
+            }
+            OpenDataFile(path);
+            // OpenDataFile reports a failed read itself and keeps the previous source.
+            return _sourceFilePath == path;
+        }
+
+        private void ShowSampleData()
+        {
+            // One sample row, so the label has something to show before data is loaded. It has
+            // no copies, so printing all rows prints nothing from it.
+            _rows = new List<LabelRow>
+            {
+                new LabelRow { Name = "Örnek ürün", Weight = "500 g", Price = "12,50", Composition = "un, su, tuz", Copies = 0 }
+            };
+            ReloadView();
+        }
+
+        private void StartUpdateCheck()
+        {
+            // The manifest is read on a pool thread; the answer is shown on the window's thread.
+            string url = Settings.UpdateManifestUrl;
+            Task.Run(() => UpdateService.Check(url))
+                .ContinueWith(t => OnUpdateChecked(t.Result), TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        private void InitShortcuts()
+        {
+            // Ctrl+O opens a data file, Ctrl+P prints the rows with copies, F5 reloads the source.
+            PreviewKeyDown += (s, e) =>
+            {
+                if (e.Key == Key.O && Keyboard.Modifiers == ModifierKeys.Control)
+                {
+                    BtnOpenExcel_Click(this, e);
+                }
+                else if (e.Key == Key.P && Keyboard.Modifiers == ModifierKeys.Control)
+                {
+                    Print_Click(this, e);
+                }
+                else if (e.Key == Key.F5)
+                {
+                    OnReloadClick(this, e);
+                }
+                else
+                {
+                    return;
+                }
+                e.Handled = true;
+            };
+        }
+
+        private void InitDragDrop()
+        {
+            // A data file dropped on the window opens as if chosen with the open button.
+            AllowDrop = true;
+            Drop += (s, e) =>
+            {
+                if (!(e.Data.GetData(DataFormats.FileDrop) is string[] files) || files.Length == 0)
+                {
+                    return;
+                }
+                Settings.LastExcelPath = files[0];
+                _settingsService.Save();
+                OpenDataFile(files[0]);
+            };
+        }
+
+        private void InitRecentFiles()
+        {
+            // The open button's menu (right click) offers the data file opened last.
+            openFileButton.ContextMenu = new ContextMenu();
+            openFileButton.ContextMenuOpening += (s, e) =>
+            {
+                openFileButton.ContextMenu.Items.Clear();
+                string last = Settings.LastExcelPath;
+                if (string.IsNullOrEmpty(last) || !File.Exists(last))
+                {
+                    e.Handled = true;
+                    return;
+                }
+                openFileButton.ContextMenu.Items.Add(CreateMenuItem(System.IO.Path.GetFileName(last), () => OpenDataFile(last)));
+            };
+        }
+
+        private void SaveCurrentTemplate()
+        {
+            _templates.SaveCurrent(_template);
+        }
+
+        private static SheetSettings GetSheetSettings(TemplateSettings template)
+        {
+            return template.Sheet ?? new SheetSettings();
+        }
+
+        private static string FormatMm(double value)
+        {
+            return value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private void UpdateRowPreview(LabelRow row)
+        {
+            // The row preview beside the table.
+            tablePreview.SetData(row, _template);
+        }
+
+        private void Preview_FlowExpanded(object sender, EventArgs e)
+        {
+            // The flow layout moved the fields; the field cards show their new positions.
+            BuildFieldList();
+        }
+
+        private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Selection changes of the combo boxes inside the tabs bubble up to here as well.
+            if (e.OriginalSource != mainTabControl || tabCloud == null || tabSetup == null)
+            {
+                return;
+            }
+            if (tabCloud.IsSelected)
+            {
+                RefreshPictograms();
+            }
+            else if (tabSetup.IsSelected)
+            {
+                UpdateSheetInfo();
+            }
+        }
+
+        private void TableList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (sender is DataGridRow row)
+            {
+                UpdateRowPreview(row.Item as LabelRow);
+            }
+        }
+
+        private void TableRepeat_Click(object sender, RoutedEventArgs e)
+        {
+            // Repeat: one more copy of each selected row.
+            foreach (LabelRow row in SelectedRows())
+            {
+                AdjustCopies(row, 1);
+            }
+        }
+
+        private void TableFilterBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            ApplyFilter();
         }
     }
 }

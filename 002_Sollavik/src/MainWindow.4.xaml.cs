@@ -21,18 +21,18 @@ namespace Sollavik
                 Logger.Log("Зареждам файл", path);
                 // The column mapping is applied while reading, so changing it requires reloading
                 // the file.
-                _rows = InputReader.LoadFile(path, _settings.ColumnMapping);
+                _rows = _excel.LoadFile(path, _template.ColumnMapping);
                 // The path and source type are updated only after a successful read; a failed load
                 // keeps the previous file and rows.
-                _currentPath = path;
-                _sourceType = SourceType.File;
+                _sourceFilePath = path;
+                _sourceKind = OwnerResources.bz();
                 SourceLabel.Text = Path.GetFileName(path);
                 // Product defaults are applied before Recompute so computed values see the
                 // filled-in defaults.
                 ApplyProductDefaults();
-                Recompute();
+                ReloadView();
                 Logger.Log("Заредени записи", _rows.Count);
-                StatusText($"Заредени {_rows.Count} записа.");
+                SetStatus($"Заредени {_rows.Count} записа.");
             }
             catch (Exception ex)
             {
@@ -49,7 +49,7 @@ namespace Sollavik
                 // A null connection loads from the accounting source with its own configuration;
                 // configuration problems arrive as MicroinvestConfigException and show as a
                 // warning rather than an error.
-                LoadFromSource(null);
+                LoadWarehouse(null);
             }
             catch (MicroinvestConfigException cex)
             {
@@ -92,7 +92,7 @@ namespace Sollavik
             if (!IsSmetalotoMode()) { ConnectButton_Click(sender, e); return; }
             try
             {
-                LoadFromSource(_smetalotoConnection);
+                LoadSmetaloto(_smetalotoPath);
 
             }
             catch (Exception ex)
@@ -142,7 +142,7 @@ namespace Sollavik
             if (!CheckSourceAccess()) return;
             try
             {
-                var source = new WarehouseSource { PriceColumn = Settings().WarehousePriceColumn };
+                var source = new WarehouseSource { PriceColumn = Settings.WarehousePriceColumn };
                 string info = source.TestConnection(WarehouseConnection(), null);
                 MessageBox.Show("Връзката е успешна.\n\n" + info, "Етикатор",
                     MessageBoxButton.OK, MessageBoxImage.Information);
@@ -159,7 +159,7 @@ namespace Sollavik
             if (!CheckSourceAccess()) return;
             try
             {
-                LoadFromSource(WarehouseConnection());
+                LoadWarehouse(WarehouseConnection());
 
             }
             catch (Exception ex)
@@ -174,21 +174,21 @@ namespace Sollavik
         {
             // Mapping needs a file on disk to read headers from; rows loaded from a database leave
             // nothing to remap here.
-            if (string.IsNullOrEmpty(_currentPath) || !File.Exists(_currentPath))
+            if (string.IsNullOrEmpty(_sourceFilePath) || !File.Exists(_sourceFilePath))
             {
                 MessageBox.Show("Първо заредете файл с данни.", "Етикатор",
                     MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
             List<string> headers;
-            try { headers = InputReader.GetHeaders(_currentPath); }
+            try { headers = _excel.GetHeaders(_sourceFilePath); }
             catch (Exception ex)
             {
                 MessageBox.Show("Файлът не може да бъде прочетен:\n" + ex.Message,
                     "Етикатор", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            var dlg = new ColumnMapDialog(headers, _settings.ColumnMapping, Path.GetFileName(_currentPath))
+            var dlg = new ColumnMapDialog(headers, _template.ColumnMapping, Path.GetFileName(_sourceFilePath))
             {
                 Owner = this
             };
@@ -197,8 +197,8 @@ namespace Sollavik
             if (dlg.ShowDialog() == true && dlg.Changed)
             {
                 PersistSettings();
-                OpenDataFile(_currentPath);
-                StatusText("Колоните са съпоставени наново.");
+                OpenDataFile(_sourceFilePath);
+                SetStatus("Колоните са съпоставени наново.");
             }
         }
 
@@ -214,17 +214,17 @@ namespace Sollavik
         private void UpdateTotal()
         {
             if (TotalCopiesText == null) return;
-            TotalCopiesText.Text = $"Общо печат: {PrintQueue.Total(_queue)} бр.";
+            TotalCopiesText.Text = $"Общо печат: {PrintQueue.Total(_filtered)} бр.";
             UpdateActionButtons();
         }
 
         private void SetAllCopies(int value)
         {
-            foreach (var row in _queue) row.Copies = value;
+            foreach (var row in _filtered) row.Copies = value;
             // Resetting ItemsSource forces the grid to redraw the new copy counts, which the rows
             // may not report themselves.
-            RowsGrid.ItemsSource = null;
-            RowsGrid.ItemsSource = _queue;
+            tableList.ItemsSource = null;
+            tableList.ItemsSource = _filtered;
             UpdateTotal();
         }
 
@@ -236,42 +236,42 @@ namespace Sollavik
 
         private void RowsGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            LabelRow row = RowsGrid.SelectedItem as LabelRow;
-            Preview.SetData(row, _settings);
+            LabelRow row = tableList.SelectedItem as LabelRow;
+            templatePreview.SetData(row, _template);
             UpdateIssues(row);
         }
 
         private void UpdateIssues(LabelRow row)
         {
-            if (row == null) { StatusText(""); return; }
-            var issues = row.Validate(_settings);
-            StatusText(issues.Count == 0 ? "Етикетът е пълен." : "Проверете: " + string.Join("; ", issues));
+            if (row == null) { SetStatus(""); return; }
+            var issues = row.Validate(_template);
+            SetStatus(issues.Count == 0 ? "Етикетът е пълен." : "Проверете: " + string.Join("; ", issues));
         }
 
         private void LoadSettingsIntoForm()
         {
             // Must be cleared again before returning; an exception between these lines would leave
             // every later edit ignored.
-            _bindingSync = true;
-            AutoShelfLifeBox.IsChecked = _settings.AutoShelfLife;
-            ShelfLifeDaysBox.Text = _settings.ShelfLifeDays.ToString(CultureInfo.InvariantCulture);
-            AutoBatchBox.IsChecked = _settings.AutoBatch;
-            PrintLengthwiseBox.IsChecked = _settings.PrintLengthwise;
-            FlowLayoutBox.IsChecked = _settings.FlowLayout;
-            ShowBorderBox.IsChecked = _settings.ShowBorder;
-            BorderWidthBox.Text = Fmt(_settings.BorderWidthMm);
-            BorderInsetBox.Text = Fmt(_settings.BorderInsetMm);
-            BatchFormatBox.Text = _settings.BatchFormat;
-            ManufacturerBox.Text = _settings.DefaultManufacturer;
-            TechDocBox.Text = _settings.DefaultTechDoc;
-            AddressBox.Text = _settings.CompanyAddress;
-            ConsumptionBox.Text = _settings.DefaultConsumption;
-            BoldMarkBox.Text = _settings.BoldMark;
-            ItalicMarkBox.Text = _settings.ItalicMark;
-            UnderlineMarkBox.Text = _settings.UnderlineMark;
-            StrikeMarkBox.Text = _settings.StrikeMark;
-            AllergenMarkBox.Text = _settings.AllergenMark;
-            _bindingSync = false;
+            suppressChanges = true;
+            AutoShelfLifeBox.IsChecked = _template.AutoShelfLife;
+            ShelfLifeDaysBox.Text = _template.ShelfLifeDays.ToString(CultureInfo.InvariantCulture);
+            AutoBatchBox.IsChecked = _template.AutoBatch;
+            PrintLengthwiseBox.IsChecked = _template.PrintLengthwise;
+            FlowLayoutBox.IsChecked = _template.FlowLayout;
+            ShowBorderBox.IsChecked = _template.ShowBorder;
+            BorderWidthBox.Text = FormatMm(_template.BorderWidthMm);
+            BorderInsetBox.Text = FormatMm(_template.BorderInsetMm);
+            BatchFormatBox.Text = _template.BatchFormat;
+            ManufacturerBox.Text = _template.DefaultManufacturer;
+            TechDocBox.Text = _template.DefaultTechDoc;
+            AddressBox.Text = _template.CompanyAddress;
+            ConsumptionBox.Text = _template.DefaultConsumption;
+            BoldMarkBox.Text = _template.BoldMark;
+            ItalicMarkBox.Text = _template.ItalicMark;
+            UnderlineMarkBox.Text = _template.UnderlineMark;
+            StrikeMarkBox.Text = _template.StrikeMark;
+            AllergenMarkBox.Text = _template.AllergenMark;
+            suppressChanges = false;
             UpdateDatePreview();
         }
 
@@ -279,48 +279,48 @@ namespace Sollavik
         {
             // _bindingSync is set while LoadSettingsIntoForm fills the controls, so the change
             // events fired by that fill do not write half-loaded values back and save them.
-            if (_bindingSync || ConsumptionBox == null) return;
-            _settings.AutoShelfLife = AutoShelfLifeBox.IsChecked == true;
+            if (suppressChanges || ConsumptionBox == null) return;
+            _template.AutoShelfLife = AutoShelfLifeBox.IsChecked == true;
             // Non-numeric or negative shelf life input is ignored and the previous value kept.
             if (int.TryParse(ShelfLifeDaysBox.Text.Trim(), out int days) && days >= 0)
-                _settings.ShelfLifeDays = days;
-            _settings.AutoBatch = AutoBatchBox.IsChecked == true;
-            _settings.PrintLengthwise = PrintLengthwiseBox.IsChecked == true;
-            _settings.FlowLayout = FlowLayoutBox.IsChecked == true;
-            _settings.ShowBorder = ShowBorderBox.IsChecked == true;
+                _template.ShelfLifeDays = days;
+            _template.AutoBatch = AutoBatchBox.IsChecked == true;
+            _template.PrintLengthwise = PrintLengthwiseBox.IsChecked == true;
+            _template.FlowLayout = FlowLayoutBox.IsChecked == true;
+            _template.ShowBorder = ShowBorderBox.IsChecked == true;
             // Border width is clamped to 0.05–3.0 mm and inset to 0–10 mm; e.g. typing 5 for width
             // stores 3.0. Unparsable text keeps the current value.
-            _settings.BorderWidthMm = Math.Max(0.05, Math.Min(3.0, Num(BorderWidthBox, _settings.BorderWidthMm)));
-            _settings.BorderInsetMm = Math.Max(0.0, Math.Min(10.0, Num(BorderInsetBox, _settings.BorderInsetMm)));
-            _settings.BatchFormat = BatchFormatBox.Text;
-            _settings.DefaultManufacturer = ManufacturerBox.Text.Trim();
-            _settings.DefaultTechDoc = TechDocBox.Text.Trim();
-            _settings.CompanyAddress = AddressBox.Text.Trim();
-            _settings.DefaultConsumption = ConsumptionBox.Text.Trim();
-            _settings.BoldMark = BoldMarkBox.Text.Trim();
-            _settings.ItalicMark = ItalicMarkBox.Text.Trim();
-            _settings.UnderlineMark = UnderlineMarkBox.Text.Trim();
-            _settings.StrikeMark = StrikeMarkBox.Text.Trim();
-            _settings.AllergenMark = AllergenMarkBox.Text.Trim();
+            _template.BorderWidthMm = Math.Max(0.05, Math.Min(3.0, Num(BorderWidthBox, _template.BorderWidthMm)));
+            _template.BorderInsetMm = Math.Max(0.0, Math.Min(10.0, Num(BorderInsetBox, _template.BorderInsetMm)));
+            _template.BatchFormat = BatchFormatBox.Text;
+            _template.DefaultManufacturer = ManufacturerBox.Text.Trim();
+            _template.DefaultTechDoc = TechDocBox.Text.Trim();
+            _template.CompanyAddress = AddressBox.Text.Trim();
+            _template.DefaultConsumption = ConsumptionBox.Text.Trim();
+            _template.BoldMark = BoldMarkBox.Text.Trim();
+            _template.ItalicMark = ItalicMarkBox.Text.Trim();
+            _template.UnderlineMark = UnderlineMarkBox.Text.Trim();
+            _template.StrikeMark = StrikeMarkBox.Text.Trim();
+            _template.AllergenMark = AllergenMarkBox.Text.Trim();
             // Settings are saved only after every form value has been copied in, so a saved
             // profile never mixes old and new values.
-            Settings().ApplyTo(_settings);
+            Settings.ApplyTo(_template);
             PersistSettings();
             UpdateDatePreview();
-            Preview.Render();
-            UpdateIssues(RowsGrid.SelectedItem as LabelRow);
+            templatePreview.Render();
+            UpdateIssues(tableList.SelectedItem as LabelRow);
         }
 
         private void PersistSettings()
         {
-            _profileStore.SaveCurrent(_settings);
-            ProfilesChanged();
+            SaveCurrentTemplate();
+            MarkTemplateDirty();
         }
 
         private void UpdateDatePreview()
         {
             if (DatePreviewText == null) return;
-            if (!_settings.AutoBatch)
+            if (!_template.AutoBatch)
             {
                 DatePreviewText.Text = "Партидата е вписана в данните (РП № / частта след -).";
                 return;
@@ -329,12 +329,12 @@ namespace Sollavik
             {
                 // The preview uses the session production date when one is set, so it matches what
                 // would be printed rather than always showing today.
-                DateTime today = _settings.SessionProductionDate ?? DateTime.Today;
+                DateTime today = _template.SessionProductionDate ?? DateTime.Today;
                 // BatchFormat is a composite format string given the date as argument 0; for
                 // example "{0:yyMMdd}" on 05.03.2024 shows "05.03.2024 → 240305". A malformed
                 // pattern throws FormatException, caught below.
                 DatePreviewText.Text = today.ToString("dd.MM.yyyy") + " → " +
-                    string.Format(CultureInfo.InvariantCulture, _settings.BatchFormat, today);
+                    string.Format(CultureInfo.InvariantCulture, _template.BatchFormat, today);
             }
             catch (FormatException)
             {
@@ -349,16 +349,16 @@ namespace Sollavik
             // Both the visible list and the lookup map are cleared together so they never hold
             // panels of fields no longer in the settings.
             FieldList.Children.Clear();
-            _fieldPanels.Clear();
-            foreach (FieldSettings field in _settings.Fields)
+            _targetCells.Clear();
+            foreach (FieldSettings field in _template.Fields)
             {
                 UIElement panel = BuildFieldPanel(field);
                 // Panels are keyed by the field object itself, so the map stays valid only until
                 // BuildFieldList runs again.
-                _fieldPanels[field] = (FrameworkElement)panel;
+                _targetCells[field] = (FrameworkElement)panel;
                 FieldList.Children.Add(panel);
             }
-            ApplySelection();
+            UpdateSectionHighlight();
         }
 
         private UIElement BuildFieldPanel(FieldSettings field)
@@ -379,17 +379,17 @@ namespace Sollavik
 
             // ред 1: етикет + връзки + видимост + изтриване
             var header = new DockPanel();
-            var delBtn = FieldActionButton("Изтриване", "Маха това поле от групата.", Brushes.DarkRed);
+            var delBtn = SmallButton("Изтриване", "Маха това поле от групата.", Brushes.DarkRed);
             delBtn.Click += (s, e) => RemoveField(field);
             DockPanel.SetDock(delBtn, Dock.Right);
             header.Children.Add(delBtn);
 
-            var downBtn = FieldActionButton("На долу", "Мести полето по-долу в групата.");
+            var downBtn = SmallButton("На долу", "Мести полето по-долу в групата.");
             downBtn.Click += (s, e) => MoveField(field, +1);
             DockPanel.SetDock(downBtn, Dock.Right);
             header.Children.Add(downBtn);
 
-            var upBtn = FieldActionButton("На горе", "Мести полето по-горе в групата.");
+            var upBtn = SmallButton("На горе", "Мести полето по-горе в групата.");
             upBtn.Click += (s, e) => MoveField(field, -1);
             DockPanel.SetDock(upBtn, Dock.Right);
             header.Children.Add(upBtn);
@@ -407,8 +407,8 @@ namespace Sollavik
                     : "Скрито е (всички полета освен задължителните са скриваеми)." +
                       (deps.Count > 0 ? " Свържи го с другите полета." : "")
             };
-            visibleBox.Checked += (s, e) => Field_Changed();
-            visibleBox.Unchecked += (s, e) => Field_Changed();
+            visibleBox.Checked += (s, e) => { field.Visible = true; PushToPreview(); };
+            visibleBox.Unchecked += (s, e) => { field.Visible = false; PushToPreview(); };
             header.Children.Add(visibleBox);
 
             stack.Children.Add(header);
@@ -438,23 +438,23 @@ namespace Sollavik
                             VerticalContentAlignment = VerticalAlignment.Center,
                             ToolTip = "Текстът се печата като подаден."
                         };
-                        box.TextChanged += (s, e) => { field.StaticText = box.Text; Field_Changed(); };
+                        box.TextChanged += (s, e) => { field.StaticText = box.Text; PushToPreview(); };
                         stack.Children.Add(box);
-                        stack.Children.Add(FontRow(field));
+                        stack.Children.Add(TextOptions(field));
                         stack.Children.Add(BindingRow(field, true));
-                        stack.Children.Add(ConditionSection(field));
+                        stack.Children.Add(BuildConditionalStyles(field));
                         break;
                     }
                 case FieldType.Text:
                     stack.Children.Add(BindingRow(field, false));
                     if (IsConsumptionLine(field))
                         stack.Children.Add(ProductionDateRow(field));
-                    stack.Children.Add(FontRow(field));
-                    stack.Children.Add(BindingRow(field));
-                    stack.Children.Add(ConditionSection(field));
+                    stack.Children.Add(TextOptions(field));
+                    stack.Children.Add(ExpressionRow(field));
+                    stack.Children.Add(BuildConditionalStyles(field));
                     break;
                 case FieldType.Barcode:
-                    stack.Children.Add(TypeRow(field));
+                    stack.Children.Add(FieldEditor(field));
                     stack.Children.Add(BindingRow(field));
                     break;
                 case FieldType.Image:
@@ -465,7 +465,7 @@ namespace Sollavik
                     if (useImgColumn)
                     {
                         var imgDirRow = new DockPanel { Margin = new Thickness(0, 3, 0, 0) };
-                        imgDirRow.Children.Add(LabelWithTip("Папка:"));
+                        imgDirRow.Children.Add(Caption("Папка:"));
                         var pickBtn = new Button
                         {
                             Content = "...",
@@ -485,7 +485,7 @@ namespace Sollavik
                             VerticalContentAlignment = VerticalAlignment.Center,
                             ToolTip = "По подразбиране: " + TemplateService.GoodsImagesDir
                         };
-                        imgDir.TextChanged += (s, e) => { field.ImageFolder = imgDir.Text; Preview.Render(); };
+                        imgDir.TextChanged += (s, e) => { field.ImageFolder = imgDir.Text; templatePreview.Render(); };
                         pickBtn.Click += (s, e) =>
                         {
                             // The file dialog serves as a folder picker: the filter matches
@@ -528,12 +528,12 @@ namespace Sollavik
                         HorizontalAlignment = HorizontalAlignment.Left,
                         Margin = new Thickness(0, 3, 0, 0)
                     };
-                    imgBtn.Click += ChooseImageFile_Click;
+                    imgBtn.Click += (s, e) => PickImage(field, imgBtn);
                     stack.Children.Add(imgBtn);
                     break;
             }
 
-            stack.Children.Add(SizeSidesRow(field));
+            stack.Children.Add(FieldBox(field));
             card.Child = stack;
             return card;
         }
@@ -541,7 +541,7 @@ namespace Sollavik
         private List<string> FieldsReferencing(FieldSettings field)
         {
             var list = new List<string>();
-            foreach (FieldSettings other in _settings.Fields)
+            foreach (FieldSettings other in _template.Fields)
             {
                 // A field is never listed as depending on itself.
                 if (other == field) continue;
@@ -609,14 +609,14 @@ namespace Sollavik
             var stack = new StackPanel { Margin = new Thickness(0, 3, 0, 0) };
 
             var head = new DockPanel();
-            head.Children.Add(LabelWithTip("Дата:"));
+            head.Children.Add(Caption("Дата:"));
 
             var options = ProductionDateOptions();
             var combo = new ComboBox { Height = 22, FontSize = 10, ItemsSource = options };
-            combo.ItemContainerStyle = TipComboItemStyle();
+            combo.ItemContainerStyle = SeparatorRule();
             // With no override saved this yields the enum's default value, and the combo selects
             // whichever option has that mode, or nothing if none matches.
-            ProductionDateMode mode = _settings.ProductionDateOverride.GetValueOrDefault();
+            ProductionDateMode mode = _template.ProductionDateOverride.GetValueOrDefault();
             // Separator entries have no meaningful mode, so the null check and first match keep
             // the selection on a real option.
             combo.SelectedItem = options.FirstOrDefault(o => o != null && o.Mode == mode);
@@ -630,7 +630,7 @@ namespace Sollavik
             };
             // The pinned date is stored as text ("dd.MM.yyyy" when written here) and parsed with
             // the current culture; an unparsable value just leaves the picker empty.
-            if (DateTime.TryParse(_settings.FixedProductionDate, out DateTime pinned))
+            if (DateTime.TryParse(_template.FixedProductionDate, out DateTime pinned))
                 fixedPicker.SelectedDate = pinned;
 
             var info = new TextBlock
@@ -659,23 +659,23 @@ namespace Sollavik
                     // Setting SelectedDate here also raises SelectedDateChanged, which saves and
                     // refreshes the info text a second time.
                     fixedPicker.SelectedDate = DateTime.Today;
-                    _settings.FixedProductionDate = DateTime.Today.ToString("dd.MM.yyyy");
+                    _template.FixedProductionDate = DateTime.Today.ToString("dd.MM.yyyy");
                 }
 
-                _settings.ProductionDateOverride = option is null ? null : option.Mode;
+                _template.ProductionDateOverride = option is null ? null : option.Mode;
                 PersistSettings();
-                UpdateIssues(RowsGrid.SelectedItem as LabelRow);
-                Preview.Render();
+                UpdateIssues(tableList.SelectedItem as LabelRow);
+                templatePreview.Render();
             };
 
             fixedPicker.SelectedDateChanged += (s, e) =>
             {
                 if (fixedPicker.SelectedDate is DateTime date)
                 {
-                    _settings.FixedProductionDate = date.ToString("dd.MM.yyyy");
+                    _template.FixedProductionDate = date.ToString("dd.MM.yyyy");
                     PersistSettings();
                     UpdateProductionDateInfo(combo, info);
-                    Preview.Render();
+                    templatePreview.Render();
                 }
             };
 
@@ -689,7 +689,7 @@ namespace Sollavik
         private UIElement BindingRow(FieldSettings field, bool kindOnly = false)
         {
             var panel = new DockPanel { Margin = new Thickness(0, 3, 0, 0) };
-            panel.Children.Add(LabelWithTip("Свързва с:"));
+            panel.Children.Add(Caption("Свързва с:"));
 
             var applicable = new List<BindingItem>();
             if (kindOnly)
@@ -740,15 +740,84 @@ namespace Sollavik
                     string name = combo.SelectedItem is BindingItem item ? item.Name : combo.Text;
                     field.Binding = string.IsNullOrWhiteSpace(name) ? field.Id : name;
                 }
-                Field_Changed();
+                PushToPreview();
                 // Changing a binding can change which extra rows a panel needs (folder row for
                 // images, date row for consumption lines), so the panels are rebuilt rather than
                 // patched.
-                RebuildFieldPanels();
+                BuildFieldList();
             };
 
             panel.Children.Add(combo);
             return panel;
+        }
+
+        // Tags of the source choices in the XAML (SourceModeCombo, ProviderCombo, UsageCombo).
+        private const string SmetalotoMode = "smetaloto";
+        private const string ProviderSql = "sql";
+        private const string ProviderMicroinvest = "microinvest";
+        private const string ProviderWarehouse = "warehouse";
+        private const string UsageProduction = "production";
+
+        private void ApplyCopies()
+        {
+            // The number in the box applies to the selected rows; text that is not a whole number
+            // is ignored.
+            if (CopiesBox == null || !int.TryParse(CopiesBox.Text.Trim(), out int copies)) return;
+            foreach (LabelRow row in SelectedRows())
+                row.Copies = Math.Max(0, copies);
+            tableList.Items.Refresh();
+            UpdateTotal();
+        }
+
+        private void HighlightOverCopyRows()
+        {
+            // Rows asking for more than ShortListLimit copies are tinted, so a number typed by
+            // mistake stands out.
+            foreach (LabelRow row in _filtered)
+            {
+                if (!(tableList.ItemContainerGenerator.ContainerFromItem(row) is DataGridRow container)) continue;
+                if (row.Copies > ShortListLimit) container.Background = Brushes.MistyRose;
+                else container.ClearValue(BackgroundProperty);
+            }
+            UpdateTotal();
+        }
+
+        private void UpdateActionButtons()
+        {
+            // Printing is possible when there are rows and no other print is running.
+            PrintAllButton.IsEnabled = !_isPrinting && _filtered.Count > 0;
+            PrintSelectedButton.IsEnabled = !_isPrinting && _filtered.Count > 0;
+            btnAdd.IsEnabled = _batch.Total > 0 && !_isPrinting;
+        }
+
+        private void ApplyProductDefaults()
+        {
+            // The technical document, address and consumption fall back to the template when the
+            // label is drawn; only the manufacturer column has no such fallback.
+            foreach (LabelRow row in _rows)
+                if (string.IsNullOrWhiteSpace(row.Manufacturer)) row.Manufacturer = _template.DefaultManufacturer;
+        }
+
+        private void SelectField(FieldSettings field)
+        {
+            templatePreview.SelectOnly(field);
+            UpdateSectionHighlight();
+        }
+
+        private static double Num(TextBox box, double fallback)
+        {
+            // Comma and point both count as the decimal separator.
+            return double.TryParse(box.Text.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double value)
+                ? value : fallback;
+        }
+
+        private void UpdateProductionDateInfo(ComboBox combo, TextBlock info)
+        {
+            // Shows the date the labels get with the chosen option.
+            Settings.ApplyTo(_template);
+            info.Text = _template.SessionProductionDate is DateTime date
+                ? "Дата на производство: " + date.ToString("dd.MM.yyyy") + (combo.SelectedItem is ProductionDateOption option ? " (" + option.Text + ")" : "")
+                : "";
         }
     }
 }

@@ -19,7 +19,7 @@ public partial class MainWindow : Window
         var line = new FrameworkElementFactory(typeof(System.Windows.Shapes.Rectangle));
         line.SetValue(FrameworkElement.HeightProperty, 1d);
         // FindResource throws if the separator brush resource is missing.
-        line.SetValue(System.Windows.Shapes.Shape.FillProperty, FindResource(Brushes.Separator));
+        line.SetValue(System.Windows.Shapes.Shape.FillProperty, FindResource("SeparatorBrush"));
         line.SetValue(FrameworkElement.MarginProperty, new Thickness(4, 3, 4, 3));
 
         return new Style(typeof(ComboBoxItem))
@@ -30,7 +30,7 @@ public partial class MainWindow : Window
                 {
                     // The binding is by property name on the item itself. Items flagged true are
                     // drawn as a 1px rule and disabled, so they cannot be chosen.
-                    Binding = new System.Windows.Data.Binding(BatchQueue.SeparatorTagProperty.Name),
+                    Binding = new System.Windows.Data.Binding("IsSeparator"),
                     Value = true,
                     Setters =
                     {
@@ -85,7 +85,7 @@ public partial class MainWindow : Window
             PushToPreview();
         };
         panel.Children.Add(staticText);
-        panel.Children.Add(BuildingLimitPicker(field, false));
+        panel.Children.Add(BindingRow(field, false));
 
         var showText = new CheckBox
         {
@@ -167,11 +167,11 @@ public partial class MainWindow : Window
 
             if (bc == null)
             {
-                FieldBuilder.BuildGeneric(caption, field, staticText, tn, _onEditorChanged);
+                FieldBuilder.BuildGeneric(caption, field, staticText, _template, _onEditorChanged);
             }
             else
             {
-                FieldBuilder.BuildWeightBarcode(caption, field, staticText, tn, bc, _onEditorChanged);
+                FieldBuilder.BuildWeightBarcode(caption, field, staticText, _template, bc, _onEditorChanged);
             }
 
             // RefreshCaption runs again on every template change. Removing the handler before
@@ -193,34 +193,34 @@ public partial class MainWindow : Window
 
     private void MoveField(FieldSettings field, int direction)
     {
-        var index = tn.Fields.IndexOf(field);
+        var index = _template.Fields.IndexOf(field);
         var neighbour = index + direction;
         // This also covers a field that is no longer in the list (index -1). Moving past either
         // end does nothing.
-        if (index < 0 || neighbour < 0 || neighbour >= tn.Fields.Count)
+        if (index < 0 || neighbour < 0 || neighbour >= _template.Fields.Count)
         {
             return;
         }
 
-        var otherField = tn.Fields[neighbour];
+        var otherField = _template.Fields[neighbour];
         (field.YMm, otherField.YMm) = (otherField.YMm, field.YMm);
 
         // The two entries are adjacent, so removing one and reinserting it at the neighbour index
         // swaps them for either direction.
-        tn.Fields.RemoveAt(index);
-        tn.Fields.Insert(neighbour, field);
+        _template.Fields.RemoveAt(index);
+        _template.Fields.Insert(neighbour, field);
 
-        RefreshFieldList();
-        RefreshQueueGrid();
-        vd.Render();
+        BuildFieldList();
+        tableList.Items.Refresh();
+        templatePreview.Render();
     }
 
     private void RemoveField(FieldSettings field)
     {
-        tn.Fields.Remove(field);
-        RefreshFieldList();
-        RefreshQueueGrid();
-        vd.Render();
+        _template.Fields.Remove(field);
+        BuildFieldList();
+        tableList.Items.Refresh();
+        templatePreview.Render();
         SetStatus(string.Format(Strings.Info_FieldRemoved, field.Label));
     }
 
@@ -293,7 +293,7 @@ public partial class MainWindow : Window
 
         if (withDefault)
         {
-            combo.Items.Add(Swatch(null, Strings.Picker_Color_Default));
+            combo.Items.Add(ColorItem(null, Strings.Picker_Color_Default));
         }
 
         foreach (var (value, label) in TextColors.Palette)
@@ -302,11 +302,11 @@ public partial class MainWindow : Window
             // "none" swatch instead.
             if (value == null & withDefault)
             {
-                combo.Items.Add(Swatch(Strings.Picker_Color_None, Strings.Picker_Color_None_Ok));
+                combo.Items.Add(ColorItem(Strings.Picker_Color_None, Strings.Picker_Color_None_Ok));
             }
             else
             {
-                combo.Items.Add(Swatch(value, label));
+                combo.Items.Add(ColorItem(value, label));
             }
         }
 
@@ -317,7 +317,7 @@ public partial class MainWindow : Window
         // keeps it instead of resetting it.
         if (choice is null && match.Length > 0)
         {
-            choice = Swatch(match, match);
+            choice = ColorItem(match, match);
             combo.Items.Add(choice);
         }
 
@@ -402,9 +402,9 @@ public partial class MainWindow : Window
 
         try
         {
-            field.ImagePath = ti.ImportImage(dialog.FileName);
+            field.ImagePath = _templates.ImportImage(dialog.FileName);
             button.Content = Strings.Common_Replace_Image;
-            vd.Render();
+            templatePreview.Render();
         }
         catch (Exception ex)
         {
@@ -432,10 +432,10 @@ public partial class MainWindow : Window
 
     private void AddField(FieldSettings field)
     {
-        tn.Fields.Add(field);
-        RefreshFieldList();
-        RefreshQueueGrid();
-        vd.Render();
+        _template.Fields.Add(field);
+        BuildFieldList();
+        tableList.Items.Refresh();
+        templatePreview.Render();
         SetStatus(string.Format(Strings.Info_FieldAdded, field.Label));
     }
 
@@ -505,7 +505,7 @@ public partial class MainWindow : Window
 
     private void RefreshPictograms()
     {
-        xk.Children.Clear();
+        pictogramPanel.Children.Clear();
         foreach (var path in PictogramService.List())
         {
             var image = new Image
@@ -527,7 +527,7 @@ public partial class MainWindow : Window
                 ToolTip = Path.GetFileNameWithoutExtension(path),
             };
             tile.Click += Pictogram_Click;
-            xk.Children.Add(tile);
+            pictogramPanel.Children.Add(tile);
         }
     }
 
@@ -573,13 +573,13 @@ public partial class MainWindow : Window
             YMm = 3,
             WidthMm = 12,
             HeightMm = 12,
-            ImagePath = ti.ImportImage(path),
+            ImagePath = _templates.ImportImage(path),
         };
 
-        tn.Fields.Add(field);
-        RefreshFieldList();
-        RefreshQueueGrid();
-        vd.Render();
+        _template.Fields.Add(field);
+        BuildFieldList();
+        tableList.Items.Refresh();
+        templatePreview.Render();
         SetStatus(string.Format(Strings.Info_PictogramAdded, field.Label));
     }
 
@@ -599,13 +599,13 @@ public partial class MainWindow : Window
 
     private void OnEditorChanged(object sender, FieldSettings field)
     {
-        RefreshFieldList();
-        RefreshQueueGrid();
+        BuildFieldList();
+        tableList.Items.Refresh();
     }
 
     private void DebugLayer_Click(object sender, RoutedEventArgs e)
     {
-        var entries = SelectedEntries();
+        var entries = SelectedRows();
 
         if (entries.Count == 0)
         {
@@ -630,7 +630,7 @@ public partial class MainWindow : Window
 
     private void Print_Click(object sender, RoutedEventArgs e)
     {
-        var queue = PrintQueue.Expand(tm, -1);
+        var queue = PrintQueue.Expand(_filtered, -1);
         if (queue.Count == 0)
         {
             SetStatus(Strings.Queue_Empty_Data);
@@ -639,7 +639,7 @@ public partial class MainWindow : Window
 
         // This counts entries with an explicit copy count, for the confirmation text only.
         var withCopies = 0;
-        foreach (var entry in tm)
+        foreach (var entry in _filtered)
         {
             if (entry.Copies > 0)
             {
@@ -660,28 +660,28 @@ public partial class MainWindow : Window
     {
         // This guards against re-entry while a print is running. The flag is set below and cleared
         // in finally.
-        if (tq)
+        if (_isPrinting)
         {
             return;
         }
 
         // An expired build blocks printing before any license file is consulted.
-        if (to is { Build: BuildPhase.Dead })
+        if (licenseInfo is { Build: BuildPhase.Dead })
         {
             MessageBox.Show(Loc.LicenseExpiredMessage, Loc.AppTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
             return;
         }
         // When a license file exists, only its result decides. The other license state is checked
         // only when no file exists.
-        if (tk.HasLicenseFile)
+        if (_onlineLicense.HasLicenseFile)
         {
-            if (tp is null || !tp.CanPrint)
+            if (licenseState is null || !licenseState.CanPrint)
             {
-                MessageBox.Show((tp?.Message ?? Strings.License_NotValid) + Environment.NewLine + Environment.NewLine + tp?.Detail, Loc.AppTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show((licenseState?.Message ?? Strings.License_NotValid) + Environment.NewLine + Environment.NewLine + licenseState?.Detail, Loc.AppTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
         }
-        else if (to is null || !to.CanPrint)
+        else if (licenseInfo is null || !licenseInfo.CanPrint)
         {
             MessageBox.Show(Loc.NeedLicenseMessage, Loc.AppTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
             return;
@@ -693,7 +693,7 @@ public partial class MainWindow : Window
             return;
         }
 
-        var printer = uk.SelectedItem as string ?? string.Empty;
+        var printer = printerCombo.SelectedItem as string ?? string.Empty;
         if (printer.Length == 0)
         {
             SetStatus(Strings.Queue_SelectPrinter);
@@ -710,25 +710,25 @@ public partial class MainWindow : Window
             return;
         }
 
-        tq = true;
-        tr = false;
-        ul.IsEnabled = false;
-        um.IsEnabled = false;
-        uv.IsEnabled = false;
+        _isPrinting = true;
+        clearAfterPrint = false;
+        PrintAllButton.IsEnabled = false;
+        PrintSelectedButton.IsEnabled = false;
+        btnAdd.IsEnabled = false;
 
         try
         {
-            // Printing adds a watermark only in the trial state, and never when tk governs.
-            var watermark = !tk.Governs && to?.State == LicenseState.Trial;
-            tg.Print(rows, tn, printer, 1, watermark, ReportPrintWarning);
+            // Printing adds a watermark only in the trial state, and never when _onlineLicense governs.
+            var watermark = !_onlineLicense.Governs && licenseInfo?.State == LicenseState.Trial;
+            _printService.Print(rows, _template, printer, 1, watermark, ReportPrintWarning);
 
             // The print count grows only after Print returns without throwing. A failed batch is
             // not counted.
-            tf.IncrementPrintCount((uint)rows.Count);
-            UpdateLicenseDisplay();
+            _licenseService.IncrementPrintCount((uint)rows.Count);
+            UpdateLicenseBanner();
 
             // This stays false unless the whole block succeeded.
-            tr = true;
+            clearAfterPrint = true;
 
             SetStatus(Strings.Info_Printed + label + Strings.Info_SentToPrinter + printer);
         }
@@ -739,11 +739,11 @@ public partial class MainWindow : Window
         }
         finally
         {
-            tq = false;
-            ul.IsEnabled = true;
-            um.IsEnabled = true;
-            // This control is re-enabled only when sd.Total is above zero.
-            uv.IsEnabled = sd.Total > 0;
+            _isPrinting = false;
+            PrintAllButton.IsEnabled = true;
+            PrintSelectedButton.IsEnabled = true;
+            // This control is re-enabled only when _batch.Total is above zero.
+            btnAdd.IsEnabled = _batch.Total > 0;
         }
     }
 
@@ -753,28 +753,28 @@ public partial class MainWindow : Window
         // null.
         string? lock_ = null;
 
-        if (tk.HasLicenseFile)
+        if (_onlineLicense.HasLicenseFile)
         {
-            if (tp is null || !tp.CanEditDesign)
+            if (licenseState is null || !licenseState.CanEditDesign)
             {
-                lock_ = Strings.Edit_Locked + (tp?.Message ?? Strings.Edit_Locked_Default) + Strings.Edit_Locked_Detail;
+                lock_ = Strings.Edit_Locked + (licenseState?.Message ?? Strings.Edit_Locked_Default) + Strings.Edit_Locked_Detail;
             }
         }
 
-        vd.SetEditLocked(lock_);
+        templatePreview.SetEditLocked(lock_);
 
-        foreach (var tab in new[] { vt, wj, xj })
+        foreach (var tab in new[] { tabTemplate, tabSetup, tabCloud })
         {
             tab.IsEnabled = lock_ is null;
             tab.ToolTip = lock_;
         }
 
-        uf.IsEnabled = lock_ is null;
+        saveTemplateAsButton.IsEnabled = lock_ is null;
 
         // Locked tabs cannot be used, so the view moves to the first tab if one of them was open.
-        if (lock_ is not null && (vt.IsSelected || wj.IsSelected || xj.IsSelected))
+        if (lock_ is not null && (tabTemplate.IsSelected || tabSetup.IsSelected || tabCloud.IsSelected))
         {
-            ve.SelectedIndex = 0;
+            mainTabControl.SelectedIndex = 0;
         }
     }
 
@@ -784,21 +784,21 @@ public partial class MainWindow : Window
     /// </summary>
     private string? PrintBlocker()
     {
-        if (to is { Build: BuildPhase.Dead })
+        if (licenseInfo is { Build: BuildPhase.Dead })
         {
             return Strings.Export_Expired;
         }
 
-        if (tk.HasLicenseFile)
+        if (_onlineLicense.HasLicenseFile)
         {
-            if (tp is null || !tp.CanExport)
+            if (licenseState is null || !licenseState.CanExport)
             {
-                return (tp?.Message ?? Strings.License_NotValid) + Environment.NewLine + Environment.NewLine + tp?.Detail + Environment.NewLine + Strings.License_PromptServer;
+                return (licenseState?.Message ?? Strings.License_NotValid) + Environment.NewLine + Environment.NewLine + licenseState?.Detail + Environment.NewLine + Strings.License_PromptServer;
             }
             return null;
         }
 
-        if (to is null || !to.CanPrint)
+        if (licenseInfo is null || !licenseInfo.CanPrint)
         {
             return Strings.Export_Prompt;
         }
@@ -810,11 +810,11 @@ public partial class MainWindow : Window
     /// Export is watermarked in every state except Active, which is broader than the trial-only
     /// rule for printing.
     /// </summary>
-    private bool ExportCarriesWatermark() => !tk.Governs && to?.State != LicenseState.Active;
+    private bool ExportCarriesWatermark() => !_onlineLicense.Governs && licenseInfo?.State != LicenseState.Active;
 
     private void ExportPdf_Click(object sender, RoutedEventArgs e)
     {
-        if (tm.Count == 0)
+        if (_filtered.Count == 0)
         {
             SetStatus(Strings.Export_NoEntries);
             return;
@@ -842,13 +842,13 @@ public partial class MainWindow : Window
         {
             var watermark = ExportCarriesWatermark();
 
-            Logger.Log(Strings.Log_App_Export, tm.Count, dialog.FileName);
-            th.ExportToPdf(tm, tn, dialog.FileName, watermark);
+            Logger.Log(Strings.Log_App_Export, _filtered.Count, dialog.FileName);
+            _pdfService.ExportToPdf(_filtered, _template, dialog.FileName, watermark);
             Logger.Log(Strings.Log_App_ExportDone);
 
             // This counts template entries, not expanded copies.
-            tf.IncrementPrintCount((uint)tm.Count);
-            UpdateLicenseDisplay();
+            _licenseService.IncrementPrintCount((uint)_filtered.Count);
+            UpdateLicenseBanner();
 
             SetStatus(Strings.Status_PdfSaved + Path.GetFileName(dialog.FileName));
         }
@@ -859,5 +859,28 @@ public partial class MainWindow : Window
         }
     }
 
-    private void SetStatus(string msg) => un.Text = msg;
+    private void SetStatus(string msg) => statusText.Text = msg;
+
+    /// <summary>
+    /// The editors built by FieldBuilder report their edits through this handler.
+    /// </summary>
+    private TextChangedEventHandler _onEditorChanged => (_, _) => PushToPreview();
+
+    /// <summary>
+    /// Every field edit marks the template changed and redraws the label.
+    /// </summary>
+    private void PushToPreview()
+    {
+        MarkTemplateDirty();
+        templatePreview.Render();
+    }
+
+    /// <summary>
+    /// PrintService reports printer warnings here; they go to the status line.
+    /// </summary>
+    private void ReportPrintWarning(string warning)
+    {
+        Logger.Log(warning);
+        Dispatcher.Invoke(() => SetStatus(warning));
+    }
 }

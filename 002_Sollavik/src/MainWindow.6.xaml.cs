@@ -23,30 +23,30 @@ namespace Sollavik
 
         private void ReloadClick(object sender, RoutedEventArgs e)
         {
-            ReloadData();
-            RefreshStatus();
+            ReloadSource();
+            UpdateSummary();
         }
 
-        private void ApplyAltClick(object sender, RoutedEventArgs e) => ApplyClick(sender, e);
+        private void ApplyAltClick(object sender, RoutedEventArgs e) => ApplyFilter();
 
         private void PopupClosed(object sender, EventArgs e)
         {
             // The reference is cleared only when the closing popup is the one currently tracked.
-            if (_activeCard == sender) _activeCard = null;
+            if (batchPopup == sender) batchPopup = null;
         }
 
-        private void ClearCardSelection() => SetCardActive(true);
+        private void ClearCardSelection() => SetCardActive(false);
 
         private void SelectCardOnly(object sender, int hit)
         {
-            RefreshCanvas();
+            templatePreview.Render();
         }
 
         /// <summary>
         /// An unknown code falls back to the operation caption followed by the number, for example
         /// code 7 gives the caption with 7 appended.
         /// </summary>
-        private string TypeLabel(int code) => _operationTypes.FirstOrDefault(t => t.Code == code)?.Name ?? $"{Lang.Operation}{code}";
+        private string TypeLabel(int code) => warehouseOptions.FirstOrDefault(t => t.Code == code)?.Name ?? $"{Lang.Operation}{code}";
 
         private void ActivateCard(FrameworkElement card) => ApplyCardActive(card);
 
@@ -54,31 +54,59 @@ namespace Sollavik
         {
             // The disabled flag is saved to the profile before the data source is re-evaluated, so
             // the choice persists across restarts.
-            CurrentProfile().Warehouse.Enabled = false;
-            SaveProfile(); EnsureDataSource();
+            RowSelection.Warehouse.Enabled = false;
+            SaveCurrentTemplate(); ReloadSource();
         }
 
         private void RestoreCard(FrameworkElement card) => ApplyCardNormal(card);
+
+        private static void ApplyCardActive(FrameworkElement card)
+        {
+            if (card is Border border)
+            {
+                border.Background = CardActive;
+                border.BorderBrush = CardBorderActive;
+            }
+        }
+
+        private static void ApplyCardNormal(FrameworkElement card)
+        {
+            if (card is Border border)
+            {
+                border.Background = CardNormal;
+                border.BorderBrush = CardBorder;
+            }
+        }
+
+        /// <summary>Paints every field card active or normal.</summary>
+        private void SetCardActive(bool active)
+        {
+            foreach (FrameworkElement card in _targetCells.Values)
+            {
+                if (active) ApplyCardActive(card);
+                else ApplyCardNormal(card);
+            }
+        }
 
         private void ClearSort()
         {
             // A null SortBy means no sort; the rows are refreshed afterwards so the cleared order
             // shows at once.
-            CurrentProfile().SortBy = null;
-            RefreshRows(true);
+            RowSelection.SortBy = null;
+            OnRowSelectionChanged(true);
         }
 
         private void MenuClosed(object sender, EventArgs e)
         {
-            if (_openMenu == sender) _openMenu = null;
+            if (secondaryPopup == sender) secondaryPopup = null;
         }
 
         private void OnDataSourceMessage(object sender, string msg)
         {
             SetStatus(msg);
-            UpdateSourceInfo();
-            UpdateWarehousePanel();
-            SaveProfile();
+            UpdateTemplateSource();
+            SourceModeCombo_SelectionChanged(sender, null);
+            SaveCurrentTemplate();
         }
 
         private void RenewLicenseIfDue()
@@ -87,11 +115,11 @@ namespace Sollavik
             {
                 // Renewal runs only when a licence file is present; any exception is logged rather
                 // than thrown, so a failed renewal never interrupts the caller.
-                if (!_licenseService.HasLicenseFile) return;
-                if (!_licenseService.RenewIfDue()) return;
+                if (!_onlineLicense.HasLicenseFile) return;
+                if (!_onlineLicense.RenewIfDue()) return;
                 // The licence display is refreshed only when RenewIfDue reports a renewal, and it
                 // is queued on the dispatcher so the UI update runs on the window's thread.
-                Dispatcher.BeginInvoke(new Action(UpdateLicenseInfo));
+                Dispatcher.BeginInvoke(new Action(UpdateLicenseBanner));
             }
             catch (Exception ex)
             {
@@ -108,7 +136,7 @@ namespace Sollavik
                 // totals are recomputed once after the whole pass.
                 if (row.Copies < 0) row.Copies = 0;
             }
-            UpdateTotals();
+            UpdateTotal();
         }
 
         internal static Button SmallButton(string text, string tooltip, Brush fg = null)
@@ -156,19 +184,20 @@ namespace Sollavik
             return source == 2 ? Lang.FieldKiMark : source == 1 ? Lang.FieldProduct : $"{Lang.Operation}{source}";
         }
 
-        private sealed class NamedOption
+        private sealed class BindingItem
         {
-            public string Key { get; set; } = Lang.DefaultText;
             public string Name { get; set; } = Lang.DefaultText;
+            public string Display { get; set; } = Lang.DefaultText;
 
-            public override string ToString() => Name;
+            public override string ToString() => Display;
         }
 
-        private sealed class DateModeOption
+        private sealed class ProductionDateOption
         {
             public ProductionDateMode? Mode { get; set; }
             public string Text { get; set; } = Lang.DefaultText;
-            public bool IsCustom { get; set; }
+            /// <summary>A dividing line in the option list, not an option (SeparatorRule).</summary>
+            public bool IsSeparator { get; set; }
 
             public override string ToString() => Text;
         }

@@ -36,7 +36,7 @@ namespace Sollavik
         private bool updateNotified;
         private Sollavik.Models.LicenseInfo licenseInfo;
         private Sollavik.Licensing.LicenseStatus licenseState;
-        private bool licensedToPrint;
+        private bool _isPrinting;
         private bool clearAfterPrint;
         private bool closing;
 
@@ -46,7 +46,7 @@ namespace Sollavik
         /// </summary>
         private void LoadBatch()
         {
-            sd.Load();
+            _batch.Load();
             RefreshSetsUi();
             UpdateSummary();
         }
@@ -63,26 +63,26 @@ namespace Sollavik
                 return;
             // Count is the number of distinct rows and Total is the sum of their copies. For
             // example, 3 rows with 2, 5 and 1 copies give distinct = 3 and total = 8.
-            int distinct = sd.Count;
-            int total = sd.Total;
+            int distinct = _batch.Count;
+            int total = _batch.Total;
             string sheetPart = Strings.ParseCopiesNone;
-            var sheet = tn?.Sheet;
+            var sheet = _template?.Sheet;
             // The sheet estimate only appears when sheet layout is enabled and there is something
             // to place. Otherwise sheetPart stays as the empty-note string.
             if (total > 0 && sheet != null && sheet.Enabled)
             {
                 // The sheet count comes from the label size in millimetres and the total copy
                 // count, not the distinct row count.
-                int sheetCount = SheetLayout.SheetCount(sheet, tn.WidthMm, tn.HeightMm, total);
+                int sheetCount = SheetLayout.SheetCount(sheet, _template.WidthMm, _template.HeightMm, total);
                 if (sheetCount > 0)
                     sheetPart = Strings.ParseCopiesPrefix + sheetCount + (sheetCount == 1 ? Strings.ParseCopiesOneSuffix : Strings.ParseCopiesManySuffix);
             }
             txtSummary.Text = total == 0 ? Strings.BatchEmptyCount : string.Format(Strings.BatchSummaryFormat, total, distinct, sheetPart);
             txtSummary.FontWeight = total == 0 ? System.Windows.FontWeights.Normal : System.Windows.FontWeights.Bold;
-            btnAdd.IsEnabled = total > 0 && !licensedToPrint;
+            btnAdd.IsEnabled = total > 0 && !_isPrinting;
             btnRemove.IsEnabled = distinct > 0;
             btnEdit.IsEnabled = distinct > 0;
-            UpdateTemplateNameBox();
+            UpdateTemplateButtons();
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace Sollavik
             // Captured before Items.Clear(), because clearing drops the selection.
             string keep = cmbSets.SelectedItem as string;
             cmbSets.Items.Clear();
-            foreach (string n in se.Names())
+            foreach (string n in _sets.Names())
                 cmbSets.Items.Add(n);
             if (keep != null && cmbSets.Items.Contains(keep))
                 cmbSets.SelectedItem = keep;
@@ -117,7 +117,7 @@ namespace Sollavik
 
         private void SaveSet(object sender, RoutedEventArgs e)
         {
-            if (sd.Count == 0)
+            if (_batch.Count == 0)
             {
                 SetStatus(Strings.SetBatchEmpty);
                 return;
@@ -126,7 +126,7 @@ namespace Sollavik
             // empty-note string instead.
             string keepExisting = (cmbSets.IsEnabled ? cmbSets.SelectedItem as string : null) ?? Strings.ParseCopiesNone;
             string name = PromptDialog.Ask(this, Strings.SetSaveTitle,
-                string.Format(Strings.SetSavePrompt, sd.Total, sd.Count),
+                string.Format(Strings.SetSavePrompt, _batch.Total, _batch.Count),
                 keepExisting);
             if (string.IsNullOrWhiteSpace(name))
                 return;
@@ -138,7 +138,7 @@ namespace Sollavik
                 return;
             }
             // An existing set with the same name is overwritten only after an explicit Yes.
-            if (se.Exists(name))
+            if (_sets.Exists(name))
             {
                 if (MessageBox.Show(Strings.SetQuotePrefix + name + Strings.SetReplaceB, Strings.SetSaveTitle,
                         MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
@@ -146,12 +146,12 @@ namespace Sollavik
             }
             try
             {
-                se.Save(name, sd.Items);
+                _sets.Save(name, _batch.Items);
                 // The combo is rebuilt before the new name is selected, so a newly created name is
                 // present in Items.
                 RefreshSetsUi();
                 cmbSets.SelectedItem = name;
-                SetStatus(string.Format(Strings.SetSaved, name, sd.Total, sd.Count));
+                SetStatus(string.Format(Strings.SetSaved, name, _batch.Total, _batch.Count));
             }
             catch (Exception ex)
             {
@@ -167,7 +167,7 @@ namespace Sollavik
         {
             if (!cmbSets.IsEnabled || !(cmbSets.SelectedItem is string name))
                 return;
-            var rows = se.Load(name);
+            var rows = _sets.Load(name);
             // A missing set and an empty set are reported the same way.
             if (rows == null || rows.Count == 0)
             {
@@ -176,12 +176,12 @@ namespace Sollavik
             }
             // The return value counts the rows matched against the current table. Unmatched rows
             // are still loaded, and the status notes them as rows - refreshed.
-            int refreshed = PrintSets.Refresh(rows, tl);
+            int refreshed = PrintSets.Refresh(rows, _rows);
             bool replace = false;
-            if (sd.Count > 0)
+            if (_batch.Count > 0)
             {
                 MessageBoxResult ans = MessageBox.Show(
-                    string.Format(Strings.OpenSetConfirm, sd.Total) + Environment.NewLine + Environment.NewLine
+                    string.Format(Strings.OpenSetConfirm, _batch.Total) + Environment.NewLine + Environment.NewLine
                     + Strings.OpenSetLoad + name + Strings.OpenSetQ + Environment.NewLine + Strings.OpenSetYesNoHint,
                     Strings.SetSaveTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                 if (ans == MessageBoxResult.Cancel)
@@ -189,14 +189,14 @@ namespace Sollavik
                 replace = ans == MessageBoxResult.Yes;
             }
             if (replace)
-                sd.Add(rows);
+                _batch.Add(rows);
             else
-                sd.Replace(rows);
+                _batch.Replace(rows);
             ClosePopup();
             UpdateSummary();
             // For example, 10 loaded rows with 7 refreshed report 3 rows without a template.
             int nofile = rows.Count - refreshed;
-            SetStatus(string.Format(Strings.OpenSetLoaded, name, sd.Total, sd.Count)
+            SetStatus(string.Format(Strings.OpenSetLoaded, name, _batch.Total, _batch.Count)
                 + (nofile > 0 ? string.Format(Strings.OpenSetNoTemplateNote, nofile) : Strings.ParseCopiesNone)
                 + Strings.OpenSetHint);
         }
@@ -209,14 +209,14 @@ namespace Sollavik
                     Strings.SetSaveTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
             // Deletes without checking whether this set is the one the current batch came from.
-            se.Delete(name);
+            _sets.Delete(name);
             RefreshSetsUi();
             SetStatus(Strings.SetQuotePrefix + name + Strings.SetDeletedSuffix);
         }
 
         private void AddAll(object sender, RoutedEventArgs e)
         {
-            AddToBatch(tm, Strings.AllLabels);
+            AddToBatch(_filtered, Strings.AllLabels);
         }
 
         private void AddSelected(object sender, RoutedEventArgs e)
@@ -261,31 +261,31 @@ namespace Sollavik
         private List<LabelRow> SelectedRows()
         {
             HashSet<LabelRow> chosen = new HashSet<LabelRow>(tableList.SelectedItems.OfType<LabelRow>());
-            return tm.Where(chosen.Contains).ToList();
+            return _filtered.Where(chosen.Contains).ToList();
         }
 
         private void AddToBatch(IEnumerable<LabelRow> rows, string what)
         {
             // Add returns how many rows were newly added, and 0 means every row was already in the
             // batch. In that case the summary is left as it is.
-            int added = sd.Add(rows);
+            int added = _batch.Add(rows);
             if (added == 0)
             {
                 SetStatus(Strings.NothingNewAdded);
                 return;
             }
             UpdateSummary();
-            SetStatus(string.Format(Strings.AddedToListFmt, added, what, sd.Total, sd.Count));
+            SetStatus(string.Format(Strings.AddedToListFmt, added, what, _batch.Total, _batch.Count));
         }
 
         private void ClearBatch(object sender, RoutedEventArgs e)
         {
-            if (sd.Count == 0)
+            if (_batch.Count == 0)
                 return;
-            if (MessageBox.Show(string.Format(Strings.ClearBatchConfirm, sd.Total), Strings.ClearBatchTitle,
+            if (MessageBox.Show(string.Format(Strings.ClearBatchConfirm, _batch.Total), Strings.ClearBatchTitle,
                     MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
                 return;
-            sd.Clear();
+            _batch.Clear();
             ClosePopup();
             UpdateSummary();
             SetStatus(Strings.BatchCleared);
@@ -297,30 +297,30 @@ namespace Sollavik
         /// </summary>
         private void GeneratePdf(object sender, RoutedEventArgs e)
         {
-            var items = PrintQueue.Expand(sd.Items, -1);
+            var items = PrintQueue.Expand(_batch.Items, -1);
             if (items.Count == 0)
             {
                 SetStatus(Strings.BatchEmpty);
                 return;
             }
             string sheetNote;
-            SheetSettings sheet = tn.Sheet;
+            SheetSettings sheet = _template.Sheet;
             if (sheet != null && sheet.Enabled)
             {
                 // Sheets are estimated from the expanded copy count, so they match the number of
                 // labels actually printed.
-                int sheets = SheetLayout.SheetCount(sheet, tn.WidthMm, tn.HeightMm, items.Count);
+                int sheets = SheetLayout.SheetCount(sheet, _template.WidthMm, _template.HeightMm, items.Count);
                 sheetNote = string.Format(Strings.ToSheetsPrefix, sheets) + (sheets == 1 ? Strings.ToSheetsOneSuffix : Strings.ToSheetsManySuffix);
             }
             else
             {
                 sheetNote = Strings.ParseCopiesNone;
             }
-            if (MessageBox.Show(string.Format(Strings.GenerateConfirmFormat, items.Count, sd.Count, sheetNote),
+            if (MessageBox.Show(string.Format(Strings.GenerateConfirmFormat, items.Count, _batch.Count, sheetNote),
                     Strings.GenerateConfirmTitle, MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
                 return;
             ClosePopup();
-            Export(items, string.Format(Strings.GeneratedLabelsFormat, items.Count, sd.Count));
+            Print(items, string.Format(Strings.GeneratedLabelsFormat, items.Count, _batch.Count));
             // When the option is on, the user can still keep the batch. The summary is refreshed
             // either way.
             if (clearAfterPrint)
@@ -328,7 +328,7 @@ namespace Sollavik
                 var ask = MessageBox.Show(Strings.ClearBatchAfterPrintAsk,
                         Strings.ClearBatchTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (ask == MessageBoxResult.Yes)
-                    sd.Clear();
+                    _batch.Clear();
                 UpdateSummary();
             }
         }
@@ -339,7 +339,7 @@ namespace Sollavik
         /// </summary>
         private void GeneratePdfToFile()
         {
-            if (sd.Count == 0)
+            if (_batch.Count == 0)
             {
                 SetStatus(Strings.BatchEmpty);
                 return;
@@ -355,13 +355,13 @@ namespace Sollavik
                 return;
             try
             {
-                bool convert = ShouldConvertForPdf();
-                Logger.Log(Strings.LogExportingPdf, sd.Count, dialog.FileName);
-                th.ExportToPdf(sd.Items, tn, dialog.FileName, convert);
+                bool convert = ExportCarriesWatermark();
+                Logger.Log(Strings.LogExportingPdf, _batch.Count, dialog.FileName);
+                _pdfService.ExportToPdf(_batch.Items, _template, dialog.FileName, convert);
                 // The print counter is increased by the number of distinct rows, and only after
                 // the export call returns without an exception.
-                tf.IncrementPrintCount((uint)sd.Items.Count);
-                RefreshDailyQuotaLabel();
+                _licenseService.IncrementPrintCount((uint)_batch.Items.Count);
+                UpdateLicenseBanner();
                 SetStatus(Strings.SavedLabelsPdf + Path.GetFileName(dialog.FileName));
             }
             catch (Exception ex)
@@ -386,7 +386,7 @@ namespace Sollavik
 
         private void ShowBatchPopup(object sender, MouseButtonEventArgs e)
         {
-            if (sd.Count == 0)
+            if (_batch.Count == 0)
             {
                 SetStatus(Strings.BatchPopupEmpty);
                 return;
@@ -404,12 +404,12 @@ namespace Sollavik
             StackPanel content = new StackPanel { Width = 300 };
             content.Children.Add(new TextBlock
             {
-                Text = string.Format(Strings.BatchPopupHeaderFormat, sd.Total, sd.Count),
+                Text = string.Format(Strings.BatchPopupHeaderFormat, _batch.Total, _batch.Count),
                 FontWeight = System.Windows.FontWeights.SemiBold, FontSize = 12, Margin = new System.Windows.Thickness(0, 0, 0, 6),
             });
             StackPanel rows = new StackPanel();
-            // The loop walks a snapshot (ToList), because the remove handlers change sd.
-            foreach (LabelRow r in sd.Items.ToList())
+            // The loop walks a snapshot (ToList), because the remove handlers change _batch.
+            foreach (LabelRow r in _batch.Items.ToList())
             {
                 DockPanel dp = new DockPanel { Margin = new System.Windows.Thickness(0, 1, 0, 1) };
                 Button remove = new Button
@@ -422,12 +422,12 @@ namespace Sollavik
                 LabelRow captured = r;
                 remove.Click += delegate
                 {
-                    sd.Remove(captured);
+                    _batch.Remove(captured);
                     // Removing the last row closes the popup instead of reopening an empty one.
-                    if (sd.Count == 0)
+                    if (_batch.Count == 0)
                     {
                         ClosePopup();
-                        UpdateWarehouseControlsVisibility();
+                        UpdateSummary();
                         SetStatus(Strings.BatchCleared);
                         return;
                     }
@@ -452,9 +452,9 @@ namespace Sollavik
             content.Children.Add(new ScrollViewer { Content = rows, MaxHeight = 280, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto });
             StackPanel actions = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new System.Windows.Thickness(0, 8, 0, 0) };
             Button editSetBtn = new Button { Content = Strings.EditSetAsTemplate, Height = 26, FontSize = 11, Padding = new System.Windows.Thickness(8, 0, 8, 0) };
-            editSetBtn.Click += EditSetAsTemplate;
+            editSetBtn.Click += ShowBatchMenu;
             Button clearBtn = new Button { Content = Strings.ClearBatchButton, Height = 26, FontSize = 11, Padding = new System.Windows.Thickness(8, 0, 8, 0), Margin = new System.Windows.Thickness(6, 0, 0, 0) };
-            clearBtn.Click += ClearBatchFromPopup;
+            clearBtn.Click += ClearBatch;
             actions.Children.Add(editSetBtn);
             actions.Children.Add(clearBtn);
             content.Children.Add(actions);
@@ -472,7 +472,7 @@ namespace Sollavik
                 PlacementTarget = txtSummary, Placement = PlacementMode.Top, StaysOpen = false, AllowsTransparency = true,
                 Child = card, VerticalOffset = -2,
             };
-            batchPopup.Closed += OnBatchPopupClosed;
+            batchPopup.Closed += PopupClosed;
             batchPopup.IsOpen = true;
         }
 
@@ -480,11 +480,11 @@ namespace Sollavik
         {
             ContextMenu menu = new ContextMenu { Items =
             {
-                MkItem(Strings.SaveAsTemplate, SaveBatchAsTemplate),
-                MkItem(Strings.LoadFromFile, LoadTemplateFromFile),
+                CreateMenuItem(Strings.SaveAsTemplate, SaveBatchAsTemplate),
+                CreateMenuItem(Strings.LoadFromFile, LoadTemplateFromFile),
                 new Separator(),
             } };
-            menu.Items.Add(MkItem(Strings.CheckPresetUpdates, delegate { CheckPresetUpdates(false); }, tk.Governs && !updateChecking));
+            menu.Items.Add(CreateMenuItem(Strings.CheckPresetUpdates, delegate { CheckPresetUpdates(false); }, _onlineLicense.Governs && !updateChecking));
             menu.PlacementTarget = (UIElement)sender;
             menu.Placement = PlacementMode.Bottom;
             menu.IsOpen = true;
@@ -496,8 +496,8 @@ namespace Sollavik
         /// </summary>
         private void SaveBatchAsTemplate()
         {
-            string suggest = CloudTemplates.IsCloud(tn.Name) ? tn.Name.Substring(Strings.CloudPrefix.Length)
-                : (string.IsNullOrWhiteSpace(tn.Name) ? Strings.DefaultSettings : tn.Name);
+            string suggest = CloudTemplates.IsCloud(_template.Name) ? _template.Name.Substring(Strings.CloudPrefix.Length)
+                : (string.IsNullOrWhiteSpace(_template.Name) ? Strings.DefaultSettings : _template.Name);
             string name = PromptDialog.Ask(this, Strings.SaveTemplateTitle, Strings.SaveTemplatePrompt, suggest);
             if (string.IsNullOrWhiteSpace(name))
                 return;
@@ -508,7 +508,7 @@ namespace Sollavik
             {
                 // The exported revision is at least 1, even when the current template has revision
                 // 0 or less.
-                TemplatePackage.Export(tn, name.Trim(), Math.Max(1, tn.PresetRevision), dialog.FileName);
+                TemplatePackage.Export(_template, name.Trim(), Math.Max(1, _template.PresetRevision), dialog.FileName);
                 SetStatus(Strings.TemplateSaved + Path.GetFileName(dialog.FileName));
             }
             catch (Exception ex)
@@ -523,7 +523,7 @@ namespace Sollavik
         /// </summary>
         private void LoadTemplateFromFile()
         {
-            if (!ConfirmTemplateReplacement(Strings.LoadTemplateReplace))
+            if (!ConfirmDiscardChanges(Strings.LoadTemplateReplace))
                 return;
             OpenFileDialog dialog = new OpenFileDialog { Filter = Strings.LoadTemplateFilter };
             if (dialog.ShowDialog() != true)
@@ -538,7 +538,7 @@ namespace Sollavik
                 if (TemplatePresets.IsBuiltIn(name) || CloudTemplates.IsCloud(name))
                     name += Strings.TplNameImportedSuffix;
                 // Saved before it is applied, so the applied template already exists in storage.
-                ti.Save(loaded, name);
+                _templates.Save(loaded, name);
                 ApplyTemplate(loaded, name);
                 SetStatus(string.Format(Strings.TemplateLoadedFmt, name, meta.Version));
             }
@@ -557,7 +557,7 @@ namespace Sollavik
             var ctx = new PresetUpdateContext { owner = this, automatic = automatic };
             if (updateChecking)
                 return;
-            if (!tk.Governs)
+            if (!_onlineLicense.Governs)
             {
                 // Only an automatic check reports the skip. A manual request ends silently, and
                 // the menu item is disabled in that state.
@@ -577,9 +577,9 @@ namespace Sollavik
         {
             // The hint appears only for a cloud template whose stored revision is newer than the
             // one currently in use.
-            if (!CloudTemplates.IsCloud(tn.Name) || sg.Revision(tn.Name) <= tn.PresetRevision)
+            if (!CloudTemplates.IsCloud(_template.Name) || _cloudTemplates.Revision(_template.Name) <= _template.PresetRevision)
                 return Strings.ParseCopiesNone;
-            return Strings.SavedCloudUpdateHintA + tn.Name + Strings.SavedCloudUpdateHintB;
+            return Strings.SavedCloudUpdateHintA + _template.Name + Strings.SavedCloudUpdateHintB;
         }
 
         /// <summary>
@@ -605,12 +605,116 @@ namespace Sollavik
             // trigger Changed. UpdateHint then sets the hint once by hand.
             row.box.TextChanged += row.Changed;
             row.UpdateHint();
-            UIElement picker = BuildRowTagPicker(row.box);
+            UIElement picker = BuildTokenHelp(row.box);
             picker.Visibility = System.Windows.Visibility.Collapsed;
             row.picker = picker;
             clear.Click += row.Clear;
             panel.Children.Add(picker);
             return panel;
+        }
+
+        /// <summary>
+        /// The checks after start-up that may speak to the user: the cloud preset check, which
+        /// reports even a skipped check when it runs on its own (manual false).
+        /// </summary>
+        private void CheckStartupPrompts(bool manual)
+        {
+            CheckPresetUpdates(!manual);
+        }
+
+        /// <summary>
+        /// Lists the batch rows whose barcode fields come out empty; null when every row has its
+        /// codes.
+        /// </summary>
+        private string ValidateBatch()
+        {
+            List<FieldSettings> codes = _template.Fields.Where(f => f.Visible && f.FieldType == FieldType.Barcode).ToList();
+            List<string> invalid = _batch.Items
+                .Where(r => codes.Any(f => string.IsNullOrWhiteSpace(new FieldExpressions(r, _template).TextOf(f))))
+                .Select(r => r.DisplayName).ToList();
+            return invalid.Count == 0 ? null : string.Join(Environment.NewLine, invalid);
+        }
+
+        /// <summary>
+        /// One cloud preset check (CheckPresetUpdates). Execute runs on a pool thread: it asks the
+        /// cloud service for newer presets and hands the result to the window's thread.
+        /// </summary>
+        private sealed class PresetUpdateContext
+        {
+            public MainWindow owner;
+            public bool automatic;
+
+            public void Execute()
+            {
+                CloudRefresh result;
+                try
+                {
+                    result = owner._cloudTemplates.Refresh(owner.Settings.CloudTemplatesUrl, owner._onlineLicense.TelemetryForCloud());
+                }
+                catch (Exception ex)
+                {
+                    result = new CloudRefresh { Error = ex.Message };
+                }
+                owner.Dispatcher.BeginInvoke(new Action(() => Done(result)));
+            }
+
+            private void Done(CloudRefresh result)
+            {
+                // Cleared on the UI thread, where CheckPresetUpdates reads it.
+                owner.updateChecking = false;
+                if (result.Error != null)
+                {
+                    Logger.Log(Strings.PresetUpdateFailed + result.Error);
+                    owner.SetStatus(Strings.PresetUpdateFailed + result.Error);
+                    return;
+                }
+                if (result.Updated.Count == 0)
+                {
+                    owner.SetStatus(Strings.PresetsUpToDate);
+                    return;
+                }
+                owner.RefreshTemplateList();
+                owner.SetStatus(string.Format(Strings.PresetsUpdatedFormat, result.Updated.Count) + owner.SavedCloudTemplateHint());
+            }
+        }
+
+        /// <summary>
+        /// The expression editor of one field (ExpressionRow): the box writes the field's
+        /// expression, the hint line tells what is wrong with it, and the clear button empties the
+        /// box or, when it is already empty, shows or hides the token list.
+        /// </summary>
+        private sealed class PersonalizationRow
+        {
+            public FieldSettings field;
+            public MainWindow owner;
+            public System.Windows.Controls.TextBox box;
+            public TextBlock hint;
+            public UIElement picker;
+
+            public void Changed(object sender, TextChangedEventArgs e)
+            {
+                // An empty box removes the expression, so the field shows its bound value again.
+                field.Expression = box.Text.Trim().Length == 0 ? null : box.Text;
+                UpdateHint();
+                owner.PushToPreview();
+            }
+
+            public void UpdateHint()
+            {
+                hint.Text = ExpressionEngine.Validate(field.Expression) ?? Strings.ParseCopiesNone;
+                hint.Foreground = System.Windows.Media.Brushes.DarkRed;
+            }
+
+            public void Clear(object sender, RoutedEventArgs e)
+            {
+                if (box.Text.Length == 0)
+                {
+                    picker.Visibility = picker.Visibility == System.Windows.Visibility.Visible
+                        ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                    return;
+                }
+                box.Text = Strings.ParseCopiesNone;
+            }
         }
     }
 }

@@ -1,10 +1,11 @@
+extern alias setup;
 using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Microsoft.Win32;
-using Sollavik.Setup;
-using Sollavik.Setup.Compat;
+using setup::Sollavik.Setup;
+using setup::Sollavik.Setup.Compat;
 using Xunit;
 
 namespace Sollavik.Tests

@@ -33,6 +33,10 @@ namespace Sollavik.Models
         // Количество экземпляров этикетки для строки.
         public int Copies { get; set; } = 1;
 
+        // Число копий строки задаёт построчное выражение (например, количество со склада): до печати
+        // у неё Copies = 0, и при добавлении выбранных строк в партию ей на время ставится 1.
+        public bool HasPerRowTabExpr { get; set; }
+
         // Независимая копия строки (без общей ссылки)
         public LabelRow Copy() => JsonConvert.DeserializeObject<LabelRow>(JsonConvert.SerializeObject(this)) ?? new LabelRow();
 
