@@ -25,5 +25,15 @@ namespace Sollavik
         // ----- [E] Szablony z chmury -----
         /// <summary>Przedrostek nazw szablonów z chmury (CloudTemplates.IsCloud).</summary>
         public static string CloudPrefix => "☁ ";
+
+        // ----- [G] Okno «Kolumny» -----
+        public static string ColumnAuto() => "(automatycznie)";
+        public static string ColumnUnused() => "(nie używaj)";
+
+        // ----- [G] Edytor pola kodu kreskowego (FieldBuilder; okno główne jest po węgiersku) -----
+        public static string Barcode_Value_Hint => "A kód értéke a mező oszlopából jön; ha az üres, az állandó szövegből.";
+        public static string Weight_Layout => "Felépítés: ";
+        public static string Weight_Prefix => "Előtag:";
+        public static string Weight_ItemCodeKey => "Cikkszám oszlopa:";
     }
 }
