@@ -21,5 +21,49 @@ namespace Sollavik
         public static string ElicomPresetName() => "Elicom: prefiks 3, kod 4, waga 5";
         public static string ElicomPresetPrefix() => "220";
         public static string ElicomAlternatePrefix() => "221";
+
+        // ----- [C] Okna „O programie”, „Aktywacja licencji” (AboutDialog, ActivationDialog) -----
+        public static string VersionLabel() => "Wersja ";
+        public static string VersionFormat() => "{0}.{1}.{2}";
+        public static string NotAvailable() => "brak";
+        /// <summary>Logo programu (zasób aplikacji); bez niego okno pokazuje puste miejsce.</summary>
+        public static string LogoUri() => "pack://application:,,,/Sollavik;component/Assets/logo.png";
+        public static string LicenseActivePrefix() => "Licencja aktywna: ";
+        public static string LicenseInvalidPrefix() => "Licencja nieważna: ";
+        public static string ClientNameSeparator() => " — ";
+        /// <summary>Plan licencji bez końca, tak jak podaje go serwer licencji.</summary>
+        public static string PerpetualPlan() => "perpetual";
+        public static string PerpetualText() => "Licencja bezterminowa";
+        public static string PlanPrefix() => "Plan: ";
+        public static string ValidUntilFormat() => "Ważna do {0:dd.MM.yyyy}";
+        public static string DetailSeparator() => " · ";
+        public static string LineSeparator() => System.Environment.NewLine;
+        public static string DetailSuffix() => "";
+        public static string TrialStateText() => "Okres próbny";
+        public static string TrialDetailFormat() => "Pozostało dni: {0}, etykiet do wydruku: {1}.";
+        public static string TrialDetailSuffix() => " Po okresie próbnym drukowanie wymaga licencji.";
+        public static string ActiveStateText() => "Licencja aktywna";
+        public static string ActiveDetailFormat() => "Wydrukowano etykiet: {0}.";
+        public static string InactiveDetailText() => "Drukowanie wymaga licencji. Aktywuj licencję, aby dalej drukować etykiety.";
+        public static string HardwareIdCopied() => "Identyfikator sprzętu skopiowano do schowka.";
+        /// <summary>Wpis dziennika; {0} — opis błędu.</summary>
+        public static string OpenLinkFailed() => "Nie udało się otworzyć odnośnika: {0}";
+        public static string CodeHint() => "Wpisz 12-cyfrowy numer licencji (spacje i myślniki są dozwolone).";
+        public static string CodeAccepted() => "Numer licencji jest poprawny.";
+        public static string SuccessPrefix() => "Gotowe. ";
+        public static string FailurePrefix() => "Błąd: ";
+        public static string ActivatedMessage() => "Licencja została aktywowana.";
+        public static string FingerprintCopied() => "Odcisk komputera skopiowano do schowka.";
+        public static string CopyFailed() => "Nie udało się skopiować odcisku komputera.";
+        public static string NoLicenseFile() => "Brak pliku licencji: najpierw aktywuj licencję online.";
+        /// <summary>{0} — numer licencji, {1} — ostatni dzień ważności.</summary>
+        public static string LicenseStatusFormat() => "Licencja {0} ważna do {1:dd.MM.yyyy}.";
+        public static string HardwareIdCopiedMessage() => "Identyfikator sprzętu skopiowano do schowka.";
+        public static string HardwareIdCopyFailed() => "Nie udało się skopiować identyfikatora sprzętu.";
+        public static string EnterActivationCode() => "Wpisz kod aktywacyjny.";
+        public static string LocalActivationSucceeded() => "Licencja została aktywowana.";
+        public static string LocalActivationFailed() => "Kod aktywacyjny jest nieprawidłowy albo nie pasuje do tego komputera.";
+        public static string EnterResetCode() => "Wpisz kod resetu.";
+        public static string PleaseWait() => "Proszę czekać...";
     }
 }

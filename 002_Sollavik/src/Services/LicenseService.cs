@@ -195,14 +195,14 @@ namespace Sollavik.Services
                 string? cipherText = ReadStoredLicense();
                 if (cipherText == null)
                 {
-                    Services.Logger.Log(International.Fw);
+                    Logger.Log(International.Fw);
                     return null;
                 }
 
                 string? jsonContent = Decrypt(cipherText);
                 if (jsonContent == null)
                 {
-                    Services.Logger.Log(International.FX);
+                    Logger.Log(International.FX);
                     return null;
                 }
 
@@ -210,7 +210,7 @@ namespace Sollavik.Services
             }
             catch (Exception ex)
             {
-                Services.Logger.Log(International.Fx, ex.Message);
+                Logger.Log(International.Fx, ex.Message);
                 return null;
             }
         }
@@ -279,7 +279,7 @@ namespace Sollavik.Services
             }
             catch (Exception ex)
             {
-                Services.Logger.Log(International.Gf, ex.Message);
+                Logger.Log(International.Gf, ex.Message);
             }
         }
 
@@ -344,7 +344,7 @@ namespace Sollavik.Services
             LicenseFile? license = LoadLicense();
             if (license == null)
             {
-                Services.Logger.Log(International.Ha, hwId);
+                Logger.Log(International.Ha, hwId);
                 license = new LicenseFile { FirstRun = DateTime.UtcNow.ToString(International.Gd), LabelsPrinted = 0, HardwareId = hwId, Signature = International.f };
                 SaveLicense(license);
             }
@@ -356,10 +356,10 @@ namespace Sollavik.Services
             // the trial calculation rather than failing outright.
             if (!string.IsNullOrEmpty(license.LicenseKey))
             {
-                Services.Logger.Log(International.HB);
+                Logger.Log(International.HB);
                 if (IsValidLicense(license.LicenseKey, hwId))
                 {
-                    Services.Logger.Log(International.Hb);
+                    Logger.Log(International.Hb);
                     return new LicenseInfo
                     {
                         State = LicenseState.Active,
@@ -370,7 +370,7 @@ namespace Sollavik.Services
                         ClockRolledBack = clockRolledBack,
                     };
                 }
-                Services.Logger.Log(International.HC);
+                Logger.Log(International.HC);
             }
 
             // FirstRun is parsed with DateTime.Parse, not ParseUtc, so a malformed value throws
@@ -453,18 +453,18 @@ namespace Sollavik.Services
             var decoded = Sollavik.Licensing.LicenseCodec.TryDecode(licenseText, CodecKey);
             if (decoded == null)
             {
-                Services.Logger.Log(International.Hc);
+                Logger.Log(International.Hc);
                 return false;
             }
             if (decoded.Kind != Sollavik.Licensing.LicenseKind.License) return false;
             if (!string.Equals(decoded.HardwareId, hwId, StringComparison.OrdinalIgnoreCase))
             {
-                Services.Logger.Log(International.HD);
+                Logger.Log(International.HD);
                 return false;
             }
             if (decoded.ExpiryUtc != null && decoded.ExpiryUtc.Value < DateTime.UtcNow)
             {
-                Services.Logger.Log(International.Hd, decoded.ExpiryUtc.Value);
+                Logger.Log(International.Hd, decoded.ExpiryUtc.Value);
                 return false;
             }
             return true;

@@ -122,7 +122,7 @@ namespace Sollavik.Services
                     // verification failures records an explanation.
                     if (result == VerifyResult.Ok && file?.Payload != null) licenseFile = file;
                     else if (result == VerifyResult.BadJson)
-                        Services.Logger.Log(International.HF, LicensePath());
+                        Logger.Log(International.HF, LicensePath());
                     else licenseProblem = LicenseApi.Explain(result);
                 }
             }
@@ -196,7 +196,7 @@ namespace Sollavik.Services
 
             if (!r.Ok)
             {
-                Services.Logger.Log(International.HH, r.Error ?? International.Fx);
+                Logger.Log(International.HH, r.Error ?? International.Fx);
                 return false;
             }
 

@@ -5,6 +5,6 @@ namespace Sollavik.Services
     /// <summary>Версия программы и проверка обновлений.</summary>
     public static class UpdateService
     {
-        public static string CurrentVersion => Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? "";
+        public static string CurrentVersion => OnlineLicenseService.AppVersion;
     }
 }
