@@ -355,7 +355,7 @@ namespace Sollavik
                 return;
             try
             {
-                bool convert = ShouldConvertForPdf();
+                bool convert = ExportCarriesWatermark();
                 Logger.Log(Strings.LogExportingPdf, sd.Count, dialog.FileName);
                 th.ExportToPdf(sd.Items, tn, dialog.FileName, convert);
                 // The print counter is increased by the number of distinct rows, and only after

@@ -21,5 +21,18 @@ namespace Sollavik
         public static string ElicomPresetName() => "Elicom: prefiks 3, kod 4, waga 5";
         public static string ElicomPresetPrefix() => "220";
         public static string ElicomAlternatePrefix() => "221";
+
+        // ----- [D] Етикет, печат и PDF -----
+        public static string Label_TrialWatermark => "ПРОБНА ВЕРСИЯ";
+        public static string Output_NoLabels => "Няма етикети за отпечатване.";
+        public static string Output_SheetHoldsNone => "Етикетът не се побира на листа: проверете размера на листа, полетата и отстъпите.";
+        public static string Print_PaperSmaller => "Хартията в принтера ({2:0.#} × {3:0.#} мм) е по-малка от страницата ({0:0.#} × {1:0.#} мм): част от етикета може да не се отпечата.";
+        public static string Printer_NotFound => "принтерът не е намерен";
+        public static string Printer_Paused => "на пауза";
+        public static string Printer_Error => "в грешка";
+        public static string Printer_PaperJam => "заседнала хартия";
+        public static string Printer_PaperOut => "няма хартия";
+        public static string Printer_Offline => "не е на линия";
+        public static string Printer_DoorOpen => "отворен капак";
     }
 }
