@@ -117,9 +117,6 @@ namespace Sollavik.Controls
                     {
                         g.Clear(Gdi.Color.White);
                         CardRenderer.Draw(g, row, _template, false);
-                    }
-                    using (Gdi.Graphics g = Gdi.Graphics.FromImage(bitmap))
-                    {
                         foreach (var (field, box) in CardRenderer.Boxes(g, row, _template))
                         {
                             _boxes[field] = box;
