@@ -82,5 +82,15 @@ namespace Sollavik
         public static string Printer_PaperOut => "няма хартия";
         public static string Printer_Offline => "не е на линия";
         public static string Printer_DoorOpen => "отворен капак";
+
+        // ----- [G] Okno «Kolumny» -----
+        public static string ColumnAuto() => "(automatycznie)";
+        public static string ColumnUnused() => "(nie używaj)";
+
+        // ----- [G] Edytor pola kodu kreskowego (FieldBuilder; karty pól okna głównego są po bułgarsku) -----
+        public static string Barcode_Value_Hint => "Кодът се взема от колоната на полето; ако е празна — от постоянния текст.";
+        public static string Weight_Layout => "Структура: ";
+        public static string Weight_Prefix => "Префикс:";
+        public static string Weight_ItemCodeKey => "Колона с кода на стоката:";
     }
 }

@@ -31,6 +31,12 @@ public static class CardRenderer
         new Card(g, row, tmpl).Draw(watermark);
     }
 
+    /// <summary>Къде стои всяко начертано поле на етикета, в мм, с подредбата на потока (за дизайнера).</summary>
+    public static List<(FieldSettings Field, RectangleF Box)> Boxes(Graphics g, LabelRow row, TemplateSettings tmpl)
+    {
+        return new Card(g, row, tmpl).Parts().Select(p => (p.F, p.Box)).ToList();
+    }
+
     /// <summary>Ширината на текста в мм при кегел em мм.</summary>
     internal static float Measure(string text, FontStyle style, float em)
     {
@@ -105,9 +111,7 @@ public static class CardRenderer
         {
             g.PageUnit = GraphicsUnit.Millimeter;
             g.SmoothingMode = SmoothingMode.AntiAlias;
-            var parts = t.Fields.Where(f => f.Visible).Select(Prepare).Where(p => p != null).Select(p => p!).ToList();
-            if (t.FlowLayout) Flow(parts);
-            foreach (var p in parts) Paint(p);
+            foreach (var p in Parts()) Paint(p);
             if (t.ShowBorder && t.BorderWidthMm > 0)
             {
                 // The border stays inside the label: its outer edge sits BorderInsetMm from the edge.
@@ -116,6 +120,14 @@ public static class CardRenderer
                 g.DrawRectangle(pen, i, i, (float)t.WidthMm - 2 * i, (float)t.HeightMm - 2 * i);
             }
             if (watermark) Watermark();
+        }
+
+        /// <summary>Полетата, които се чертаят, на местата им (потокът е приложен).</summary>
+        public List<Part> Parts()
+        {
+            var parts = t.Fields.Where(f => f.Visible).Select(Prepare).Where(p => p != null).Select(p => p!).ToList();
+            if (t.FlowLayout) Flow(parts);
+            return parts;
         }
 
         /// <summary>Прилага условните стилове и подготвя съдържанието; null — полето не се чертае.</summary>
