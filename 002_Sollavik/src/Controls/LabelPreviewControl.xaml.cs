@@ -116,8 +116,7 @@ namespace Sollavik.Controls
                     using (Gdi.Graphics g = Gdi.Graphics.FromImage(bitmap))
                     {
                         g.Clear(Gdi.Color.White);
-                        CardRenderer.Draw(g, row, _template, false);
-                        foreach (var (field, box) in CardRenderer.Boxes(g, row, _template))
+                        foreach (var (field, box) in CardRenderer.DrawWithBoxes(g, row, _template, false))
                         {
                             _boxes[field] = box;
                         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -28,13 +27,16 @@ public static class CardRenderer
 
     public static void Draw(Graphics g, LabelRow row, TemplateSettings tmpl, bool watermark)
     {
-        new Card(g, row, tmpl).Draw(watermark);
+        DrawWithBoxes(g, row, tmpl, watermark);
     }
 
-    /// <summary>Къде стои всяко начертано поле на етикета, в мм, с подредбата на потока (за дизайнера).</summary>
-    public static List<(FieldSettings Field, RectangleF Box)> Boxes(Graphics g, LabelRow row, TemplateSettings tmpl)
+    /// <summary>
+    /// Чертае етикета и връща къде е застанало всяко начертано поле, в мм, с подредбата на потока
+    /// (за дизайнера).
+    /// </summary>
+    public static List<(FieldSettings Field, RectangleF Box)> DrawWithBoxes(Graphics g, LabelRow row, TemplateSettings tmpl, bool watermark)
     {
-        return new Card(g, row, tmpl).Parts().Select(p => (p.F, p.Box)).ToList();
+        return new Card(g, row, tmpl).Draw(watermark).Select(p => (p.F, p.Box)).ToList();
     }
 
     /// <summary>Ширината на текста в мм при кегел em мм.</summary>
@@ -107,11 +109,12 @@ public static class CardRenderer
             expr = new FieldExpressions(row, t);
         }
 
-        public void Draw(bool watermark)
+        public List<Part> Draw(bool watermark)
         {
             g.PageUnit = GraphicsUnit.Millimeter;
             g.SmoothingMode = SmoothingMode.AntiAlias;
-            foreach (var p in Parts()) Paint(p);
+            var parts = Parts();
+            foreach (var p in parts) Paint(p);
             if (t.ShowBorder && t.BorderWidthMm > 0)
             {
                 // The border stays inside the label: its outer edge sits BorderInsetMm from the edge.
@@ -120,10 +123,11 @@ public static class CardRenderer
                 g.DrawRectangle(pen, i, i, (float)t.WidthMm - 2 * i, (float)t.HeightMm - 2 * i);
             }
             if (watermark) Watermark();
+            return parts;
         }
 
         /// <summary>Полетата, които се чертаят, на местата им (потокът е приложен).</summary>
-        public List<Part> Parts()
+        private List<Part> Parts()
         {
             var parts = t.Fields.Where(f => f.Visible).Select(Prepare).Where(p => p != null).Select(p => p!).ToList();
             if (t.FlowLayout) Flow(parts);
@@ -331,7 +335,8 @@ public static class CardRenderer
             }
             string name = expr.TextOf(f).Trim();
             if (name.Length == 0) return null;
-            foreach (char ch in Path.GetInvalidFileNameChars()) name = name.Replace(ch, '_');
+            // Named the way SmetalotoSource saves the pictures.
+            name = SmetalotoSource.Sanitize(name);
             string dir = string.IsNullOrWhiteSpace(f.ImageFolder) ? TemplateService.GoodsImagesDir : f.ImageFolder!;
             return ImageExts.Select(e => Path.Combine(dir, name + e)).FirstOrDefault(File.Exists);
         }
@@ -361,10 +366,6 @@ public static class CardRenderer
             g.Restore(state);
         }
 
-        private static double? Number(string s)
-        {
-            var m = Regex.Match(s ?? "", @"\d+(?:[.,]\d+)?");
-            return m.Success ? double.Parse(m.Value.Replace(',', '.'), CultureInfo.InvariantCulture) : null;
-        }
+        private static double? Number(string s) => RowFilter.TryNumber(s, out double d) ? d : null;
     }
 }

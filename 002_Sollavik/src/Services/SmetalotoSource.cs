@@ -362,7 +362,7 @@ public sealed class SmetalotoSource
         if (stamped > 0) Logger.Log("Отпечатани {0} снимки от Сметалото в {1}", stamped, TemplateService.GoodsImagesDir);
     }
 
-    private static string Sanitize(string code)
+    internal static string Sanitize(string code)
     {
         foreach (char ch in Path.GetInvalidFileNameChars())
             code = code.Replace(ch, '_');
