@@ -8,8 +8,7 @@ namespace Sollavik.Services
     /// <summary>Настройки программы: JSON-файл в папке данных.</summary>
     public class AppSettingsService
     {
-        private static readonly string FilePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LOC.FOLDER_APP, "Data", "settings.json");
+        private static readonly string FilePath = Path.Combine(TemplateService.DataDir, "Data", "settings.json");
 
         public AppSettings Settings { get; }
 

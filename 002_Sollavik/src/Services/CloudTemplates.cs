@@ -15,8 +15,7 @@ namespace Sollavik.Services
     /// </summary>
     public class CloudTemplates
     {
-        private static readonly string Folder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LOC.FOLDER_APP, "Cloud");
+        private static readonly string Folder = Path.Combine(TemplateService.DataDir, "Cloud");
 
         /// <summary>Облачные шаблоны узнаются по приставке имени.</summary>
         public static bool IsCloud(string name) => name != null && name.StartsWith(Strings.CloudPrefix, StringComparison.Ordinal);

@@ -15,8 +15,7 @@ public static class PictogramService
     {
         get
         {
-            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                LOC.FOLDER_APP, "Pictograms");
+            string dir = Path.Combine(TemplateService.DataDir, "Pictograms");
             Directory.CreateDirectory(dir);
             return dir;
         }

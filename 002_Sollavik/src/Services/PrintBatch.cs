@@ -11,8 +11,7 @@ namespace Sollavik.Services
     /// <summary>Пакет на печать: строки, собранные из разных загрузок; хранится в папке данных.</summary>
     public class PrintBatch
     {
-        private static readonly string FilePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LOC.FOLDER_APP, "Data", "batch.json");
+        private static readonly string FilePath = Path.Combine(TemplateService.DataDir, "Data", "batch.json");
 
         public List<LabelRow> Items { get; private set; } = new List<LabelRow>();
 

@@ -10,8 +10,7 @@ namespace Sollavik.Services
     /// <summary>Именованные наборы строк пакета, по файлу на набор в папке данных.</summary>
     public class PrintSets
     {
-        private static readonly string Folder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LOC.FOLDER_APP, "Data", "Sets");
+        private static readonly string Folder = Path.Combine(TemplateService.DataDir, "Data", "Sets");
 
         private static string FileOf(string name) => Path.Combine(Folder, Sanitize(name) + ".json");
 

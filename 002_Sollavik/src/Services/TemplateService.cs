@@ -10,7 +10,8 @@ namespace Sollavik.Services
     /// <summary>Шаблоны этикеток и их картинки в папке данных программы.</summary>
     public class TemplateService
     {
-        private static readonly string DataDir = Path.Combine(
+        /// <summary>Папка данных программы: %ProgramData%\Sollavik.</summary>
+        internal static readonly string DataDir = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LOC.FOLDER_APP);
 
         /// <summary>Картинки, добавленные в шаблоны.</summary>
@@ -68,7 +69,8 @@ namespace Sollavik.Services
             Directory.CreateDirectory(ImagesDir);
             string name = Path.GetFileNameWithoutExtension(path), ext = Path.GetExtension(path);
             string dest = Path.Combine(ImagesDir, name + ext);
-            for (int n = 2; File.Exists(dest) && !File.ReadAllBytes(dest).SequenceEqual(File.ReadAllBytes(path)); n++)
+            byte[] bytes = File.ReadAllBytes(path);
+            for (int n = 2; File.Exists(dest) && !File.ReadAllBytes(dest).SequenceEqual(bytes); n++)
                 dest = Path.Combine(ImagesDir, name + "_" + n + ext);
             if (!File.Exists(dest)) File.Copy(path, dest);
             return dest;
