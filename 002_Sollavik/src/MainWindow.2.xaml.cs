@@ -817,10 +817,7 @@ namespace Sollavik
 
         private static void RefreshConditionEditor(ConditionalStyle condition, TextBlock status, WrapPanel toggles)
         {
-            // The status line shows what the condition cannot parse, otherwise what the rule does.
-            string error = ExpressionEngine.Validate(condition.When);
-            status.Text = error ?? condition.Describe();
-            status.Foreground = error != null ? Brushes.DarkRed : Brushes.Gray;
+            ShowConditionStatus(condition, status);
             foreach (CheckBox toggle in toggles.Children.OfType<CheckBox>())
             {
                 if (toggle.Tag is Func<bool?> read)
@@ -833,10 +830,16 @@ namespace Sollavik
         private void UpdateConditionWhen(ConditionalStyle condition, TextBox box, TextBlock status)
         {
             condition.When = box.Text.Trim().Length == 0 ? null : box.Text;
+            ShowConditionStatus(condition, status);
+            PushToPreview();
+        }
+
+        private static void ShowConditionStatus(ConditionalStyle condition, TextBlock status)
+        {
+            // The status line shows what the condition cannot parse, otherwise what the rule does.
             string error = ExpressionEngine.Validate(condition.When);
             status.Text = error ?? condition.Describe();
             status.Foreground = error != null ? Brushes.DarkRed : Brushes.Gray;
-            PushToPreview();
         }
 
         private void UpdateConditionFontSize(FieldSettings field, ConditionalStyle condition, TextBox box)
