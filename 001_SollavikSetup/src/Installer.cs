@@ -165,7 +165,19 @@ namespace Sollavik.Setup
             say("Разархивирам пакета…");
             using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream("payload.zip"))
             using (var z = new ZipArchive(s, ZipArchiveMode.Read))
-                Extract(z, dir);
+            {
+                foreach (var e in z.Entries)
+                {
+                    // Entries with an empty Name are folder entries. Folders are created from the
+                    // file paths instead.
+                    if (string.IsNullOrEmpty(e.Name)) continue;   // папка
+                    var target = Path.GetFullPath(Path.Combine(dir, e.FullName.Replace('/', '\\')));
+                    // Entries that resolve outside the target folder are skipped without an error.
+                    if (!target.StartsWith(dir, StringComparison.OrdinalIgnoreCase)) continue;   // zip slip
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    e.ExtractToFile(target, true);
+                }
+            }
 
             // This is checked only after extraction. A package without the exe leaves its files
             // behind but gets no shortcuts or registration.
@@ -232,22 +244,6 @@ namespace Sollavik.Setup
             }
 
             say("Готово: Етикатор " + PayloadVersion + " в " + dir);
-        }
-
-        /// <summary>Разархивира пакета в папката (dir е пълен път, без наклонена черта накрая).</summary>
-        public static void Extract(ZipArchive z, string dir)
-        {
-            foreach (var e in z.Entries)
-            {
-                // Entries with an empty Name are folder entries. Folders are created from the
-                // file paths instead.
-                if (string.IsNullOrEmpty(e.Name)) continue;   // папка
-                var target = Path.GetFullPath(Path.Combine(dir, e.FullName.Replace('/', '\\')));
-                // Entries that resolve outside the target folder are skipped without an error.
-                if (!target.StartsWith(dir, StringComparison.OrdinalIgnoreCase)) continue;   // zip slip
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                e.ExtractToFile(target, true);
-            }
         }
 
         /// <summary>Разменя текущата и предишната версия и пуска програмата — второ извикване връща новата.</summary>

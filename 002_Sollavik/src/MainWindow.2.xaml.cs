@@ -950,6 +950,7 @@ namespace Sollavik
         private void OnPreviewSelectionChanged(object sender, EventArgs e)
         {
             UpdateSectionHighlight();
+            templatePreview.ContextMenu = templatePreview.Active == null ? null : BuildFieldContextMenu(templatePreview.Active);
         }
 
         private static bool RowMatchesWords(LabelRow row, string[] words)

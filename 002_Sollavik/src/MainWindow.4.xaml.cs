@@ -664,6 +664,7 @@ namespace Sollavik
 
                 _template.ProductionDateOverride = option is null ? null : option.Mode;
                 PersistSettings();
+                UpdateProductionDateInfo(combo, info);
                 UpdateIssues(tableList.SelectedItem as LabelRow);
                 templatePreview.Render();
             };

@@ -431,6 +431,7 @@ namespace Sollavik
                         SetStatus(Strings.BatchCleared);
                         return;
                     }
+                    UpdateSummary();
                     ToggleBatchPopup();
                 };
                 DockPanel.SetDock(remove, Dock.Right);

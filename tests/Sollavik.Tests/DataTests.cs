@@ -95,9 +95,7 @@ namespace Sollavik.Tests
                 Exec(con, "CREATE TABLE Masksticker (mask TEXT, nom_file TEXT, is_delet TEXT)");
                 Exec(con, "CREATE TABLE Artikuli (GoodKey INTEGER, image BLOB, more TEXT)");
                 Exec(con, "INSERT INTO VarMarchandise VALUES (1, '" + _code + "', 'Хляб Добруджа', 1500000, 'бр', 10, 7, NULL)");
-                Exec(con, "INSERT INTO VarMarchandise VALUES (2, 'X2', 'Снимка', 1, 'бр', 20, NULL, NULL)");
                 Exec(con, "INSERT INTO mgrupi VALUES (1, 10, 'Хлебни', 1, 0)");
-                Exec(con, "INSERT INTO mgrupi VALUES (2, 20, 'Снимки', 0, 1)");
                 Exec(con, "INSERT INTO Nomenklaturi_group VALUES (10, 'Хлебни изделия', 0)");
                 Exec(con, "INSERT INTO n_mkind VALUES (7, 'Стока')");
                 Exec(con, "INSERT INTO Masksticker VALUES ('21XXXXXWWWWWC', 'Vezni1', NULL)");
@@ -132,14 +130,12 @@ namespace Sollavik.Tests
             var row = Assert.Single(source.Load());
             SqliteConnection.ClearAllPools();
 
-            Assert.Equal("Хлебни", row.Name);
+            Assert.Equal("Хляб Добруджа", row.Name);
             Assert.Equal("1.50", row.Price);
             Assert.Equal("бр", row.Unit);
             Assert.Equal(_code, row.Extras["Код"]);
-            Assert.Equal("Хляб Добруджа", row.Extras["Име"]);
             Assert.Equal("Стока", row.Extras["Номенклатурно ниво"]);
             Assert.Equal("Хлебни изделия", row.Extras["Групирай етикети"]);
-            Assert.Equal("артикул", row.Extras["Артикул"]);
             var layout = Assert.Single(source.WeightTemplates);
             Assert.Equal(12, layout.PayloadLength);
             Assert.True(File.Exists(Path.Combine(TemplateService.GoodsImagesDir, _code + ".png")));

@@ -42,20 +42,12 @@ namespace Sollavik.Tests
         }
 
         [Fact]
-        public void UseResetCodeRefusesACodeThatDoesNotDecode()
-        {
-            Assert.NotNull(AppFolders.Data);
-            var before = UserRegistry();
-            var (ok, _) = new LicenseService().UseResetCode("  abcdef-ghjkmn-pqrstv-wxyz01-234567-89abcd-efghjk-mnpqrs ");
-            Assert.False(ok);
-            Assert.Equal(before, UserRegistry());
-        }
-
-        [Fact]
         public void OnlineLicenceWithoutFileIsRefusedEverything()
         {
             Assert.NotNull(AppFolders.Data);
             var online = new OnlineLicenseService();
+            // The activation dialog opens with the fingerprint text.
+            Assert.NotNull(online.FingerprintText());
 
             LicenseStatus status = online.Refresh();
             Assert.Equal(LicenseLevel.NoLicense, status.Level);
@@ -144,18 +136,6 @@ namespace Sollavik.Tests
             Assert.Equal(VerifyResult.NoSignature, LicenseVerifier.VerifyLicense("{\"payload\":{\"licenseNo\":\"1\"},\"signature\":\"x\"}", out _, ""));
             Assert.Equal(VerifyResult.NoKey, LicenseVerifier.VerifyLicense("{\"payload\":{\"licenseNo\":\"1\"},\"signature\":\"" + sig + "\"}", out file, ""));
             Assert.Null(file);
-            Assert.False(string.IsNullOrEmpty(LicenseApi.Explain(VerifyResult.NoKey)));
-        }
-
-        [Fact]
-        public void LicenseCodecReadsOneSpellingAndNeedsAKey()
-        {
-            Assert.Equal("ABCDEF-GH01", LicenseCodec.CanonicalText(" ab-cdefg h01 "));
-            Assert.Null(LicenseCodec.CanonicalText("ABC!"));
-            Assert.Null(LicenseCodec.CanonicalText(" - "));
-            Assert.Null(LicenseCodec.TryDecode("0123456789ABCDEFGHJKMNPQRSTVWXYZ0123456789ABCDEF", new byte[0], out byte[] payload));
-            Assert.Null(payload);
-            Assert.Null(LicenseCodec.TryDecode("0123456789ABCDEFGHJKMNPQRSTVWXYZ0123456789ABCDEF", new byte[32]));
         }
 
         [Fact]

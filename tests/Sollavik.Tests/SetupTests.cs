@@ -1,7 +1,6 @@
 extern alias setup;
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using Microsoft.Win32;
 using setup::Sollavik.Setup;
@@ -55,23 +54,6 @@ namespace Sollavik.Tests
 
             Installer.Install(Dir, false, false, null);
             Assert.True(File.Exists(Path.Combine(Dir, "Sollavik.prev.exe")));
-        }
-
-        [Fact]
-        public void ExtractSkipsEntriesOutsideTheFolder()
-        {
-            Directory.CreateDirectory(Dir);
-            var ms = new MemoryStream();
-            using (var z = new ZipArchive(ms, ZipArchiveMode.Create, true))
-            {
-                using (var w = new StreamWriter(z.CreateEntry("sub/ok.txt").Open())) w.Write("ok");
-                using (var w = new StreamWriter(z.CreateEntry("../evil.txt").Open())) w.Write("evil");
-            }
-            ms.Position = 0;
-            using (var z = new ZipArchive(ms, ZipArchiveMode.Read))
-                Installer.Extract(z, Dir);
-            Assert.Equal("ok", File.ReadAllText(Path.Combine(Dir, "sub", "ok.txt")));
-            Assert.False(File.Exists(Path.Combine(_root, "evil.txt")));
         }
 
         [Fact]

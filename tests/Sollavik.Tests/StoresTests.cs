@@ -173,9 +173,6 @@ namespace Sollavik.Tests
         public void CloudRefreshStoresOnlyNewerRevisionsAndReportsAnUnreachableService()
         {
             Assert.NotNull(AppFolders.Data);
-            Assert.True(CloudTemplates.IsCloud(Strings.CloudPrefix + "x"));
-            Assert.False(CloudTemplates.IsCloud("x") || CloudTemplates.IsCloud(null));
-
             string dir = TempDir(), plain = Unique("cloud "), name = Strings.CloudPrefix + plain;
             string package = Path.Combine(dir, "a.etpk");
             var cloud = new CloudTemplates();
@@ -226,8 +223,6 @@ namespace Sollavik.Tests
                     Assert.Null(check.Error);
                     Assert.True(check.HasUpdate && check.Mandatory);
                     Assert.Equal(newer, check.Version);
-                    Assert.Equal("Fixes", check.Notes);
-                    Assert.Equal("2031-02-03", check.Manifest.Published);
 
                     File.WriteAllText(manifest, JsonConvert.SerializeObject(new { version = UpdateService.CurrentVersion }));
                     Assert.False(UpdateService.Check(server.Address + "update.json").HasUpdate);

@@ -40,8 +40,16 @@ namespace Sollavik.Dialogs
 
         private void Refresh()
         {
-            Sollavik.Models.LicenseInfo info = _license.GetStatus();
-            HardwareIdBox.Text = info.HardwareId;
+            // A status that cannot be read stays null, as in the main window's banner, and is
+            // shown as no licence.
+            Sollavik.Models.LicenseInfo? info;
+            try { info = _license.GetStatus(); }
+            catch (Exception ex)
+            {
+                info = null;
+                Logger.Log("Nie można odczytać stanu licencji: {0}", ex.Message);
+            }
+            HardwareIdBox.Text = info?.HardwareId ?? Strings.NotAvailable();
 
             // Re-reads the online license state each time the panel is refreshed, so the panel
             // matches the file after an activation.
@@ -80,7 +88,7 @@ namespace Sollavik.Dialogs
             else
             {
                 // Tryb próby / licencja lokalna
-                switch (info.State)
+                switch (info?.State)
                 {
                     case LicenseState.Trial:
                         StateText.Text = Strings.TrialStateText();
@@ -93,7 +101,7 @@ namespace Sollavik.Dialogs
                         StatePanel.Background = new SolidColorBrush(Color.FromRgb(212, 237, 218));
                         break;
                     default:
-                        StateText.Text = info.StatusText;
+                        StateText.Text = info?.StatusText ?? Strings.NotAvailable();
                         DetailText.Text = Strings.InactiveDetailText();
                         StatePanel.Background = new SolidColorBrush(Color.FromRgb(248, 215, 218));
                         break;

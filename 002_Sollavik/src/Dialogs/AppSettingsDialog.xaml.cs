@@ -46,9 +46,6 @@ namespace Sollavik.Dialogs
             }
             DateModeCombo.SelectedItem = DateModeCombo.Items.OfType<ComboBoxItem>()
                 .FirstOrDefault(i => (ProductionDateMode)i.Tag == settings.ProductionDateMode);
-
-            UpdateUrlBox.Text = settings.UpdateManifestUrl;
-            CloudUrlBox.Text = settings.CloudTemplatesUrl;
         }
 
         private void DateMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -73,23 +70,17 @@ namespace Sollavik.Dialogs
             string fixedDate = mode == ProductionDateMode.Fixed && FixedDatePicker.SelectedDate is DateTime date
                 ? date.ToString("dd.MM.yyyy") : settings.FixedProductionDate;
             bool searchAllWords = SearchAllWordsBox.IsChecked == true;
-            string updateUrl = UpdateUrlBox.Text.Trim();
-            string cloudUrl = CloudUrlBox.Text.Trim();
 
             Changed = printer != settings.DefaultPrinter
                 || searchAllWords != settings.SearchAllWords
                 || mode != settings.ProductionDateMode
-                || fixedDate != settings.FixedProductionDate
-                || updateUrl != settings.UpdateManifestUrl
-                || cloudUrl != settings.CloudTemplatesUrl;
+                || fixedDate != settings.FixedProductionDate;
             if (Changed)
             {
                 settings.DefaultPrinter = printer;
                 settings.SearchAllWords = searchAllWords;
                 settings.ProductionDateMode = mode;
                 settings.FixedProductionDate = fixedDate;
-                settings.UpdateManifestUrl = updateUrl;
-                settings.CloudTemplatesUrl = cloudUrl;
                 _service.Save();
             }
             DialogResult = true;

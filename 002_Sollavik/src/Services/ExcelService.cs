@@ -191,7 +191,7 @@ namespace Sollavik.Services
                 return ExcelFacade.ReadFirstSheet(path);
             if (ext == ".xls")
                 return ExcelFacade.ReadXls(path);
-            if (ext == ".csv" || ext == ".txt")
+            if (ext == ".csv")
                 return ExcelFacade.ReadCsv(path);
             if (ext == ".xml")
                 return XmlSheetReader.Read(path);

@@ -316,7 +316,8 @@ namespace Sollavik.Services
         public string FingerprintText()
         {
             MachineFingerprint f = GetFingerprint();
-            return (f.Board16 + International.HR + f.Machine16 + International.HR + f.Install16).Replace(International.HS, International.HT);
+            string text = f.Board16 + International.HR + f.Machine16 + International.HR + f.Install16;
+            return International.HS.Length == 0 ? text : text.Replace(International.HS, International.HT);
         }
     }
 }

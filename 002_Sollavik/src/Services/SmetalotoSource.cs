@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Sollavik.Models;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -101,12 +102,7 @@ public sealed class SmetalotoSource
             var keptByGoodKey = new Dictionary<long, LabelRow>();
             using (var cmd = con.CreateCommand())
             {
-                // The optional columns come from mgrupi, joined by the goods' group.
-                string optional = "";
-                foreach (string column in new[] { "Imegroup", "chasti", "enimage", "numvarsticker" })
-                    if (groupCols.Contains(column)) optional += ", m." + column;
-                cmd.CommandText = "SELECT v.GoodKey, v.kod1, v.Marchandise, v.TsenaAngaro, v.bulstat, v.Nomgroup, v.nomer, v.is_delet" + optional
-                    + " FROM VarMarchandise v" + (optional.Length > 0 ? " LEFT JOIN mgrupi m ON m.Nomgroup = v.Nomgroup" : "");
+                cmd.CommandText = "SELECT GoodKey, kod1, Marchandise, TsenaAngaro, bulstat, Nomgroup, nomer, is_delet FROM VarMarchandise";
                 using (var r = cmd.ExecuteReader())
                 {
                     int ordKey = r.GetOrdinal("GoodKey");
@@ -117,10 +113,12 @@ public sealed class SmetalotoSource
                     int ordNum = r.GetOrdinal("nomer");
                     // These columns are optional and depend on the mgrupi schema. An ordinal of -1
                     // marks a column as absent, and Field then returns an empty string.
-                    int ordGroupName = groupCols.Contains("Imegroup") ? r.GetOrdinal("Imegroup") : -1;
-                    int ordArticle = groupCols.Contains("chasti") ? r.GetOrdinal("chasti") : -1;
-                    int ordImage = groupCols.Contains("enimage") ? r.GetOrdinal("enimage") : -1;
-                    int ordSticker = groupCols.Contains("numvarsticker") ? r.GetOrdinal("numvarsticker") : -1;
+                    // Only a column the reader holds is looked up.
+                    int Optional(string name) => groupCols.Contains(name) && Enumerable.Range(0, r.FieldCount).Any(i => r.GetName(i) == name) ? r.GetOrdinal(name) : -1;
+                    int ordGroupName = Optional("Imegroup");
+                    int ordArticle = Optional("chasti");
+                    int ordImage = Optional("enimage");
+                    int ordSticker = Optional("numvarsticker");
                     while (r.Read())
                     {
                         // Rows whose enimage is set and nonzero never become labels.
