@@ -412,6 +412,7 @@ namespace Sollavik
         private void ReloadView()
         {
             RefreshColumns();
+            RefreshFilterPanel();
             ApplyFilter();
         }
 
@@ -976,9 +977,123 @@ namespace Sollavik
             }
         }
 
+        // The conditions as the table tab's filter line names them.
+        private static readonly Dictionary<FilterOp, string> FilterOpNames = new Dictionary<FilterOp, string>
+        {
+            { FilterOp.In, "Lista" }, { FilterOp.Contains, "Tartalmazza" }, { FilterOp.Between, "Között" },
+            { FilterOp.Empty, "Üres" }, { FilterOp.NotEmpty, "Nem üres" },
+        };
+
         private void RefreshFilterPanel()
         {
             filterSummaryText.Text = string.Join("; ", RowSelection.Clauses.Select(c => c.Describe()));
+            // The choices are refilled with suppressChanges set, so their handlers don't take the
+            // refill for a choice.
+            suppressChanges = true;
+            sortColumnBox.ItemsSource = new[] { "" }.Concat(RowFilter.SortColumns(_rows)).ToList();
+            sortColumnBox.SelectedItem = RowSelection.SortBy ?? "";
+            sortDescBox.IsChecked = RowSelection.SortDesc;
+            filterColumnBox.ItemsSource = RowFilter.Columns(_rows);
+            suppressChanges = false;
+            filterClausesPanel.Children.Clear();
+            for (int i = 0; i < RowSelection.Clauses.Count; i++)
+            {
+                filterClausesPanel.Children.Add(FilterClauseLine(RowSelection.Clauses[i], i));
+            }
+        }
+
+        private UIElement FilterClauseLine(FilterClause clause, int index)
+        {
+            var line = new WrapPanel { Margin = new Thickness(0, 2, 0, 0) };
+            line.Children.Add(new TextBlock { Text = clause.Column + ":", FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center });
+            var op = new ComboBox { ItemsSource = FilterOpNames, DisplayMemberPath = "Value", SelectedValuePath = "Key", SelectedValue = clause.Op, Width = 100 };
+            op.SelectionChanged += (s, e) =>
+            {
+                clause.Op = (FilterOp)op.SelectedValue;
+                OnRowSelectionChanged(false);
+            };
+            line.Children.Add(op);
+            switch (clause.Op)
+            {
+                case FilterOp.In:
+                    // The choices are the values the conditions before this one leave.
+                    foreach (string value in RowFilter.Values(_rows, RowSelection.Clauses, index).Take(LongListLimit))
+                    {
+                        var box = new CheckBox { Content = value, IsChecked = clause.Values.Contains(value, StringComparer.OrdinalIgnoreCase), Margin = new Thickness(6, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+                        box.Click += (s, e) =>
+                        {
+                            clause.Values.RemoveAll(v => string.Equals(v.Trim(), value, StringComparison.OrdinalIgnoreCase));
+                            if (box.IsChecked == true) clause.Values.Add(value);
+                            OnRowSelectionChanged(false);
+                        };
+                        line.Children.Add(box);
+                    }
+                    break;
+                case FilterOp.Contains:
+                    line.Children.Add(FilterTextBox(clause.Text, text => clause.Text = text));
+                    break;
+                case FilterOp.Between:
+                    line.Children.Add(FilterTextBox(clause.From, text => clause.From = text));
+                    line.Children.Add(new TextBlock { Text = "–", Margin = new Thickness(6, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
+                    line.Children.Add(FilterTextBox(clause.To, text => clause.To = text));
+                    break;
+            }
+            var remove = new Button { Content = "✕", ToolTip = "Feltétel törlése", Padding = new Thickness(5, 0, 5, 0), Margin = new Thickness(6, 0, 0, 0) };
+            remove.Click += (s, e) =>
+            {
+                RowSelection.Clauses.Remove(clause);
+                OnRowSelectionChanged(false);
+            };
+            line.Children.Add(remove);
+            return line;
+        }
+
+        private TextBox FilterTextBox(string text, Action<string> set)
+        {
+            var box = new TextBox { Text = text, Width = 90, Margin = new Thickness(6, 0, 0, 0) };
+            // The value is taken on Enter or when the box is left, so the line isn't rebuilt while
+            // it is typed.
+            void Take()
+            {
+                if (box.Text == text) return;
+                text = box.Text;
+                set(text);
+                OnRowSelectionChanged(false);
+            }
+            box.LostFocus += (s, e) => Take();
+            box.KeyDown += (s, e) => { if (e.Key == Key.Enter) Take(); };
+            return box;
+        }
+
+        private void SortColumnBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (suppressChanges) return;
+            // The empty choice takes the sort off.
+            if (!(sortColumnBox.SelectedItem is string column) || column.Length == 0)
+            {
+                ClearSort();
+                return;
+            }
+            RowSelection.SortBy = column;
+            OnRowSelectionChanged(true);
+        }
+
+        private void SortDescBox_Click(object sender, RoutedEventArgs e)
+        {
+            RowSelection.SortDesc = sortDescBox.IsChecked == true;
+            OnRowSelectionChanged(true);
+        }
+
+        private void FilterColumnBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (suppressChanges || !(filterColumnBox.SelectedItem is string column)) return;
+            // A column with few values is filtered by a list of them, any other by a text it contains.
+            RowSelection.Clauses.Add(new FilterClause
+            {
+                Column = column,
+                Op = RowFilter.DistinctCount(_rows, column) <= ShortListLimit ? FilterOp.In : FilterOp.Contains
+            });
+            OnRowSelectionChanged(false);
         }
 
         private string DescribeWarehouseQuery()
