@@ -465,6 +465,7 @@ namespace Sollavik
                     ? OwnerResources.bT() + DescribeWarehouseQuery() + OwnerResources.bt()
                     : string.Format(OwnerResources.bs(), _rows.Count, DescribeWarehouseQuery()))
                 : string.Format(OwnerResources.bS(), _rows.Count, SourceLabel.Text));
+            FillWarehouseOptions(connection);
         }
 
         private void LoadSmetaloto(string dbPath)

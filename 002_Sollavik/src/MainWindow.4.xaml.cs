@@ -125,6 +125,60 @@ namespace Sollavik
             };
         }
 
+        /// <summary>
+        /// Lists the warehouse's operation types after the plain goods list; the saved query's type
+        /// is chosen while its load is on. The warehouse has been read, so it can be refreshed.
+        /// </summary>
+        private void FillWarehouseOptions(MicroinvestConnection connection)
+        {
+            warehouseOptions = WarehouseSource.LoadOperationTypes(connection, null);
+            WarehouseQuery query = RowSelection.Warehouse;
+            suppressChanges = true;
+            warehouseDeviceBox.ItemsSource = new[] { "(nincs operáció: árucikklista)" }.Concat(warehouseOptions.Select(t => TypeLabel(t.Code))).ToList();
+            warehouseDeviceBox.SelectedIndex = query != null && query.Enabled ? warehouseOptions.FindIndex(t => query.OperTypes.Contains(t.Code)) + 1 : 0;
+            suppressChanges = false;
+            btnWarehouseRefresh.IsEnabled = true;
+        }
+
+        private void WarehouseDeviceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (suppressChanges || warehouseDeviceBox.SelectedIndex < 0) return;
+            if (warehouseDeviceBox.SelectedIndex == 0)
+            {
+                if (RowSelection.Warehouse?.Enabled == true) WarehouseApiOff();
+                return;
+            }
+            WarehouseQuery query = RowSelection.Warehouse ?? (RowSelection.Warehouse = new WarehouseQuery());
+            query.OperTypes = new List<int> { warehouseOptions[warehouseDeviceBox.SelectedIndex - 1].Code };
+            query.Enabled = true;
+            MarkTemplateDirty();
+        }
+
+        private void BtnWarehouseRefresh_Click(object sender, RoutedEventArgs e)
+        {
+            // The same load as the source panel's: the SQL panel's connection when it is chosen,
+            // otherwise the accounting program's own configuration.
+            if ((ProviderCombo.SelectedItem as ComboBoxItem)?.Tag as string == ProviderSql) WhLoad_Click(sender, e);
+            else ConnectButton_Click(sender, e);
+        }
+
+        private void WarehouseBarcodeBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            if (e.Key != System.Windows.Input.Key.Enter) return;
+            string code = warehouseBarcodeBox.Text.Trim();
+            warehouseBarcodeBox.Clear();
+            if (code.Length == 0) return;
+            LabelRow row = _rows.FirstOrDefault(r => RowFilter.Value(r, WarehouseSource.BarcodeColumn) == code);
+            if (row == null)
+            {
+                SetStatus("Ismeretlen vonalkód: " + code);
+                return;
+            }
+            tableList.SelectedItem = row;
+            tableList.ScrollIntoView(row);
+            if (Settings.ScanAddsCopy) AdjustCopies(row, 1);
+        }
+
         private bool CheckSourceAccess()
         {
             string tag = (UsageCombo.SelectedItem as ComboBoxItem)?.Tag as string;

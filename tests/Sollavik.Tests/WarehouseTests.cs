@@ -95,6 +95,13 @@ namespace Sollavik.Tests
             }
             // The settings' default price column is one of the groups the window lists.
             Assert.Contains(new AppSettings().WarehousePriceColumn, WarehouseSource.PriceGroups.Select(g => g.Column));
+
+            // The operation types the warehouse tab lists: each type once, no values.
+            using (SqlCommand cmd = WarehouseSource.OperationTypesCommand())
+            {
+                Assert.Equal("SELECT DISTINCT o.OperType FROM Operations o WHERE o.OperType IS NOT NULL ORDER BY o.OperType", cmd.CommandText);
+                Assert.Empty(cmd.Parameters);
+            }
         }
     }
 }

@@ -19,8 +19,12 @@ public sealed class WarehouseSource
     public sealed class OperationTypeInfo
     {
         public int Code { get; set; }
-        public string Name { get; set; } = "";
+        /// <summary>Null when the database names none; the window then shows Lang.Operation and the code.</summary>
+        public string Name { get; set; }
     }
+
+    /// <summary>The extra column that holds an item's barcode.</summary>
+    public const string BarcodeColumn = "Баркод";
 
     /// <summary>The price columns of Goods, with the name shown for each group.</summary>
     public static IReadOnlyList<(string Column, string Label)> PriceGroups { get; } = new List<(string, string)>
@@ -94,6 +98,28 @@ public sealed class WarehouseSource
             SetQuantity(merged.Row, merged.Quantity, query.CopiesFromQuantity);
         Logger.Log("Заредени {0} реда от операциите на склада.", rows.Count);
         return rows;
+    }
+
+    /// <summary>The operation types found in Operations, each once, by code.</summary>
+    public static List<OperationTypeInfo> LoadOperationTypes(MicroinvestConnection connection, int? timeoutSeconds)
+    {
+        var types = new List<OperationTypeInfo>();
+        using (SqlConnection con = Open(connection, timeoutSeconds))
+        using (SqlCommand cmd = OperationTypesCommand())
+        {
+            cmd.Connection = con;
+            using (SqlDataReader r = cmd.ExecuteReader())
+            {
+                while (r.Read())
+                    types.Add(new OperationTypeInfo { Code = Convert.ToInt32(r.GetValue(0), CultureInfo.InvariantCulture) });
+            }
+        }
+        return types;
+    }
+
+    public static SqlCommand OperationTypesCommand()
+    {
+        return new SqlCommand("SELECT DISTINCT o.OperType FROM Operations o WHERE o.OperType IS NOT NULL ORDER BY o.OperType");
     }
 
     /// <summary>
@@ -214,7 +240,7 @@ public sealed class WarehouseSource
         if (code.Length > 0)
             row.Extras["Код"] = code;
         if (barcode.Length > 0)
-            row.Extras["Баркод"] = barcode;
+            row.Extras[BarcodeColumn] = barcode;
         return row;
     }
 
