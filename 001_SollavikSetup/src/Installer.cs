@@ -294,7 +294,11 @@ namespace Sollavik.Setup
         {
             Action<string> say = s => { Log(s); progress?.Invoke(s); };
             var self = Assembly.GetExecutingAssembly().Location;
-            var dir = fromDir ?? InstalledDir ?? Path.GetDirectoryName(self);
+            // The setup's own folder is taken only when it holds the program, so a downloaded
+            // setup never empties the folder it was started from.
+            var own = Path.GetDirectoryName(self);
+            var dir = fromDir ?? InstalledDir ?? (File.Exists(Path.Combine(own, ExeName)) ? own : null)
+                      ?? throw new InvalidOperationException("Не намирам инсталиран Етикатор за този потребител.");
             dir = Path.GetFullPath(dir.TrimEnd('\\'));
 
             // Ако бягаме от самата инсталация — копираме се и продължаваме от копието.

@@ -142,7 +142,8 @@ namespace Sollavik.Setup
             // preview.
             if (StatusText != null && Installer.HasPayload && !_done)
             {
-                StatusText.Text = File.Exists(System.IO.Path.Combine(ChosenDir, "Sollavik.exe"))
+                StatusText.Text = ChosenDir.IndexOfAny(System.IO.Path.GetInvalidPathChars()) < 0
+                                  && File.Exists(System.IO.Path.Combine(ChosenDir, "Sollavik.exe"))
                     ? $"В {ChosenDir} има Етикатор — ще бъде обновен на място."
                     : $"Ще се инсталира в {ChosenDir}.";
             }

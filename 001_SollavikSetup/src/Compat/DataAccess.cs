@@ -123,7 +123,9 @@ namespace Sollavik.Setup.Compat
                         {
                             continue;
                         }
-                        if (CanWriteFile(path))
+                        // The fix runs elevated and can open files that Users can't, so the file's
+                        // own rules for Users decide too.
+                        if (CanWriteFile(path) && UsersCanModifyFile(path))
                         {
                             continue; // вече може да се пише — не го пипаме
                         }
@@ -154,6 +156,21 @@ namespace Sollavik.Setup.Compat
             {
                 return false;
             }
+        }
+
+        /// <summary>Позволяват ли правилата на файла M на Users, без deny за запис?</summary>
+        private static bool UsersCanModifyFile(string path)
+        {
+            FileSystemRights allow = 0, deny = 0;
+            foreach (FileSystemAccessRule r in new FileInfo(path).GetAccessControl(AccessControlSections.Access)
+                         .GetAccessRules(includeExplicit: true, includeInherited: true, typeof(SecurityIdentifier)))
+            {
+                if (!Users.Equals(r.IdentityReference)) continue;
+                if (r.AccessControlType == AccessControlType.Deny) deny |= r.FileSystemRights;
+                else allow |= r.FileSystemRights;
+            }
+            return (allow & FileSystemRights.Modify) == FileSystemRights.Modify
+                   && (deny & FileSystemRights.Write) == 0;
         }
 
         /// <summary>Може ли текущият потребител да отвори файла за запис? Липсващ файл = да.</summary>
