@@ -631,10 +631,10 @@ namespace Sollavik
             string defaultName = Settings.DefaultTemplate;
             if (!string.IsNullOrWhiteSpace(defaultName))
             {
-                // The default is looked up only among presets and saved files; cloud templates are
-                // not consulted here. A missing default is cleared and saved, so the note appears
+                // The default is looked up among presets, cloud templates and saved files, as the
+                // template list does. A missing default is cleared and saved, so the note appears
                 // only once.
-                TemplateSettings preferred = TemplatePresets.Build(defaultName) ?? _templates.LoadByName(defaultName);
+                TemplateSettings preferred = TemplatePresets.Build(defaultName) ?? _cloudTemplates.LoadByName(defaultName) ?? _templates.LoadByName(defaultName);
                 if (preferred != null)
                 {
                     preferred.Name = defaultName;
@@ -767,12 +767,15 @@ namespace Sollavik
             }
             if (printerCombo.Items.Count > 0)
             {
+                suppressChanges = true;
                 printerCombo.SelectedIndex = 0;
+                suppressChanges = false;
             }
         }
 
         private void CmbPrinters_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (suppressChanges) return;
             string printer = printerCombo.SelectedItem as string;
             // Selecting the printer already stored does not save again, including when
             // LoadPrinters reselects it.

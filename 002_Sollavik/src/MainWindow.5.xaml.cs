@@ -134,7 +134,8 @@ public partial class MainWindow : Window
 
         // A saved template whose name matches no preset or source entry gets an extra item with
         // Tag -2. It is selected here so that the combo does not show "none" while the field still
-        // holds a template.
+        // holds a template, and choosing it again gives that template back.
+        var saved = field.WeightBarcode;
         if (field.WeightBarcode != null && matchIndex < 0)
         {
             templateCombo.Items.Add(new ComboBoxItem { Content = field.WeightBarcode.Name + Strings.Field_BarcodeTemplate_Custom, FontSize = 10, Tag = -2, IsSelected = true });
@@ -155,8 +156,8 @@ public partial class MainWindow : Window
                 return;
             }
 
-            // Any negative tag clears the template, so picking "none" sets WeightBarcode to null.
-            field.WeightBarcode = index >= 0 ? templates[index] : null;
+            // Picking "none" (Tag -1) sets WeightBarcode to null; the saved entry (Tag -2) restores it.
+            field.WeightBarcode = index >= 0 ? templates[index] : index == -2 ? saved : null;
             RefreshCaption();
         };
 

@@ -177,7 +177,7 @@ namespace Sollavik
             // The return value counts the rows matched against the current table. Unmatched rows
             // are still loaded, and the status notes them as rows - refreshed.
             int refreshed = PrintSets.Refresh(rows, _rows);
-            bool replace = false;
+            bool replace = true;
             if (_batch.Count > 0)
             {
                 MessageBoxResult ans = MessageBox.Show(
@@ -189,9 +189,9 @@ namespace Sollavik
                 replace = ans == MessageBoxResult.Yes;
             }
             if (replace)
-                _batch.Add(rows);
-            else
                 _batch.Replace(rows);
+            else
+                _batch.Add(rows);
             ClosePopup();
             UpdateSummary();
             // For example, 10 loaded rows with 7 refreshed report 3 rows without a template.

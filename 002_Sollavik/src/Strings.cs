@@ -139,7 +139,7 @@ namespace Sollavik
         public static string OpenSetLoaded => "Зареден списък „{0}“: {1} етикета, {2} реда";
         public static string OpenSetNoTemplateNote => "; {0} реда не са намерени в таблицата";
         public static string OpenSetQ => "“?";
-        public static string OpenSetYesNoHint => "Да: добавяне към списъка. Не: замяна. Отказ: без промяна.";
+        public static string OpenSetYesNoHint => "Да: замяна на списъка. Не: добавяне към него. Отказ: без промяна.";
         public static string ParseCopiesManySuffix => " листа";
         public static string ParseCopiesNone => "";
         public static string ParseCopiesOneSuffix => " лист";

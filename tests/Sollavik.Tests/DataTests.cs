@@ -33,10 +33,13 @@ namespace Sollavik.Tests
                 ws.Cell(1, 1).Value = "Наименование:"; ws.Cell(1, 2).Value = "Мера"; ws.Cell(1, 3).Value = "Сорт"; ws.Cell(1, 4).Value = "Срок годности, суток";
                 ws.Cell(2, 1).Value = "Хлеб"; ws.Cell(2, 2).Value = "шт"; ws.Cell(2, 3).Value = "высший"; ws.Cell(2, 4).Value = "3 сут.";
                 ws.Cell(3, 1).Value = ""; ws.Cell(3, 3).Value = "только extra";
+                wb.AddWorksheet("Ещё").Cell(1, 1).Value = "Наименование";
+                wb.Worksheet("Ещё").Cell(2, 1).Value = "Сыр";
                 wb.SaveAs(xlsx);
             }
             var rows = excel.LoadFile(xlsx, new Dictionary<string, string> { ["Unit"] = "Мера" });
-            var row = Assert.Single(rows);
+            Assert.Equal(new[] { "Хлеб", "Сыр" }, rows.Select(r => r.Name));
+            var row = rows[0];
             Assert.Equal("Хлеб", row.Name);
             Assert.Equal("шт", row.Unit);
             Assert.Equal(3, row.ShelfLifeDays);

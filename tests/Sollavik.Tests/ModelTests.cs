@@ -28,6 +28,11 @@ namespace Sollavik.Tests
             // A bad expression gives empty text and an error, and so does a cycle.
             Assert.Equal("", ExpressionEngine.Evaluate("Вес*1000", _ => "1", out var error));
             Assert.NotNull(error);
+            // An empty operand, or a division by zero, empties the rest of its chain without an error.
+            Assert.Equal("", ExpressionEngine.Evaluate("{x}+1+2", _ => "", out error));
+            Assert.Null(error);
+            Assert.Equal("", ExpressionEngine.Evaluate("(1/{x}*2)", _ => "0", out error));
+            Assert.Null(error);
             var a = new FieldSettings { Id = "A", Label = "A", Expression = "{@B}" };
             var b = new FieldSettings { Id = "B", Label = "B", Expression = "{@A}" };
             var cyc = new TemplateSettings { Fields = new List<FieldSettings> { a, b } };
@@ -135,6 +140,7 @@ namespace Sollavik.Tests
             Assert.Equal("ХЛЕБ", row.GetFieldText(L.BINDING_NAME_ID, tmpl));
             Assert.Equal("500 г", row.GetFieldText(L.BINDING_WEIGHT_ID, tmpl));
             Assert.Equal("500", row.GetFieldText(L.BINDING_WEIGHT_GR_ID, tmpl));
+            Assert.Equal("5 г", LabelRow.NormalizeWeight("5 г"));
             Assert.Equal("шт", row.GetFieldText(L.BINDING_UNIT_ID, tmpl));
             Assert.Equal("06.03.2026", row.GetFieldText(L.BINDING_SHELF_LIFE_ID, tmpl));
             Assert.Equal("Партия: 260301", row.GetFieldText(L.BINDING_BATCH_ID, tmpl));
@@ -200,6 +206,8 @@ namespace Sollavik.Tests
             }
             var galroza = TemplatePresets.Build("EanLabelA8White_piecemark");
             Assert.True(File.Exists(galroza.GetField(GalrozaFieldNames.CareIron).ImagePath));
+            var textile = new FieldExpressions(new LabelRow { Name = "Риза", Composition = "памук" }, galroza);
+            Assert.Contains("памук", textile.TextOf(galroza.GetField(GalrozaFieldNames.Composition)));
             Assert.True(File.Exists(TemplatePresets.Build("EanLabelA8Mirenix").GetField("Logo").ImagePath));
             Assert.Null(TemplatePresets.Build("нет такого"));
         }

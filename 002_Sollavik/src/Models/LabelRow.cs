@@ -243,8 +243,8 @@ namespace Sollavik.Models
             bool isKg = Regex.IsMatch(s, SollavikText.KgBoundary);
             bool isMl = Regex.IsMatch(s, SollavikText.MlBoundary);
             // Example: "0,5" gives 500, "2 kg" gives 2000, "250 ml" gives 250, and "5" gives 5000
-            // because a bare number under 10 is taken as kilograms.
-            double grams = isKg ? n * 1000.0 : isMl ? n : (n < 10 ? n * 1000.0 : n);
+            // because a bare number under 10 is taken as kilograms; "5 г" stays 5.
+            double grams = isKg ? n * 1000.0 : isMl ? n : (n < 10 && m.Length == s.Length ? n * 1000.0 : n);
             // Fractional gram values keep one decimal, for example 2.5 becomes "2.5"; whole values
             // are cast to long so no trailing ".0" appears.
             return grams % 1 != 0

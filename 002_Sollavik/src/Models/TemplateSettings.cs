@@ -317,7 +317,7 @@ namespace Sollavik.Models
                 new FieldSettings { Id = GalrozaFieldNames.Composition, Label = "Состав", Visible = true,
                     XMm = 2, YMm = 9.2, WidthMm = 55, HeightMm = 6,
                     FontSize = 6.5f, Center = true, WordWrap = true, AutoShrink = true,
-                    Binding = FieldNames.ProductName },
+                    Binding = FieldNames.Ingredients },
                 Img(GalrozaFieldNames.CareTempWash, "Стирка", Sollavik.Services.TextileCare.A, 3.5, 17),
                 Img(GalrozaFieldNames.CareIron, "Глажка", Sollavik.Services.TextileCare.B, 13.5, 17),
                 Img(GalrozaFieldNames.CareWater, "Вода", Sollavik.Services.TextileCare.C, 8.5, 25.5),

@@ -2,20 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using ExcelDataReader;
 
 namespace Sollavik.Services
 {
-    /// <summary>Чтение файлов данных в листы: .xlsx (первый лист), .xls и .csv.</summary>
+    /// <summary>Чтение файлов данных в листы: .xls и .csv.</summary>
     public static class ExcelFacade
     {
-        /// <summary>Первый лист книги .xlsx/.xlsm/.xltx через ClosedXML.</summary>
-        public static IEnumerable<ISheetLike> ReadFirstSheet(string path)
-        {
-            return ExcelService.ReadSheetsClosedXml(path).Take(1);
-        }
-
         /// <summary>Все листы книги .xls (Excel 97–2003).</summary>
         public static IEnumerable<ISheetLike> ReadXls(string path)
         {

@@ -188,7 +188,7 @@ namespace Sollavik.Services
             // A path with no extension gives an empty string here and goes to ClosedXML.
             string ext = System.IO.Path.GetExtension(path).ToLowerInvariant();
             if (ext == ".xlsx" || ext == ".xlsm" || ext == ".xltx")
-                return ExcelFacade.ReadFirstSheet(path);
+                return ReadSheetsClosedXml(path);
             if (ext == ".xls")
                 return ExcelFacade.ReadXls(path);
             if (ext == ".csv")
@@ -204,7 +204,7 @@ namespace Sollavik.Services
         /// <summary>
         /// Все листы книги через ClosedXML.
         /// </summary>
-        internal static IEnumerable<ISheetLike> ReadSheetsClosedXml(string path)
+        private static IEnumerable<ISheetLike> ReadSheetsClosedXml(string path)
         {
             // Because of yield, the workbook is disposed only when enumeration finishes or the
             // consumer stops early. Nothing here catches an exception thrown while opening it,

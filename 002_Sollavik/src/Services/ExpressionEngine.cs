@@ -73,9 +73,10 @@ namespace Sollavik.Services
 
             /// <summary>
             /// Results are written in the current culture, so under a comma-decimal culture 2.5
-            /// becomes "2,5"; TryGetNumber accepts either separator, so it still reads back.
+            /// becomes "2,5"; TryGetNumber accepts either separator, so it still reads back. No
+            /// exponent is written (1/100000 gives "0.00001"), since TryGetNumber stops at its letter.
             /// </summary>
-            public static Value From(double n) => new(n.ToString(CultureInfo.CurrentCulture));
+            public static Value From(double n) => new(n.ToString("0.##############################", CultureInfo.CurrentCulture));
 
             /// <summary>Sayı ayrıştırmak için ondalık ayırıcı hem nokta hem virgül olabilir; uydurma değer yerine başarısız olur.</summary>
             public bool TryGetNumber(out double number)
@@ -242,11 +243,13 @@ namespace Sollavik.Services
                     var op = _input[_pos];
                     _pos++;
                     var right = ParseMultiplicative();
-                    // A single non-numeric operand empties the whole additive chain and abandons
-                    // the remaining terms; the unparsed rest then makes EnsureEnd report an error
-                    // unless an enclosing parenthesis or argument list consumes it.
+                    // A single non-numeric operand empties the whole additive chain; the remaining
+                    // terms are still parsed, and the empty left side keeps the result empty.
                     if (!left.TryGetNumber(out var l) || !right.TryGetNumber(out var r))
-                        return Value.Empty; // sessiz ön izleme parantez grubunda patlamak yerine boş çözer
+                    {
+                        left = Value.Empty; // sessiz ön izleme parantez grubunda patlamak yerine boş çözer
+                        continue;
+                    }
                     left = Value.From(op == '+' ? l + r : l - r);
                 }
                 return left;
@@ -262,10 +265,14 @@ namespace Sollavik.Services
                     var op = _input[_pos];
                     _pos++;
                     var right = ParseUnary();
-                    if (!left.TryGetNumber(out var l) || !right.TryGetNumber(out var r))
-                        return Value.Empty; // sessiz ön izleme parantez grubunda patlamak yerine boş çözer
-                    // Division by (near) zero gives empty text instead of infinity.
-                    if (op == '/' && Math.Abs(r) < 1e-12) return Value.Empty; // sessiz ön izleme
+                    // Division by (near) zero gives empty text instead of infinity; like a
+                    // non-numeric operand, it empties the rest of the chain, which is still parsed.
+                    if (!left.TryGetNumber(out var l) || !right.TryGetNumber(out var r)
+                        || (op == '/' && Math.Abs(r) < 1e-12))
+                    {
+                        left = Value.Empty; // sessiz ön izleme parantez grubunda patlamak yerine boş çözer
+                        continue;
+                    }
                     left = Value.From(op == '*' ? l * r : l / r);
                 }
                 return left;
