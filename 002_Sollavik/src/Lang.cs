@@ -1,6 +1,6 @@
 namespace Sollavik
 {
-    /// <summary>Текстове на склада и на полетата (MainWindow.6).</summary>
+    /// <summary>Текстове на склада и на полетата (MainWindow.Helpers).</summary>
     public static class Lang
     {
         /// <summary>Празна стойност: етикет по подразбиране и цвят „по подразбиране“ (ColorItem).</summary>

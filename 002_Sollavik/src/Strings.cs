@@ -180,7 +180,7 @@ namespace Sollavik
         public static string ToSheetsPrefix => " на {0}";
         public static string TplNameImportedSuffix => " (внесен)";
 
-        // ----- [H] Okno główne: pola, druk i PDF (MainWindow.5) -----
+        // ----- [H] Okno główne: pola, druk i PDF (MainWindow.EditorAndPrint) -----
         /// <summary>Kultura liczb w polach edycji (wartości są zapisywane w Number_Format).</summary>
         public static System.Globalization.CultureInfo Culture => System.Globalization.CultureInfo.CurrentCulture;
         public static string Barcode_Format_QrCode => "QR_CODE";
