@@ -22,11 +22,11 @@ namespace Sollavik
         public static string ElicomPresetPrefix() => "220";
         public static string ElicomAlternatePrefix() => "221";
 
-        // ----- [E] Szablony z chmury -----
+        // ----- Szablony z chmury -----
         /// <summary>Przedrostek nazw szablonów z chmury (CloudTemplates.IsCloud).</summary>
         public static string CloudPrefix => "☁ ";
 
-        // ----- [C] Okna „O programie”, „Aktywacja licencji” (AboutDialog, ActivationDialog) -----
+        // ----- Okna „O programie”, „Aktywacja licencji” (AboutDialog, ActivationDialog) -----
         public static string VersionLabel() => "Wersja ";
         public static string VersionFormat() => "{0}.{1}.{2}";
         public static string NotAvailable() => "brak";
@@ -70,7 +70,7 @@ namespace Sollavik
         public static string EnterResetCode() => "Wpisz kod resetu.";
         public static string PleaseWait() => "Proszę czekać...";
 
-        // ----- [D] Етикет, печат и PDF -----
+        // ----- Етикет, печат и PDF -----
         public static string Label_TrialWatermark => "ПРОБНА ВЕРСИЯ";
         public static string Output_NoLabels => "Няма етикети за отпечатване.";
         public static string Output_SheetHoldsNone => "Етикетът не се побира на листа: проверете размера на листа, полетата и отстъпите.";
@@ -83,17 +83,17 @@ namespace Sollavik
         public static string Printer_Offline => "не е на линия";
         public static string Printer_DoorOpen => "отворен капак";
 
-        // ----- [G] Okno «Kolumny» -----
+        // ----- Okno «Kolumny» -----
         public static string ColumnAuto() => "(automatycznie)";
         public static string ColumnUnused() => "(nie używaj)";
 
-        // ----- [G] Edytor pola kodu kreskowego (FieldBuilder; karty pól okna głównego są po bułgarsku) -----
+        // ----- Edytor pola kodu kreskowego (FieldBuilder; karty pól okna głównego są po bułgarsku) -----
         public static string Barcode_Value_Hint => "Кодът се взема от колоната на полето; ако е празна — от постоянния текст.";
         public static string Weight_Layout => "Структура: ";
         public static string Weight_Prefix => "Префикс:";
         public static string Weight_ItemCodeKey => "Колона с кода на стоката:";
 
-        // ----- [H] Okno główne: lista do druku, zestawy, szablony (MainWindow) -----
+        // ----- Okno główne: lista do druku, zestawy, szablony (MainWindow) -----
         public static string AddedToListFmt => "Добавени {0} ({1}); в списъка за печат: {2} етикета, {3} реда.";
         public static string AllLabels => "всички редове";
         public static string BatchCleared => "Списъкът за печат е изчистен.";
@@ -180,7 +180,7 @@ namespace Sollavik
         public static string ToSheetsPrefix => " на {0}";
         public static string TplNameImportedSuffix => " (внесен)";
 
-        // ----- [H] Okno główne: pola, druk i PDF (MainWindow.EditorAndPrint) -----
+        // ----- Okno główne: pola, druk i PDF (MainWindow.EditorAndPrint) -----
         /// <summary>Kultura liczb w polach edycji (wartości są zapisywane w Number_Format).</summary>
         public static System.Globalization.CultureInfo Culture => System.Globalization.CultureInfo.CurrentCulture;
         public static string Barcode_Format_QrCode => "QR_CODE";
