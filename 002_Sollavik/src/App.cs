@@ -41,12 +41,12 @@ namespace Sollavik
 			{
 				Logger.Log("Unhandled: {0}", eventArgs.ExceptionObject);
 			};
-			DispatcherUnhandledException += delegate(object sender, DispatcherUnhandledExceptionEventArgs dispatcherUnhandledExceptionEventArgs)
+			DispatcherUnhandledException += delegate(object sender, DispatcherUnhandledExceptionEventArgs eventArgs)
 			{
-				Logger.Log("Dispatcher: {0}", dispatcherUnhandledExceptionEventArgs.Exception);
+				Logger.Log("Dispatcher: {0}", eventArgs.Exception);
 				// Marking it handled keeps the application running instead of terminating.
-				dispatcherUnhandledExceptionEventArgs.Handled = true;
-				MessageBox.Show("Ett fel uppstod: " + dispatcherUnhandledExceptionEventArgs.Exception.Message, "Sollavik – Fel", MessageBoxButton.OK, MessageBoxImage.Hand);
+				eventArgs.Handled = true;
+				MessageBox.Show("Ett fel uppstod: " + eventArgs.Exception.Message, "Sollavik – Fel", MessageBoxButton.OK, MessageBoxImage.Hand);
 			};
 		}
 	}
