@@ -74,7 +74,7 @@ namespace Sollavik
             InitDragDrop();
             templatePreview.FieldChanged += OnEditorChanged;
             InitRecentFiles();
-            templatePreview.FlowExpanded += Preview_FlowExpanded;
+            templatePreview.FlowChanged += Preview_FlowChanged;
             HookPreviewEvents();
             Loaded += MainWindow_Loaded;
             // The note is shown on Loaded because the status bar is not ready during construction.
@@ -1073,7 +1073,7 @@ namespace Sollavik
             tablePreview.SetData(row, _template);
         }
 
-        private void Preview_FlowExpanded(object sender, EventArgs e)
+        private void Preview_FlowChanged(object sender, EventArgs e)
         {
             // The flow layout moved the fields; the field cards show their new positions.
             BuildFieldList();

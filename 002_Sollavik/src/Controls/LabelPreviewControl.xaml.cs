@@ -51,7 +51,7 @@ namespace Sollavik.Controls
         private Point _addAt;
 
         public event EventHandler<FieldSettings> FieldChanged;
-        public event EventHandler FlowExpanded;
+        public event EventHandler FlowChanged;
         public event EventHandler<AddFieldRequest> AddFieldRequested;
         public event EventHandler<FieldSettings> EditFieldRequested;
         public event EventHandler SelectionChanged;
@@ -472,7 +472,7 @@ namespace Sollavik.Controls
                 _template.FlowGapMaxMm = value;
             }
             Render();
-            FlowExpanded?.Invoke(this, EventArgs.Empty);
+            FlowChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private static string Mm(double value) => value.ToString("0.##", CultureInfo.InvariantCulture);
