@@ -25,7 +25,7 @@ public static class SheetRenderer
         for (int c = cellOffset, i = 0; c < cells.Count && i < count && from + i < rows.Count; i++, c++)
         {
             var cell = cells[c];
-            var layout = rows[from + i];
+            var row = rows[from + i];
             // Each cell saves and restores the graphics state so its translation and clip never
             // reach the next cell.
             var saved = g.Save();
@@ -34,7 +34,7 @@ public static class SheetRenderer
                 g.TranslateTransform((float)cell.XMm, (float)cell.YMm);
                 // The clip keeps a card from drawing over its neighbours.
                 g.SetClip(new RectangleF(0, 0, (float)tmpl.WidthMm, (float)tmpl.HeightMm));
-                CardRenderer.Draw(g, layout, tmpl, watermark);
+                CardRenderer.Draw(g, row, tmpl, watermark);
             }
             finally { g.Restore(saved); }
             done++;
