@@ -13,11 +13,11 @@ namespace Sollavik.Services
     public static class TextileCare
     {
         /// <summary>Стирка при 30 °C.</summary>
-        public const string A = "care-wash-30.png";
+        public const string Wash30 = "care-wash-30.png";
         /// <summary>Глажка при низкой температуре.</summary>
-        public const string B = "care-iron-1.png";
+        public const string IronLow = "care-iron-1.png";
         /// <summary>Не отбеливать.</summary>
-        public const string C = "care-no-bleach.png";
+        public const string NoBleach = "care-no-bleach.png";
 
         public static string PathOf(string file) => Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
@@ -28,8 +28,8 @@ namespace Sollavik.Services
         {
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(PathOf(A)));
-                Draw(A, (g, pen) =>
+                Directory.CreateDirectory(Path.GetDirectoryName(PathOf(Wash30)));
+                Draw(Wash30, (g, pen) =>
                 {
                     // корыто с волной и температурой
                     g.DrawLines(pen, new[] { new PointF(10, 30), new PointF(20, 85), new PointF(80, 85), new PointF(90, 30) });
@@ -38,7 +38,7 @@ namespace Sollavik.Services
                     using (var font = new Font(FontFamily.GenericSansSerif, 26f, FontStyle.Bold, GraphicsUnit.Pixel))
                         g.DrawString("30", font, Brushes.Black, 32, 44);
                 });
-                Draw(B, (g, pen) =>
+                Draw(IronLow, (g, pen) =>
                 {
                     // утюг с одной точкой
                     g.DrawLines(pen, new[] { new PointF(12, 78), new PointF(88, 78), new PointF(88, 40), new PointF(40, 40), new PointF(12, 78) });
@@ -46,7 +46,7 @@ namespace Sollavik.Services
                     g.DrawLine(pen, 58, 26, 88, 26);
                     g.FillEllipse(Brushes.Black, 58, 54, 10, 10);
                 });
-                Draw(C, (g, pen) =>
+                Draw(NoBleach, (g, pen) =>
                 {
                     // перечёркнутый треугольник
                     g.DrawPolygon(pen, new[] { new PointF(50, 12), new PointF(90, 84), new PointF(10, 84) });
