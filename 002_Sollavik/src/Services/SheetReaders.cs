@@ -1,13 +1,10 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Windows;
-using Sollavik.Models;
-using Newtonsoft.Json;
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
 namespace Sollavik.Services
 {
     // ───────── DelimitedSheetReader — CSV/TXT ─────────
@@ -21,7 +18,7 @@ namespace Sollavik.Services
             // empty first line gives ';', since every count is 0 and ';' beats the starting -1.
             char delimiter = DetectDelimiter(text);
             var rows = ParseRows(text, delimiter);
-            return new ISheetLike[] { new ArraySheet(System.IO.Path.GetFileNameWithoutExtension(filePath), rows) };
+            return new ISheetLike[] { new ArraySheet(Path.GetFileNameWithoutExtension(filePath), rows) };
         }
 
         private static char DetectDelimiter(string text)
@@ -105,7 +102,7 @@ namespace Sollavik.Services
     {
         public static IEnumerable<ISheetLike> Read(string filePath)
         {
-            var doc = System.Xml.Linq.XDocument.Load(filePath);
+            var doc = XDocument.Load(filePath);
             if (doc.Root == null) return Array.Empty<ISheetLike>();
             var records = GetRecords(doc.Root);
             if (records.Count == 0) return Array.Empty<ISheetLike>();
@@ -122,10 +119,10 @@ namespace Sollavik.Services
             foreach (var rec in records)
                 rows.Add(headers.Select(h => GetColumnValue(rec, h)).ToList());
 
-            return new ISheetLike[] { new ArraySheet(System.IO.Path.GetFileNameWithoutExtension(filePath), rows) };
+            return new ISheetLike[] { new ArraySheet(Path.GetFileNameWithoutExtension(filePath), rows) };
         }
 
-        private static List<System.Xml.Linq.XElement> GetRecords(System.Xml.Linq.XElement root)
+        private static List<XElement> GetRecords(XElement root)
         {
             var top = GroupRecords(root);
             // A record set needs at least two same-named elements. Otherwise it searches one level
@@ -140,21 +137,21 @@ namespace Sollavik.Services
             return top;
         }
 
-        internal static List<System.Xml.Linq.XElement> GroupRecords(System.Xml.Linq.XElement parent)
+        internal static List<XElement> GroupRecords(XElement parent)
         {
             // The most frequent local name wins. OrderByDescending is stable, so on a tie the name
             // that appears first wins. Namespaces are ignored.
             var group = parent.Elements().GroupBy(e => e.Name.LocalName).OrderByDescending(g => g.Count()).FirstOrDefault();
-            return group?.ToList() ?? new List<System.Xml.Linq.XElement>();
+            return group?.ToList() ?? new List<XElement>();
         }
 
-        private static IEnumerable<string> DirectChildNames(System.Xml.Linq.XElement parent)
+        private static IEnumerable<string> DirectChildNames(XElement parent)
         {
             foreach (var attr in parent.Attributes()) yield return attr.Name.LocalName;
             foreach (var child in parent.Elements()) yield return child.Name.LocalName;
         }
 
-        private static string GetColumnValue(System.Xml.Linq.XElement record, string column)
+        private static string GetColumnValue(XElement record, string column)
         {
             // A child element takes precedence over an attribute of the same name. Value joins all
             // nested text, so nested structure is flattened.
@@ -169,10 +166,10 @@ namespace Sollavik.Services
     {
         public static IEnumerable<ISheetLike> Read(string filePath)
         {
-            var root = Newtonsoft.Json.Linq.JToken.Parse(File.ReadAllText(filePath, DelimitedReader.DetectEncoding(filePath)));
+            var root = JToken.Parse(File.ReadAllText(filePath, DelimitedReader.DetectEncoding(filePath)));
             var array = FindRecordArray(root);
             // Non-object items in the array are dropped rather than becoming empty rows.
-            var records = array?.OfType<Newtonsoft.Json.Linq.JObject>().ToList() ?? new List<Newtonsoft.Json.Linq.JObject>();
+            var records = array?.OfType<JObject>().ToList() ?? new List<JObject>();
             if (records.Count == 0) return Array.Empty<ISheetLike>();
 
             var headers = new List<string>();
@@ -182,21 +179,21 @@ namespace Sollavik.Services
 
             var rows = new List<IReadOnlyList<string>> { headers };
             foreach (var rec in records)
-                rows.Add(headers.Select(h => rec[h] != null && rec[h].Type != Newtonsoft.Json.Linq.JTokenType.Null ? rec[h].ToString() : "").ToList());
+                rows.Add(headers.Select(h => rec[h] != null && rec[h].Type != JTokenType.Null ? rec[h].ToString() : "").ToList());
 
-            return new ISheetLike[] { new ArraySheet(System.IO.Path.GetFileNameWithoutExtension(filePath), rows) };
+            return new ISheetLike[] { new ArraySheet(Path.GetFileNameWithoutExtension(filePath), rows) };
         }
 
-        private static Newtonsoft.Json.Linq.JArray FindRecordArray(Newtonsoft.Json.Linq.JToken root)
+        private static JArray FindRecordArray(JToken root)
         {
             // A top-level array is used as is. Otherwise the first property whose array holds at
             // least one object is used, and only direct properties are searched.
-            if (root is Newtonsoft.Json.Linq.JArray arr) return arr;
-            if (root is Newtonsoft.Json.Linq.JObject obj)
+            if (root is JArray arr) return arr;
+            if (root is JObject obj)
             {
                 foreach (var prop in obj.Properties())
                 {
-                    if (prop.Value is Newtonsoft.Json.Linq.JArray inner && inner.OfType<Newtonsoft.Json.Linq.JObject>().Any())
+                    if (prop.Value is JArray inner && inner.OfType<JObject>().Any())
                         return inner;
                 }
             }
@@ -210,7 +207,7 @@ namespace Sollavik.Services
         {
             // Without a BOM this reports UTF-8, so BOM-less files in other code pages are read as
             // UTF-8.
-            using var sr = new System.IO.StreamReader(path, Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
+            using var sr = new StreamReader(path, Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
             // CurrentEncoding only reflects the BOM after the first read, which Peek triggers.
             sr.Peek();                  // force BOM detection
             return sr.CurrentEncoding;
