@@ -1,11 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
-using System.Linq;
+using System.IO.Compression;
 using System.Text;
-using System.Windows;
 using Sollavik.Models;
 using Newtonsoft.Json;
 namespace Sollavik.Services
@@ -78,19 +75,19 @@ namespace Sollavik.Services
 
             // Create mode cannot open an existing file, so any previous package at that path is
             // removed first.
-            if (System.IO.File.Exists(etpkPath)) System.IO.File.Delete(etpkPath);
-            using (var zip = System.IO.Compression.ZipFile.Open(etpkPath, System.IO.Compression.ZipArchiveMode.Create))
+            if (File.Exists(etpkPath)) File.Delete(etpkPath);
+            using (var zip = ZipFile.Open(etpkPath, ZipArchiveMode.Create))
             {
                 WriteJson(zip, MetaEntry, JsonConvert.SerializeObject(meta, Formatting.Indented));
                 WriteJson(zip, TemplateEntry, JsonConvert.SerializeObject(clone, Formatting.Indented));
                 foreach (var img in images)
-                    System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, img.Value, ImagesDir + img.Key, System.IO.Compression.CompressionLevel.Optimal);
+                    ZipFileExtensions.CreateEntryFromFile(zip, img.Value, ImagesDir + img.Key, CompressionLevel.Optimal);
             }
         }
 
-        private static void WriteJson(System.IO.Compression.ZipArchive zip, string entry, string json)
+        private static void WriteJson(ZipArchive zip, string entry, string json)
         {
-            using var stream = zip.CreateEntry(entry, System.IO.Compression.CompressionLevel.Optimal).Open();
+            using var stream = zip.CreateEntry(entry, CompressionLevel.Optimal).Open();
             // UTF-8 without a BOM, so the entry holds plain JSON text.
             var bytes = new UTF8Encoding(false).GetBytes(json);
             stream.Write(bytes, 0, bytes.Length);
@@ -99,8 +96,8 @@ namespace Sollavik.Services
         /// <summary>Import: extracts images (prefixed) into imagesDir and returns the settings + meta.</summary>
         public static TemplateSettings Import(string etpkPath, string imagesDir, string imagePrefix, out Meta meta)
         {
-            System.IO.Directory.CreateDirectory(imagesDir);
-            using (var zip = System.IO.Compression.ZipFile.OpenRead(etpkPath))
+            Directory.CreateDirectory(imagesDir);
+            using (var zip = ZipFile.OpenRead(etpkPath))
             {
                 // A missing meta.json is tolerated and yields default Meta. A missing
                 // template.json is not.
@@ -120,8 +117,8 @@ namespace Sollavik.Services
                         // The prefix keeps images from different imports from overwriting each
                         // other under the same name. An existing file with the prefixed name is
                         // overwritten.
-                        string dest = System.IO.Path.Combine(imagesDir, imagePrefix + System.IO.Path.GetFileName(fs.ImagePath));
-                        if (entry != null) System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, dest, overwrite: true);
+                        string dest = Path.Combine(imagesDir, imagePrefix + Path.GetFileName(fs.ImagePath));
+                        if (entry != null) ZipFileExtensions.ExtractToFile(entry, dest, overwrite: true);
                         // The path is rewritten even when the entry is absent, so it may point at
                         // a file that does not exist.
                         fs.ImagePath = dest;
@@ -131,7 +128,7 @@ namespace Sollavik.Services
             }
         }
 
-        private static T ReadEntry<T>(System.IO.Compression.ZipArchive zip, string entry) where T : class
+        private static T ReadEntry<T>(ZipArchive zip, string entry) where T : class
         {
             var e = zip.GetEntry(entry);
             if (e == null) return null;
