@@ -81,7 +81,7 @@ namespace Sollavik.Services
                 WriteJson(zip, MetaEntry, JsonConvert.SerializeObject(meta, Formatting.Indented));
                 WriteJson(zip, TemplateEntry, JsonConvert.SerializeObject(clone, Formatting.Indented));
                 foreach (var img in images)
-                    ZipFileExtensions.CreateEntryFromFile(zip, img.Value, ImagesDir + img.Key, CompressionLevel.Optimal);
+                    zip.CreateEntryFromFile(img.Value, ImagesDir + img.Key, CompressionLevel.Optimal);
             }
         }
 
@@ -118,7 +118,7 @@ namespace Sollavik.Services
                         // other under the same name. An existing file with the prefixed name is
                         // overwritten.
                         string dest = Path.Combine(imagesDir, imagePrefix + Path.GetFileName(fs.ImagePath));
-                        if (entry != null) ZipFileExtensions.ExtractToFile(entry, dest, overwrite: true);
+                        if (entry != null) entry.ExtractToFile(dest, overwrite: true);
                         // The path is rewritten even when the entry is absent, so it may point at
                         // a file that does not exist.
                         fs.ImagePath = dest;
