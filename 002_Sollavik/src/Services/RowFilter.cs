@@ -54,15 +54,14 @@ public static class RowFilter
     {
         var list = new List<LabelRow>(rows);
         if (string.IsNullOrWhiteSpace(sortBy)) return list;
-        var sorted = list;
         // The column is numeric only if every non-empty value parses; one text value switches the
         // whole sort to culture string order.
         bool numeric = true;
         foreach (LabelRow r in list)
             if (Value(r, sortBy!).Length > 0 && !TryNumber(Value(r, sortBy!), out _))
             { numeric = false; break; }
-        var keyed = new List<KeyValuePair<LabelRow, int>>(sorted.Count);
-        for (int i = 0; i < sorted.Count; i++) keyed.Add(new(sorted[i], i));
+        var keyed = new List<KeyValuePair<LabelRow, int>>(list.Count);
+        for (int i = 0; i < list.Count; i++) keyed.Add(new(list[i], i));
         keyed.Sort((a, b) =>
         {
             string va = Value(a.Key, sortBy!), vb = Value(b.Key, sortBy!);
