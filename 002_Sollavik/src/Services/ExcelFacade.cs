@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using ExcelDataReader;
+using Sollavik.Models;
 
 namespace Sollavik.Services
 {
@@ -43,7 +44,7 @@ namespace Sollavik.Services
             switch (value)
             {
                 case null: return "";
-                case DateTime d: return d.ToString("dd.MM.yyyy");
+                case DateTime d: return d.ToString(SollavikText.CanonicalDate);
                 case double n: return n.ToString(CultureInfo.CurrentCulture);
                 default: return Convert.ToString(value, CultureInfo.CurrentCulture).Trim();
             }

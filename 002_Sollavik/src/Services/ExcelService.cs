@@ -186,7 +186,7 @@ namespace Sollavik.Services
         private static IEnumerable<ISheetLike> OpenSheets(string path)
         {
             // A path with no extension gives an empty string here and goes to ClosedXML.
-            string ext = System.IO.Path.GetExtension(path).ToLowerInvariant();
+            string ext = Path.GetExtension(path).ToLowerInvariant();
             if (ext == ".xlsx" || ext == ".xlsm" || ext == ".xltx")
                 return ReadSheetsClosedXml(path);
             if (ext == ".xls")
@@ -377,14 +377,14 @@ namespace Sollavik.Services
                 if (cell.DataType == XLDataType.DateTime)
                 {
                     DateTime d = cell.GetDateTime();
-                    return d.ToString("dd.MM.yyyy");
+                    return d.ToString(SollavikText.CanonicalDate);
                 }
                 // Numeric cells with a date-like format are serials and are converted as OLE
                 // Automation dates.
                 if (cell.DataType == XLDataType.Number && IsDateCell(cell))
                 {
                     DateTime d = DateTime.FromOADate(cell.GetDouble());
-                    return d.ToString("dd.MM.yyyy");
+                    return d.ToString(SollavikText.CanonicalDate);
                 }
                 if (cell.DataType == XLDataType.Number)
                     return cell.GetDouble().ToString(System.Globalization.CultureInfo.CurrentCulture);
