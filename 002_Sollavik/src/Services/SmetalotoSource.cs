@@ -156,12 +156,12 @@ public sealed class SmetalotoSource
                         // A JSON object whose non-blank properties become extras. They are added
                         // last, so a property with the same name overwrites a built-in extra.
                         // Malformed JSON is ignored and the row is still kept.
-                        string rval = Field(r, ordSticker);
-                        if (rval.Length > 0)
+                        string stickerJson = Field(r, ordSticker);
+                        if (stickerJson.Length > 0)
                         {
                             try
                             {
-                                foreach (JProperty property in JObject.Parse(rval).Properties())
+                                foreach (JProperty property in JObject.Parse(stickerJson).Properties())
                                 {
                                     string value = property.Value?.Type == JTokenType.Null ? string.Empty : property.Value?.ToString() ?? string.Empty;
                                     if (property.Name.Trim().Length > 0 && value.Trim().Length > 0)
@@ -266,12 +266,12 @@ public sealed class SmetalotoSource
                     while (r.Read())
                     {
                         long key = r.GetInt64(0);
-                        string igroup = r.IsDBNull(2) ? string.Empty : r.GetString(2).Trim();
+                        string groupName = r.IsDBNull(2) ? string.Empty : r.GetString(2).Trim();
                         long ownGroupId = r.IsDBNull(3) ? 0 : r.GetInt64(3);
-                        if (igroup.Length == 0)
+                        if (groupName.Length == 0)
                             continue;
                         if (!best.TryGetValue(key, out var cur) || (cur.OwnGroupId != 0 && ownGroupId == 0))
-                            best[key] = (igroup, ownGroupId);
+                            best[key] = (groupName, ownGroupId);
                     }
                 }
             }
