@@ -255,26 +255,26 @@ namespace Sollavik.Models
         // Нормализованные значения полей для отрисовки — один источник для превью и печати.
         public string GetFieldText(string fieldId, TemplateSettings tmpl) => fieldId switch
         {
-            "name" => Name.Replace(IkarusWatermark.TielCharacter, "").Trim().ToUpperInvariant(),
+            L.BINDING_NAME_ID => Name.Replace(IkarusWatermark.TielCharacter, "").Trim().ToUpperInvariant(),
             L.BINDING_NAME_RAW_ID => Name.Replace(IkarusWatermark.TielCharacter, "").Trim(),
-            "weight" => NormalizeWeight(Weight),
+            L.BINDING_WEIGHT_ID => NormalizeWeight(Weight),
             L.BINDING_WEIGHT_PRICE_ID => WeightText(),
             L.BINDING_WEIGHT_KG_ID => WeightKg(),
             L.BINDING_WEIGHT_GR_ID => WeightGrams(),
-            "price" => Price.Trim(),
-            "unit" => NormalizeUnit(Unit),
-            "composition" => CompositionText(),
-            "storage" => PrefixedField(SollavikText.StorageKeyword, Storage),
-            "consumption" => ConsumptionText(tmpl),
+            L.BINDING_PRICE_ID => Price.Trim(),
+            L.BINDING_UNIT_ID => NormalizeUnit(Unit),
+            L.BINDING_COMPOSITION_ID => CompositionText(),
+            L.BINDING_STORAGE_ID => PrefixedField(SollavikText.StorageKeyword, Storage),
+            L.BINDING_CONSUMPTION_ID => ConsumptionText(tmpl),
             L.BINDING_DATES_ID => DatesText(tmpl),
-            "production_date" => EffectiveProductionDate(tmpl)?.ToString(SollavikText.CanonicalDate) ?? ProductionDate.Trim(),
-            "shelf_life" => ResolveExpiry(tmpl).Value?.ToString(SollavikText.CanonicalDate) ?? ShelfLife.Trim(),
-            "batch" => PrefixedField(SollavikText.BatchKeyword, ResolveBatch(tmpl)),
+            L.BINDING_PRODUCTION_DATE_ID => EffectiveProductionDate(tmpl)?.ToString(SollavikText.CanonicalDate) ?? ProductionDate.Trim(),
+            L.BINDING_SHELF_LIFE_ID => ResolveExpiry(tmpl).Value?.ToString(SollavikText.CanonicalDate) ?? ShelfLife.Trim(),
+            L.BINDING_BATCH_ID => PrefixedField(SollavikText.BatchKeyword, ResolveBatch(tmpl)),
             L.BINDING_TECHDOC_ID => PrefixedField(SollavikText.TechDocKeyword, TechDocValue(tmpl)),
-            "manufacturer" => PrefixedField(SollavikText.ManufacturerKeyword, Manufacturer),
-            "address" => AddressText(tmpl),
-            "company_info" => CompanyInfo.Trim(),
-            "details" => DetailsText(tmpl),
+            L.BINDING_MANUFACTURER_ID => PrefixedField(SollavikText.ManufacturerKeyword, Manufacturer),
+            L.BINDING_ADDRESS_ID => AddressText(tmpl),
+            L.BINDING_COMPANY_INFO_ID => CompanyInfo.Trim(),
+            L.BINDING_DETAILS_ID => DetailsText(tmpl),
             L.BINDING_PRODUCER_ID => ProducerText(tmpl),
             // Прочая колонка Excel (произвольное поле пользователя) — по её ID (заголовку).
             _ => Extras.TryGetValue(fieldId, out var extra) ? extra : ""
@@ -334,10 +334,10 @@ namespace Sollavik.Models
         {
             // Composition is handled before GetFieldText because its allergen highlighting needs
             // the marks that GetFieldText strips.
-            if (fieldId == "composition") return CompositionSegments(tmpl);
+            if (fieldId == L.BINDING_COMPOSITION_ID) return CompositionSegments(tmpl);
             string text = GetFieldText(fieldId, tmpl);
             if (text.Length == 0) return [];
-            if (fieldId == "details" || fieldId == L.BINDING_WEIGHT_PRICE_ID) return LeadingBoldSegments(text);
+            if (fieldId == L.BINDING_DETAILS_ID || fieldId == L.BINDING_WEIGHT_PRICE_ID) return LeadingBoldSegments(text);
             return ParseStyled(text, tmpl);
         }
 
