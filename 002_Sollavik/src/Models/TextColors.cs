@@ -60,12 +60,12 @@ public static class TextColors
     /// </summary>
     public static readonly (string Hex, string Label)[] Palette =
     {
-        (hex: null!, Label: SollavikStrings.Get(Sollavik.SollavikStrings.App_Common_Standard)),
-        (hex: "#000000", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Black)),
-        (hex: "#475569", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Gray700)),
-        (hex: "#DC2626", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Crimson)),
-        (hex: "#D97706", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Amber)),
-        (hex: "#16A34A", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Green)),
-        (hex: "#2563EB", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Blue)),
+        (Hex: null!, Label: SollavikStrings.Get(Sollavik.SollavikStrings.App_Common_Standard)),
+        (Hex: "#000000", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Black)),
+        (Hex: "#475569", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Gray700)),
+        (Hex: "#DC2626", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Crimson)),
+        (Hex: "#D97706", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Amber)),
+        (Hex: "#16A34A", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Green)),
+        (Hex: "#2563EB", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Blue)),
     };
 }
