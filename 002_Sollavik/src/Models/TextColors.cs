@@ -17,7 +17,7 @@ public static class TextColors
     {
         // Null or empty hex means "inherit", shown with the same Standard label as the first
         // palette entry.
-        if (string.IsNullOrEmpty(hex)) return SollavikStrings.Get(Sollavik.SollavikStrings.App_Common_Standard);
+        if (string.IsNullOrEmpty(hex)) return SollavikStrings.Get(SollavikStrings.App_Common_Standard);
         foreach (var (h, label) in Palette)
         {
             // The null sentinel entry is skipped, and hex case is ignored, so "#dc2626" still maps
@@ -60,12 +60,12 @@ public static class TextColors
     /// </summary>
     public static readonly (string Hex, string Label)[] Palette =
     {
-        (Hex: null!, Label: SollavikStrings.Get(Sollavik.SollavikStrings.App_Common_Standard)),
-        (Hex: "#000000", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Black)),
-        (Hex: "#475569", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Gray700)),
-        (Hex: "#DC2626", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Crimson)),
-        (Hex: "#D97706", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Amber)),
-        (Hex: "#16A34A", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Green)),
-        (Hex: "#2563EB", Label: SollavikStrings.Get(Sollavik.SollavikStrings.Models_TextColors_Blue)),
+        (Hex: null!, Label: SollavikStrings.Get(SollavikStrings.App_Common_Standard)),
+        (Hex: "#000000", Label: SollavikStrings.Get(SollavikStrings.Models_TextColors_Black)),
+        (Hex: "#475569", Label: SollavikStrings.Get(SollavikStrings.Models_TextColors_Gray700)),
+        (Hex: "#DC2626", Label: SollavikStrings.Get(SollavikStrings.Models_TextColors_Crimson)),
+        (Hex: "#D97706", Label: SollavikStrings.Get(SollavikStrings.Models_TextColors_Amber)),
+        (Hex: "#16A34A", Label: SollavikStrings.Get(SollavikStrings.Models_TextColors_Green)),
+        (Hex: "#2563EB", Label: SollavikStrings.Get(SollavikStrings.Models_TextColors_Blue)),
     };
 }
