@@ -595,8 +595,8 @@ namespace Sollavik.Models
         {
             var lines = new List<string>();
             if (string.IsNullOrWhiteSpace(raw)) return lines;
-            var locality = new System.Collections.Generic.List<string>();
-            var entity = new System.Collections.Generic.List<string>();
+            var locality = new List<string>();
+            var entity = new List<string>();
             // Splitting on commas assumes no legal-entity name contains a comma of its own.
             foreach (var seg in raw.Split(','))
             {

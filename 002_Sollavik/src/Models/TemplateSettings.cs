@@ -80,8 +80,8 @@ namespace Sollavik.Models
         /// The dictionary always starts empty so callers can add to it without a null check; a JSON
         /// profile that sets it to null still leaves it null.
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, string> ColumnMapping { get; set; }
-            = new System.Collections.Generic.Dictionary<string, string>();
+        public Dictionary<string, string> ColumnMapping { get; set; }
+            = new Dictionary<string, string>();
 
         public string DefaultConsumption { get; set; } = "";
 
@@ -306,7 +306,7 @@ namespace Sollavik.Models
         {
             // Ensure runs before the list is built because Img resolves each care symbol through
             // TextileCare.PathOf while the fields are being created.
-            Sollavik.Services.TextileCare.Ensure();
+            TextileCare.Ensure();
             return new List<FieldSettings>
             {
                 new FieldSettings { Id = GalrozaFieldNames.ProductName, Label = "Заголовок", Visible = true,
@@ -318,9 +318,9 @@ namespace Sollavik.Models
                     XMm = 2, YMm = 9.2, WidthMm = 55, HeightMm = 6,
                     FontSize = 6.5f, Center = true, WordWrap = true, AutoShrink = true,
                     Binding = FieldNames.Ingredients },
-                Img(GalrozaFieldNames.CareTempWash, "Стирка", Sollavik.Services.TextileCare.Wash30, 3.5, 17),
-                Img(GalrozaFieldNames.CareIron, "Глажка", Sollavik.Services.TextileCare.IronLow, 13.5, 17),
-                Img(GalrozaFieldNames.CareWater, "Вода", Sollavik.Services.TextileCare.NoBleach, 8.5, 25.5),
+                Img(GalrozaFieldNames.CareTempWash, "Стирка", TextileCare.Wash30, 3.5, 17),
+                Img(GalrozaFieldNames.CareIron, "Глажка", TextileCare.IronLow, 13.5, 17),
+                Img(GalrozaFieldNames.CareWater, "Вода", TextileCare.NoBleach, 8.5, 25.5),
                 new FieldSettings { Id = GalrozaFieldNames.Barcode, Label = "Штрихкод", Visible = true,
                     FieldType = FieldType.Barcode, BarcodeFormat = BarcodeFieldValues.Ean13,
                     BarcodeShowText = true, Binding = "Штрихкод",
@@ -349,7 +349,7 @@ namespace Sollavik.Models
             return new FieldSettings
             {
                 Id = name, Label = label, Visible = true, FieldType = FieldType.Image,
-                ImagePath = Sollavik.Services.TextileCare.PathOf(file),
+                ImagePath = TextileCare.PathOf(file),
                 XMm = x, YMm = y, WidthMm = 8, HeightMm = 7
             };
         }
