@@ -101,7 +101,7 @@ namespace Sollavik.Models
             int runLen = 0;
             int runDecimals = 0;
             bool frac = false;      // дробная часть(после точки)
-            bool ean7 = false;
+            bool hasCheckDigit = false;
 
             foreach (char raw in upper)
             {
@@ -118,7 +118,7 @@ namespace Sollavik.Models
                 }
                 // 'C' ends the current run and only marks that a check digit is wanted. Its
                 // position in the mask has no effect.
-                if (ch == 'C') { FlushRun(); ean7 = true; continue; }
+                if (ch == 'C') { FlushRun(); hasCheckDigit = true; continue; }
                 if (ch != 'D' && ch != 'X' && ch != 'W' && ch != 'P' && ch != 'L') return null;
                 // A change of letter closes the previous section. "XXWXX" therefore yields
                 // ItemCode 2, Weight 1, ItemCode 2, not a single ItemCode run.
@@ -135,11 +135,11 @@ namespace Sollavik.Models
             template.PayloadLength = template.FilledLength;
             // Only a mask with 'C' and a payload of 12 or 7 gets a specific symbology. Every other
             // mask falls back.
-            template.Symbology = ean7 && template.PayloadLength == 12 ? Strings.DefaultSymbology()
-                : ean7 && template.PayloadLength == 7 ? Strings.SevenDigitSymbology()
+            template.Symbology = hasCheckDigit && template.PayloadLength == 12 ? Strings.DefaultSymbology()
+                : hasCheckDigit && template.PayloadLength == 7 ? Strings.SevenDigitSymbology()
                 : Strings.FallbackSymbology();
 
-            if (!ean7) template.Name += Strings.NoCheckDigitSuffix();
+            if (!hasCheckDigit) template.Name += Strings.NoCheckDigitSuffix();
             return template;
 
             // Closes the pending run as a section and resets all run state, so the next run starts
