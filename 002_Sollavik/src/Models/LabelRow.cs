@@ -89,8 +89,8 @@ namespace Sollavik.Models
                 DateTimeStyles.None, out var d)) return d;
             // A bare number is read as an Excel serial date only strictly between 20000 and 80000,
             // so small numbers, such as a plain day count, are never turned into dates here.
-            if (double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var oa)
-                && oa > 20000 && oa < 80000) return DateTime.FromOADate(oa);
+            if (double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var serial)
+                && serial > 20000 && serial < 80000) return DateTime.FromOADate(serial);
             // The current culture is the last fallback, so the same text can parse differently on
             // machines with different regional settings; exact formats and serial numbers are
             // always tried first.
