@@ -124,10 +124,10 @@ namespace Sollavik
             }
             // A disabled combo holds the placeholder, so in that case the prompt starts from the
             // empty-note string instead.
-            string keepExisting = (cmbSets.IsEnabled ? cmbSets.SelectedItem as string : null) ?? Strings.ParseCopiesNone;
+            string suggested = (cmbSets.IsEnabled ? cmbSets.SelectedItem as string : null) ?? Strings.ParseCopiesNone;
             string name = PromptDialog.Ask(this, Strings.SetSaveTitle,
                 string.Format(Strings.SetSavePrompt, _batch.Total, _batch.Count),
-                keepExisting);
+                suggested);
             if (string.IsNullOrWhiteSpace(name))
                 return;
             // Sanitizing can strip every character, so the name is checked again after this.
@@ -195,9 +195,9 @@ namespace Sollavik
             ClosePopup();
             UpdateSummary();
             // For example, 10 loaded rows with 7 refreshed report 3 rows without a template.
-            int nofile = rows.Count - refreshed;
+            int unmatched = rows.Count - refreshed;
             SetStatus(string.Format(Strings.OpenSetLoaded, name, _batch.Total, _batch.Count)
-                + (nofile > 0 ? string.Format(Strings.OpenSetNoTemplateNote, nofile) : Strings.ParseCopiesNone)
+                + (unmatched > 0 ? string.Format(Strings.OpenSetNoTemplateNote, unmatched) : Strings.ParseCopiesNone)
                 + Strings.OpenSetHint);
         }
 
@@ -238,8 +238,8 @@ namespace Sollavik
             }
             // Materialised with ToList so the same rows are reset in finally, even if the Add call
             // changes something.
-            List<LabelRow> multiCopyPicked = picked.Where(r => r.HasPerRowTabExpr).ToList();
-            foreach (LabelRow r in multiCopyPicked)
+            List<LabelRow> perRowExprRows = picked.Where(r => r.HasPerRowTabExpr).ToList();
+            foreach (LabelRow r in perRowExprRows)
                 r.Copies = 1;
             try
             {
@@ -249,7 +249,7 @@ namespace Sollavik
             {
                 // This runs even when AddToBatch throws, so these rows always end with Copies = 0
                 // rather than their earlier value.
-                foreach (LabelRow r in multiCopyPicked)
+                foreach (LabelRow r in perRowExprRows)
                     r.Copies = 0;
             }
         }
