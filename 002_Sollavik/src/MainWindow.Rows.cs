@@ -369,7 +369,7 @@ namespace Sollavik
             menu.Items.Add(new Separator());
             menu.Items.Add(CreateMenuItem(OwnerResources.bi(), ShowRowDetails, hasRow, null));
             menu.Items.Add(CreateMenuItem(OwnerResources.bJ(), () => AddToBatch(_filtered, Strings.AllLabels), _filtered.Count > 0, null));
-            menu.Items.Add(CreateMenuItem(string.Format(OwnerResources.bj(), _batch.Total), () => GeneratePdf(null, null), _batch.Total > 0 && !_isPrinting, null));
+            menu.Items.Add(CreateMenuItem(string.Format(OwnerResources.bj(), _batch.Total), () => PrintBatchItems(null, null), _batch.Total > 0 && !_isPrinting, null));
             menu.Items.Add(new Separator());
             menu.Items.Add(CreateSubmenu(OwnerResources.bK(),
                 CreateMenuItem(OwnerResources.bk(), () => AdjustCopies(row, 1), hasRow, null),

@@ -295,7 +295,7 @@ namespace Sollavik
         /// Expands the batch into one item per printed copy. For example, rows with 2 and 3 copies
         /// give items.Count = 5.
         /// </summary>
-        private void GeneratePdf(object sender, RoutedEventArgs e)
+        private void PrintBatchItems(object sender, RoutedEventArgs e)
         {
             var items = PrintQueue.Expand(_batch.Items, -1);
             if (items.Count == 0)
@@ -372,7 +372,7 @@ namespace Sollavik
         }
 
         /// <summary>
-        /// Setting the field to null makes repeated calls do nothing and lets ToggleBatchPopup
+        /// Setting the field to null makes repeated calls do nothing and lets OpenBatchPopup
         /// start fresh.
         /// </summary>
         private void ClosePopup()
@@ -391,14 +391,14 @@ namespace Sollavik
                 SetStatus(Strings.BatchPopupEmpty);
                 return;
             }
-            ToggleBatchPopup();
+            OpenBatchPopup();
         }
 
         /// <summary>
         /// Always rebuilds the popup from scratch. Each remove button calls this again, so the list
         /// shows the batch after the removal.
         /// </summary>
-        private void ToggleBatchPopup()
+        private void OpenBatchPopup()
         {
             ClosePopup();
             StackPanel content = new StackPanel { Width = 300 };
@@ -432,7 +432,7 @@ namespace Sollavik
                         return;
                     }
                     UpdateSummary();
-                    ToggleBatchPopup();
+                    OpenBatchPopup();
                 };
                 DockPanel.SetDock(remove, Dock.Right);
                 dp.Children.Add(remove);
