@@ -404,8 +404,7 @@ namespace Sollavik
             // callers never see null.
             get
             {
-                TemplateSettings template = _template;
-                return template.Selection ?? (template.Selection = new SelectionSettings());
+                return _template.Selection ?? (_template.Selection = new SelectionSettings());
             }
         }
 
@@ -807,10 +806,9 @@ namespace Sollavik
             // A template read from JSON can carry no list at all.
             foreach (ConditionalStyle condition in (field.Conditions ?? new List<ConditionalStyle>()).ToList())
             {
-                ConditionalStyle captured = condition;
-                list.Children.Add(BuildConditionalStyleEditor(field, captured, () =>
+                list.Children.Add(BuildConditionalStyleEditor(field, condition, () =>
                 {
-                    field.Conditions.Remove(captured);
+                    field.Conditions.Remove(condition);
                     RefreshConditionalStyles(field, list);
                     PushToPreview();
                 }));

@@ -419,10 +419,9 @@ namespace Sollavik
                     BorderThickness = new System.Windows.Thickness(0), Background = System.Windows.Media.Brushes.Transparent,
                     Cursor = System.Windows.Input.Cursors.Hand, ToolTip = Strings.BatchPopupRemoveTooltip,
                 };
-                LabelRow captured = r;
                 remove.Click += delegate
                 {
-                    _batch.Remove(captured);
+                    _batch.Remove(r);
                     // Removing the last row closes the popup instead of reopening an empty one.
                     if (_batch.Count == 0)
                     {
