@@ -17,7 +17,7 @@ using Sollavik.Services;
 
 namespace Sollavik
 {
-    public partial class MainWindow : System.Windows.Window
+    public partial class MainWindow : Window
     {
         private Popup batchPopup;
         private bool updateChecking;
@@ -31,7 +31,7 @@ namespace Sollavik
         private bool templateDirty;
         private bool loadingTemplate;
         private const string UnsavedTemplateName = "(незаписан етикет)";
-        private Sollavik.Services.UpdateCheck updateCheck;
+        private UpdateCheck updateCheck;
         private bool updateAvailable;
         private bool updateNotified;
         private Sollavik.Models.LicenseInfo licenseInfo;
@@ -78,7 +78,7 @@ namespace Sollavik
                     sheetPart = Strings.ParseCopiesPrefix + sheetCount + (sheetCount == 1 ? Strings.ParseCopiesOneSuffix : Strings.ParseCopiesManySuffix);
             }
             txtSummary.Text = total == 0 ? Strings.BatchEmptyCount : string.Format(Strings.BatchSummaryFormat, total, distinct, sheetPart);
-            txtSummary.FontWeight = total == 0 ? System.Windows.FontWeights.Normal : System.Windows.FontWeights.Bold;
+            txtSummary.FontWeight = total == 0 ? FontWeights.Normal : FontWeights.Bold;
             btnAdd.IsEnabled = total > 0 && !_isPrinting;
             btnRemove.IsEnabled = distinct > 0;
             btnEdit.IsEnabled = distinct > 0;
@@ -350,7 +350,7 @@ namespace Sollavik
                 MessageBox.Show(invalid, Strings.InvalidCodesTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = Strings.GenerateFilter, DefaultExt = Strings.GenerateDefaultExt, FileName = Strings.GenerateDefaultFile };
+            var dialog = new SaveFileDialog { Filter = Strings.GenerateFilter, DefaultExt = Strings.GenerateDefaultExt, FileName = Strings.GenerateDefaultFile };
             if (dialog.ShowDialog() != true)
                 return;
             try
@@ -405,19 +405,19 @@ namespace Sollavik
             content.Children.Add(new TextBlock
             {
                 Text = string.Format(Strings.BatchPopupHeaderFormat, _batch.Total, _batch.Count),
-                FontWeight = System.Windows.FontWeights.SemiBold, FontSize = 12, Margin = new System.Windows.Thickness(0, 0, 0, 6),
+                FontWeight = FontWeights.SemiBold, FontSize = 12, Margin = new Thickness(0, 0, 0, 6),
             });
             StackPanel rows = new StackPanel();
             // The loop walks a snapshot (ToList), because the remove handlers change _batch.
             foreach (LabelRow r in _batch.Items.ToList())
             {
-                DockPanel dp = new DockPanel { Margin = new System.Windows.Thickness(0, 1, 0, 1) };
+                DockPanel dp = new DockPanel { Margin = new Thickness(0, 1, 0, 1) };
                 Button remove = new Button
                 {
-                    Content = Strings.BatchPopupRemoveContent, FontSize = 11, FontWeight = System.Windows.FontWeights.Bold,
-                    Foreground = System.Windows.Media.Brushes.Firebrick, Padding = new System.Windows.Thickness(5, 0, 5, 0),
-                    BorderThickness = new System.Windows.Thickness(0), Background = System.Windows.Media.Brushes.Transparent,
-                    Cursor = System.Windows.Input.Cursors.Hand, ToolTip = Strings.BatchPopupRemoveTooltip,
+                    Content = Strings.BatchPopupRemoveContent, FontSize = 11, FontWeight = FontWeights.Bold,
+                    Foreground = Brushes.Firebrick, Padding = new Thickness(5, 0, 5, 0),
+                    BorderThickness = new Thickness(0), Background = Brushes.Transparent,
+                    Cursor = Cursors.Hand, ToolTip = Strings.BatchPopupRemoveTooltip,
                 };
                 remove.Click += delegate
                 {
@@ -437,32 +437,32 @@ namespace Sollavik
                 dp.Children.Add(remove);
                 TextBlock countLabel = new TextBlock
                 {
-                    Text = Strings.CountPrefix + r.Copies, FontSize = 11, FontWeight = System.Windows.FontWeights.Bold,
-                    Margin = new System.Windows.Thickness(6, 0, 4, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                    Text = Strings.CountPrefix + r.Copies, FontSize = 11, FontWeight = FontWeights.Bold,
+                    Margin = new Thickness(6, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center,
                 };
                 DockPanel.SetDock(countLabel, Dock.Right);
                 dp.Children.Add(countLabel);
                 dp.Children.Add(new TextBlock
                 {
-                    Text = r.DisplayName, FontSize = 11, TextTrimming = System.Windows.TextTrimming.CharacterEllipsis,
-                    VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                    Text = r.DisplayName, FontSize = 11, TextTrimming = TextTrimming.CharacterEllipsis,
+                    VerticalAlignment = VerticalAlignment.Center,
                 });
                 rows.Children.Add(dp);
             }
-            content.Children.Add(new ScrollViewer { Content = rows, MaxHeight = 280, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto });
-            StackPanel actions = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new System.Windows.Thickness(0, 8, 0, 0) };
-            Button editSetBtn = new Button { Content = Strings.EditSetAsTemplate, Height = 26, FontSize = 11, Padding = new System.Windows.Thickness(8, 0, 8, 0) };
+            content.Children.Add(new ScrollViewer { Content = rows, MaxHeight = 280, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+            StackPanel actions = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 8, 0, 0) };
+            Button editSetBtn = new Button { Content = Strings.EditSetAsTemplate, Height = 26, FontSize = 11, Padding = new Thickness(8, 0, 8, 0) };
             editSetBtn.Click += ShowBatchMenu;
-            Button clearBtn = new Button { Content = Strings.ClearBatchButton, Height = 26, FontSize = 11, Padding = new System.Windows.Thickness(8, 0, 8, 0), Margin = new System.Windows.Thickness(6, 0, 0, 0) };
+            Button clearBtn = new Button { Content = Strings.ClearBatchButton, Height = 26, FontSize = 11, Padding = new Thickness(8, 0, 8, 0), Margin = new Thickness(6, 0, 0, 0) };
             clearBtn.Click += ClearBatch;
             actions.Children.Add(editSetBtn);
             actions.Children.Add(clearBtn);
             content.Children.Add(actions);
             Border card = new Border
             {
-                Background = (System.Windows.Media.Brush)FindResource("SurfaceBrush"),
-                BorderBrush = (System.Windows.Media.Brush)FindResource("BorderBr"),
-                BorderThickness = new System.Windows.Thickness(1), CornerRadius = new System.Windows.CornerRadius(6), Padding = new System.Windows.Thickness(10, 8, 10, 8), Child = content,
+                Background = (Brush)FindResource("SurfaceBrush"),
+                BorderBrush = (Brush)FindResource("BorderBr"),
+                BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(6), Padding = new Thickness(10, 8, 10, 8), Child = content,
                 Effect = new System.Windows.Media.Effects.DropShadowEffect { BlurRadius = 10, ShadowDepth = 2, Opacity = 0.25 },
             };
             // StaysOpen = false closes the popup when the user clicks outside it. The Closed
@@ -589,24 +589,24 @@ namespace Sollavik
         private UIElement ExpressionRow(FieldSettings field)
         {
             PersonalizationRow row = new PersonalizationRow { field = field, owner = this };
-            StackPanel panel = new StackPanel { Margin = new System.Windows.Thickness(0, 4, 0, 0) };
+            StackPanel panel = new StackPanel { Margin = new Thickness(0, 4, 0, 0) };
             DockPanel head = new DockPanel();
-            Button clear = new Button { Content = Strings.ExprClear, Width = 18, Height = 18, Padding = new System.Windows.Thickness(0), FontSize = 10, ToolTip = Strings.ExprClearEmptyTip };
+            Button clear = new Button { Content = Strings.ExprClear, Width = 18, Height = 18, Padding = new Thickness(0), FontSize = 10, ToolTip = Strings.ExprClearEmptyTip };
             DockPanel.SetDock(clear, Dock.Right);
             head.Children.Add(clear);
-            head.Children.Add(new TextBlock { Text = Strings.ExprLabel, FontSize = 10, FontWeight = System.Windows.FontWeights.SemiBold, Foreground = (System.Windows.Media.Brush)FindResource("AccentGreen"), VerticalAlignment = System.Windows.VerticalAlignment.Center });
+            head.Children.Add(new TextBlock { Text = Strings.ExprLabel, FontSize = 10, FontWeight = FontWeights.SemiBold, Foreground = (Brush)FindResource("AccentGreen"), VerticalAlignment = VerticalAlignment.Center });
             panel.Children.Add(head);
             // A null Expression is shown as the empty-note string.
-            row.box = new System.Windows.Controls.TextBox { Text = row.field.Expression ?? Strings.ParseCopiesNone, FontSize = 10, MinHeight = 22, MaxHeight = 60, TextWrapping = System.Windows.TextWrapping.Wrap, AcceptsReturn = false, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto, Margin = new System.Windows.Thickness(0, 2, 0, 0), ToolTip = Strings.ExprTip };
+            row.box = new TextBox { Text = row.field.Expression ?? Strings.ParseCopiesNone, FontSize = 10, MinHeight = 22, MaxHeight = 60, TextWrapping = TextWrapping.Wrap, AcceptsReturn = false, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Margin = new Thickness(0, 2, 0, 0), ToolTip = Strings.ExprTip };
             panel.Children.Add(row.box);
-            row.hint = new TextBlock { FontSize = 9, TextWrapping = System.Windows.TextWrapping.Wrap, Margin = new System.Windows.Thickness(0, 2, 0, 0) };
+            row.hint = new TextBlock { FontSize = 9, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 2, 0, 0) };
             panel.Children.Add(row.hint);
             // TextChanged is attached after Text is set, so filling in the initial value does not
             // trigger Changed. UpdateHint then sets the hint once by hand.
             row.box.TextChanged += row.Changed;
             row.UpdateHint();
             UIElement picker = BuildTokenHelp(row.box);
-            picker.Visibility = System.Windows.Visibility.Collapsed;
+            picker.Visibility = Visibility.Collapsed;
             row.picker = picker;
             clear.Click += row.Clear;
             panel.Children.Add(picker);
@@ -687,7 +687,7 @@ namespace Sollavik
         {
             public FieldSettings field;
             public MainWindow owner;
-            public System.Windows.Controls.TextBox box;
+            public TextBox box;
             public TextBlock hint;
             public UIElement picker;
 
@@ -702,15 +702,15 @@ namespace Sollavik
             public void UpdateHint()
             {
                 hint.Text = ExpressionEngine.Validate(field.Expression) ?? Strings.ParseCopiesNone;
-                hint.Foreground = System.Windows.Media.Brushes.DarkRed;
+                hint.Foreground = Brushes.DarkRed;
             }
 
             public void Clear(object sender, RoutedEventArgs e)
             {
                 if (box.Text.Length == 0)
                 {
-                    picker.Visibility = picker.Visibility == System.Windows.Visibility.Visible
-                        ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                    picker.Visibility = picker.Visibility == Visibility.Visible
+                        ? Visibility.Collapsed : Visibility.Visible;
                     return;
                 }
                 box.Text = Strings.ParseCopiesNone;
