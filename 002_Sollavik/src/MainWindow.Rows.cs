@@ -1,4 +1,3 @@
-using Sollavik.Controls;
 using Sollavik.Models;
 using Sollavik.Services;
 using System;

@@ -9,9 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
-using Sollavik.Controls;
 using Sollavik.Dialogs;
-using Sollavik.Licensing;
 using Sollavik.Models;
 using Sollavik.Services;
 
