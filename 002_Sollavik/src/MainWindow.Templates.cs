@@ -17,7 +17,7 @@ using Microsoft.Win32;
 
 namespace Sollavik
 {
-    public partial class MainWindow : Window, System.Windows.Markup.IComponentConnector
+    public partial class MainWindow : Window
     {
         private readonly PrintBatch _batch = new PrintBatch();
         private readonly PrintSets _sets = new PrintSets();
