@@ -81,7 +81,7 @@ namespace Sollavik
         /// <summary>Paints every field card active or normal.</summary>
         private void SetCardActive(bool active)
         {
-            foreach (FrameworkElement card in _targetCells.Values)
+            foreach (FrameworkElement card in _fieldCards.Values)
             {
                 if (active) ApplyCardActive(card);
                 else ApplyCardNormal(card);

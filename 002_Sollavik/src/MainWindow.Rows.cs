@@ -238,7 +238,7 @@ namespace Sollavik
         {
             IReadOnlyList<FieldSettings> selection = templatePreview.Selection;
             FieldSettings active = templatePreview.Active;
-            foreach (KeyValuePair<FieldSettings, FrameworkElement> entry in _targetCells)
+            foreach (KeyValuePair<FieldSettings, FrameworkElement> entry in _fieldCards)
             {
                 if (entry.Value is Border border)
                 {
@@ -939,7 +939,7 @@ namespace Sollavik
 
         private void FocusFieldInspector(FieldSettings field)
         {
-            if (_targetCells.TryGetValue(field, out FrameworkElement card))
+            if (_fieldCards.TryGetValue(field, out FrameworkElement card))
             {
                 card.BringIntoView();
                 card.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));

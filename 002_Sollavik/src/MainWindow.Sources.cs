@@ -403,13 +403,13 @@ namespace Sollavik
             // Both the visible list and the lookup map are cleared together so they never hold
             // panels of fields no longer in the settings.
             FieldList.Children.Clear();
-            _targetCells.Clear();
+            _fieldCards.Clear();
             foreach (FieldSettings field in _template.Fields)
             {
                 UIElement panel = BuildFieldPanel(field);
                 // Panels are keyed by the field object itself, so the map stays valid only until
                 // BuildFieldList runs again.
-                _targetCells[field] = (FrameworkElement)panel;
+                _fieldCards[field] = (FrameworkElement)panel;
                 FieldList.Children.Add(panel);
             }
             UpdateSectionHighlight();

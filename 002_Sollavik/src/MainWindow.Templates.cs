@@ -23,7 +23,7 @@ namespace Sollavik
         private readonly PrintSets _sets = new PrintSets();
         private readonly CloudTemplates _cloudTemplates = new CloudTemplates();
 
-        private readonly Dictionary<FieldSettings, FrameworkElement> _targetCells
+        private readonly Dictionary<FieldSettings, FrameworkElement> _fieldCards
             = new Dictionary<FieldSettings, FrameworkElement>();
         private string _filterText = "";
 
