@@ -604,7 +604,7 @@ public partial class MainWindow : Window
         tableList.Items.Refresh();
     }
 
-    private void DebugLayer_Click(object sender, RoutedEventArgs e)
+    private void PrintSelected_Click(object sender, RoutedEventArgs e)
     {
         var entries = SelectedRows();
 
@@ -622,11 +622,11 @@ public partial class MainWindow : Window
             expanded.AddRange(PrintQueue.Expand(new List<LabelRow> { entry }, entry.Copies > 0 ? entry.Copies : 1));
         }
 
-        var singleLabel = entries.Count == 1
+        var label = entries.Count == 1
             ? string.Format(Strings.Status_OneLabel, entries[0].DisplayName, expanded.Count)
             : string.Format(Strings.Status_CurrentRecord, expanded.Count, entries.Count);
 
-        Print(expanded, singleLabel);
+        Print(expanded, label);
     }
 
     private void Print_Click(object sender, RoutedEventArgs e)

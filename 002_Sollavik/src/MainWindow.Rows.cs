@@ -362,7 +362,7 @@ namespace Sollavik
                 menu.Items.Add(new MenuItem { Header = OwnerResources.bg(), IsEnabled = false });
             }
             menu.Items.Add(new Separator());
-            menu.Items.Add(CreateMenuItem(OwnerResources.bH(), () => DebugLayer_Click(null, null), hasRow && PrintSelectedButton.IsEnabled, null));
+            menu.Items.Add(CreateMenuItem(OwnerResources.bH(), () => PrintSelected_Click(null, null), hasRow && PrintSelectedButton.IsEnabled, null));
             menu.Items.Add(CreateMenuItem(OwnerResources.bh(), () => Print_Click(null, null), PrintAllButton.IsEnabled, null));
             menu.Items.Add(CreateMenuItem(OwnerResources.bI(), () => ShowPrintPreview(), true, null));
             menu.Items.Add(new Separator());
