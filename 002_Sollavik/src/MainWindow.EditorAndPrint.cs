@@ -42,7 +42,7 @@ public partial class MainWindow : Window
         };
     }
 
-    private UIElement FieldEditor(FieldSettings field)
+    private UIElement BarcodeEditor(FieldSettings field)
     {
         var panel = new StackPanel();
 
@@ -97,22 +97,22 @@ public partial class MainWindow : Window
         showText.Checked += (_, _) => { field.BarcodeShowText = true; PushToPreview(); };
         showText.Unchecked += (_, _) => { field.BarcodeShowText = false; PushToPreview(); };
         panel.Children.Add(showText);
-        panel.Children.Add(EnumPicker(field, staticText));
+        panel.Children.Add(WeightBarcodePicker(field, staticText));
         return panel;
     }
 
-    private UIElement EnumPicker(FieldSettings field, TextBox? staticText)
+    private UIElement WeightBarcodePicker(FieldSettings field, TextBox? staticText)
     {
         var panel = new StackPanel();
 
         var templates = WeightBarcodeTemplate.Presets().Concat(WeightBarcodeTemplate.FromSource).ToArray();
         var typeRow = new DockPanel { Margin = new Thickness(0, 3, 0, 0) };
         typeRow.Children.Add(Caption(Strings.Field_BarcodeTemplate));
-        var templateCombo = new ComboBox { Height = 22, FontSize = 10 };
-        templateCombo.Items.Add(new ComboBoxItem { Content = Strings.Field_BarcodeTemplate_None, FontSize = 10, Tag = -1 });
+        var weightCombo = new ComboBox { Height = 22, FontSize = 10 };
+        weightCombo.Items.Add(new ComboBoxItem { Content = Strings.Field_BarcodeTemplate_None, FontSize = 10, Tag = -1 });
         for (var i = 0; i < templates.Length; i++)
         {
-            templateCombo.Items.Add(new ComboBoxItem { Content = templates[i].Name, FontSize = 10, Tag = i });
+            weightCombo.Items.Add(new ComboBoxItem { Content = templates[i].Name, FontSize = 10, Tag = i });
         }
 
         var matchIndex = -1;
@@ -130,7 +130,7 @@ public partial class MainWindow : Window
 
         // Item 0 is the "none" entry (Tag -1), so template i sits at combo index i + 1. For
         // example, a match at templates[2] selects index 3.
-        templateCombo.SelectedIndex = field.WeightBarcode == null ? 0 : matchIndex < 0 ? 0 : matchIndex + 1;
+        weightCombo.SelectedIndex = field.WeightBarcode == null ? 0 : matchIndex < 0 ? 0 : matchIndex + 1;
 
         // A saved template whose name matches no preset or source entry gets an extra item with
         // Tag -2. It is selected here so that the combo does not show "none" while the field still
@@ -138,44 +138,44 @@ public partial class MainWindow : Window
         var saved = field.WeightBarcode;
         if (field.WeightBarcode != null && matchIndex < 0)
         {
-            templateCombo.Items.Add(new ComboBoxItem { Content = field.WeightBarcode.Name + Strings.Field_BarcodeTemplate_Custom, FontSize = 10, Tag = -2, IsSelected = true });
+            weightCombo.Items.Add(new ComboBoxItem { Content = field.WeightBarcode.Name + Strings.Field_BarcodeTemplate_Custom, FontSize = 10, Tag = -2, IsSelected = true });
         }
 
-        typeRow.Children.Add(templateCombo);
+        typeRow.Children.Add(weightCombo);
         panel.Children.Add(typeRow);
 
-        var caption = new StackPanel();
-        panel.Children.Add(caption);
+        var details = new StackPanel();
+        panel.Children.Add(details);
 
         // This is attached only after the initial selection is set, so building the editor never
         // writes back into field.WeightBarcode.
-        templateCombo.SelectionChanged += (_, _) =>
+        weightCombo.SelectionChanged += (_, _) =>
         {
-            if (templateCombo.SelectedItem is not ComboBoxItem item || item.Tag is not int index)
+            if (weightCombo.SelectedItem is not ComboBoxItem item || item.Tag is not int index)
             {
                 return;
             }
 
             // Picking "none" (Tag -1) sets WeightBarcode to null; the saved entry (Tag -2) restores it.
             field.WeightBarcode = index >= 0 ? templates[index] : index == -2 ? saved : null;
-            RefreshCaption();
+            RefreshDetails();
         };
 
-        void RefreshCaption()
+        void RefreshDetails()
         {
-            caption.Children.Clear();
+            details.Children.Clear();
             var bc = field.WeightBarcode;
 
             if (bc == null)
             {
-                FieldBuilder.BuildGeneric(caption, field, staticText, _template, _onEditorChanged);
+                FieldBuilder.BuildGeneric(details, field, staticText, _template, _onEditorChanged);
             }
             else
             {
-                FieldBuilder.BuildWeightBarcode(caption, field, staticText, _template, bc, _onEditorChanged);
+                FieldBuilder.BuildWeightBarcode(details, field, staticText, _template, bc, _onEditorChanged);
             }
 
-            // RefreshCaption runs again on every template change. Removing the handler before
+            // RefreshDetails runs again on every template change. Removing the handler before
             // adding it keeps exactly one subscription on the static text box.
             if (staticText != null)
             {
@@ -186,9 +186,9 @@ public partial class MainWindow : Window
             PushToPreview();
         }
 
-        // This builds the caption for the current state once. After that it is rebuilt only on
+        // This builds the details for the current state once. After that it is rebuilt only on
         // selection changes.
-        RefreshCaption();
+        RefreshDetails();
         return panel;
     }
 

@@ -508,7 +508,7 @@ namespace Sollavik
                     stack.Children.Add(BuildConditionalStyles(field));
                     break;
                 case FieldType.Barcode:
-                    stack.Children.Add(FieldEditor(field));
+                    stack.Children.Add(BarcodeEditor(field));
                     stack.Children.Add(BindingRow(field));
                     break;
                 case FieldType.Image:
