@@ -372,7 +372,7 @@ public partial class MainWindow : Window
 
         var panel = new StackPanel
         {
-            Orientation = System.Windows.Controls.Orientation.Horizontal,
+            Orientation = Orientation.Horizontal,
             Margin = new Thickness(0, 0, 4, 0),
             Children = { Caption(caption + Strings.Field_Mm) },
         };

@@ -556,7 +556,7 @@ namespace Sollavik
                             {
                                 // GetDirectoryName may return null (e.g. for a root path); the
                                 // text box then gets an empty string.
-                                string folder = System.IO.Path.GetDirectoryName(dlg.FileName);
+                                string folder = Path.GetDirectoryName(dlg.FileName);
                                 imgDir.Text = folder ?? "";
                             }
                         };
