@@ -331,7 +331,7 @@ namespace Sollavik
 
         private void ProductDefaults_Changed(object sender, RoutedEventArgs e)
         {
-            // _bindingSync is set while LoadSettingsIntoForm fills the controls, so the change
+            // suppressChanges is set while LoadSettingsIntoForm fills the controls, so the change
             // events fired by that fill do not write half-loaded values back and save them.
             if (suppressChanges || ConsumptionBox == null) return;
             _template.AutoShelfLife = AutoShelfLifeBox.IsChecked == true;
