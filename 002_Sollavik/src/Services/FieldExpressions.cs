@@ -208,7 +208,7 @@ namespace Sollavik.Services
                 // Only brace contents starting with the prefix are field references; the first
                 // character is dropped and the rest trimmed as the name. An unclosed brace ends
                 // the scan.
-                if (content.StartsWith(LOC.APXX_FORMATED))
+                if (content.StartsWith(LOC.FORMATTED_PREFIX))
                     yield return content.Substring(1).Trim();
 
                 start = close + 1;

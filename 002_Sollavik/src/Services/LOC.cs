@@ -10,7 +10,7 @@ namespace Sollavik.Services
         public const string GRESKA = ": ошибка выражения: ";
         public const string STRELICA_STABLO = " → ";
         /// <summary>Префикс «форматированного» значения поля: {@Поле}.</summary>
-        public const string APXX_FORMATED = "@";
+        public const string FORMATTED_PREFIX = "@";
         /// <summary>Папка данных программы в ProgramData — единственная, открытая на запись всем.</summary>
         public const string FOLDER_APP = "Sollavik";
         public const string FOLDER_SHARED = "Shared";
