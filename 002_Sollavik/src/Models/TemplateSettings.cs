@@ -108,7 +108,7 @@ namespace Sollavik.Models
             };
         }
 
-        private static FieldSettings FieldD(string id, string label, double x, double y,
+        private static FieldSettings DefaultField(string id, string label, double x, double y,
             double w, double h, float fontSize, bool bold, bool wordWrap)
         {
             // Every field built here starts visible, and only the product-name field is centred;
@@ -137,14 +137,14 @@ namespace Sollavik.Models
             return new List<FieldSettings>
             {
                 // название: самый крупный, по центру, по ширине
-                FitWidth(Centered(FieldD(FieldNames.ProductName, "Название", 4, 1, 66, 6, productName, true, false))),
+                FitWidth(Centered(DefaultField(FieldNames.ProductName, "Название", 4, 1, 66, 6, productName, true, false))),
                 Rule(6, 2, 62),
-                FieldD(FieldNames.Article, "Арт.", 4, 3, 66, 4, article, false, false), // одна строка
-                FieldD(FieldNames.ProductionDate, "Дата производства: ", 4, 4, 66, 14, prod, false, true),
-                FieldD(FieldNames.ProductionDateQr, "QR производства", 4, 5, 66, 4, nat, false, true),
-                FieldD(FieldNames.EnergyValue, "Энерг. ценность:", 4, 6, 66, 5, nat, false, true),
-                FieldD(FieldNames.Ingredients, "Ингридиенты:", 4, 7, 66, 12, 8f, false, true),
-                Centered(AnchoredBottom(FieldD("AgronomistText", "Агрономист-технолог", 4, 8, 66, 5, 7f, false, true)))
+                DefaultField(FieldNames.Article, "Арт.", 4, 3, 66, 4, article, false, false), // одна строка
+                DefaultField(FieldNames.ProductionDate, "Дата производства: ", 4, 4, 66, 14, prod, false, true),
+                DefaultField(FieldNames.ProductionDateQr, "QR производства", 4, 5, 66, 4, nat, false, true),
+                DefaultField(FieldNames.EnergyValue, "Энерг. ценность:", 4, 6, 66, 5, nat, false, true),
+                DefaultField(FieldNames.Ingredients, "Ингридиенты:", 4, 7, 66, 12, 8f, false, true),
+                Centered(AnchoredBottom(DefaultField("AgronomistText", "Агрономист-технолог", 4, 8, 66, 5, 7f, false, true)))
             };
         }
 
@@ -208,7 +208,7 @@ namespace Sollavik.Models
         private static FieldSettings AnchoredBottom(FieldSettings field)
         {
             // The helpers Centered, FitWidth and AnchoredBottom change the given field in place
-            // and return that same object, so they can be nested around a FieldD call in any
+            // and return that same object, so they can be nested around a DefaultField call in any
             // order.
             field.AnchorBottom = true;
             return field;
