@@ -134,22 +134,22 @@ namespace Sollavik
             warehouseOptions = WarehouseSource.LoadOperationTypes(connection, null);
             WarehouseQuery query = RowSelection.Warehouse;
             suppressChanges = true;
-            warehouseDeviceBox.ItemsSource = new[] { "(nincs operáció: árucikklista)" }.Concat(warehouseOptions.Select(t => TypeLabel(t.Code))).ToList();
-            warehouseDeviceBox.SelectedIndex = query != null && query.Enabled ? warehouseOptions.FindIndex(t => query.OperTypes.Contains(t.Code)) + 1 : 0;
+            warehouseOperationBox.ItemsSource = new[] { "(nincs operáció: árucikklista)" }.Concat(warehouseOptions.Select(t => TypeLabel(t.Code))).ToList();
+            warehouseOperationBox.SelectedIndex = query != null && query.Enabled ? warehouseOptions.FindIndex(t => query.OperTypes.Contains(t.Code)) + 1 : 0;
             suppressChanges = false;
             btnWarehouseRefresh.IsEnabled = true;
         }
 
-        private void WarehouseDeviceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void WarehouseOperationBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (suppressChanges || warehouseDeviceBox.SelectedIndex < 0) return;
-            if (warehouseDeviceBox.SelectedIndex == 0)
+            if (suppressChanges || warehouseOperationBox.SelectedIndex < 0) return;
+            if (warehouseOperationBox.SelectedIndex == 0)
             {
                 if (RowSelection.Warehouse?.Enabled == true) WarehouseApiOff();
                 return;
             }
             WarehouseQuery query = RowSelection.Warehouse ?? (RowSelection.Warehouse = new WarehouseQuery());
-            query.OperTypes = new List<int> { warehouseOptions[warehouseDeviceBox.SelectedIndex - 1].Code };
+            query.OperTypes = new List<int> { warehouseOptions[warehouseOperationBox.SelectedIndex - 1].Code };
             query.Enabled = true;
             MarkTemplateDirty();
         }
