@@ -387,7 +387,7 @@ namespace Sollavik
                 // BatchFormat is a composite format string given the date as argument 0; for
                 // example "{0:yyMMdd}" on 05.03.2024 shows "05.03.2024 → 240305". A malformed
                 // pattern throws FormatException, caught below.
-                DatePreviewText.Text = today.ToString("dd.MM.yyyy") + " → " +
+                DatePreviewText.Text = today.ToString(SollavikText.CanonicalDate) + " → " +
                     string.Format(CultureInfo.InvariantCulture, _template.BatchFormat, today);
             }
             catch (FormatException)
@@ -713,7 +713,7 @@ namespace Sollavik
                     // Setting SelectedDate here also raises SelectedDateChanged, which saves and
                     // refreshes the info text a second time.
                     fixedPicker.SelectedDate = DateTime.Today;
-                    _template.FixedProductionDate = DateTime.Today.ToString("dd.MM.yyyy");
+                    _template.FixedProductionDate = DateTime.Today.ToString(SollavikText.CanonicalDate);
                 }
 
                 _template.ProductionDateOverride = option is null ? null : option.Mode;
@@ -727,7 +727,7 @@ namespace Sollavik
             {
                 if (fixedPicker.SelectedDate is DateTime date)
                 {
-                    _template.FixedProductionDate = date.ToString("dd.MM.yyyy");
+                    _template.FixedProductionDate = date.ToString(SollavikText.CanonicalDate);
                     PersistSettings();
                     UpdateProductionDateInfo(combo, info);
                     templatePreview.Render();
@@ -871,7 +871,7 @@ namespace Sollavik
             // Shows the date the labels get with the chosen option.
             Settings.ApplyTo(_template);
             info.Text = _template.SessionProductionDate is DateTime date
-                ? "Дата на производство: " + date.ToString("dd.MM.yyyy") + (combo.SelectedItem is ProductionDateOption option ? " (" + option.Text + ")" : "")
+                ? "Дата на производство: " + date.ToString(SollavikText.CanonicalDate) + (combo.SelectedItem is ProductionDateOption option ? " (" + option.Text + ")" : "")
                 : "";
         }
     }

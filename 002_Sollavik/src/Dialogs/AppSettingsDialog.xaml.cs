@@ -68,7 +68,7 @@ namespace Sollavik.Dialogs
                 ? chosen : settings.ProductionDateMode;
             // The pinned date is written as the designer writes a template's; other modes keep it.
             string fixedDate = mode == ProductionDateMode.Fixed && FixedDatePicker.SelectedDate is DateTime date
-                ? date.ToString("dd.MM.yyyy") : settings.FixedProductionDate;
+                ? date.ToString(SollavikText.CanonicalDate) : settings.FixedProductionDate;
             bool searchAllWords = SearchAllWordsBox.IsChecked == true;
 
             Changed = printer != settings.DefaultPrinter
