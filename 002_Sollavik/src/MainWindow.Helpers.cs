@@ -2,14 +2,8 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Media;
-using ClosedXML.Excel;
-using Microsoft.Win32;
-using Sollavik.Controls;
 using Sollavik.Models;
-using Sollavik.Services;
-using static Sollavik.Services.WarehouseSource;
 
 namespace Sollavik
 {
